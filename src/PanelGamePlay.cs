@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Type;
+using static CylaNo.Type;
 
 
 namespace CylaNo

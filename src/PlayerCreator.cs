@@ -330,6 +330,7 @@ namespace CylaNo
             // append all
 
             BehaviourAppender.Append(actor, behaviours);
+            BehaviourLoader.Load(behaviours, "Script/Behaviour", actor.m_type.ToString());
         }
 
         public static Dictionary<Type.EUserEvent, BehaviourTrans> BuildTransaction(

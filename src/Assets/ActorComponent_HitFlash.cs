@@ -1,5 +1,5 @@
 using UnityEngine;
-using Type = Define.Type;
+using Type = CylaNo.Type;
 
 namespace CylaNo
 {

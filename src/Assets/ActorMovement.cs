@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
-using Type = Define.Type;
-using Define;
+using Type = CylaNo.Type;
+using static CylaNo.Type;
 
 namespace CylaNo {
     public class ActorMovement

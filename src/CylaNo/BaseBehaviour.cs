@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 namespace CylaNo
 {
+    public delegate ActorBehaviour BehaviourSwitchDoIt();
+
     public class BehaviourTrans
     {
         public float m_input_min_time = 0f;

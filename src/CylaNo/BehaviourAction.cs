@@ -2,6 +2,8 @@ using UnityEngine;
 
 namespace CylaNo
 {
+    public delegate Type.EUserEvent BehaviourActionDoIt(BehaviourAction action, float anim_time);
+
     public class BehaviourAction
     {
         protected Type.EUserEvent m_trigger;

@@ -98,7 +98,7 @@ namespace CylaNo
             
         }
 
-        public void SetParam(AnimationState run_anim_state, float[] vfx_normalized_times)
+        public void SetParam(AnimationState run_anim_state, params float[] vfx_normalized_times)
         {
             m_run_anim_state = run_anim_state;
             m_vfx_normalized_times = vfx_normalized_times;

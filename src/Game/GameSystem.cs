@@ -192,7 +192,7 @@ namespace CylaNo
 			return;
 		}
 
-		public void Vibrate(float duration)
+		public void Vibrate(float duration = 0.05f)
 		{
 			if (SystemInfo.supportsVibration && Setting.m_use_vibration && 0.0f < duration) {
 				Vibration.Vibrate((long)(duration * 1000.0f));

@@ -328,7 +328,7 @@ namespace CylaNo {
 		}
 	}
 
-	public delegate void OpTimeEventDoIt(OperatorTimeEvent time_event, float anim_time);
+	public delegate void OpTimeEventDoIt(IOperator time_event, float anim_time);
 
 	public class OperatorTimeEvent : IOperator {
 		protected	OpTimeEventDoIt		m_doit = null;

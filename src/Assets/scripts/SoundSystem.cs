@@ -226,7 +226,7 @@ namespace CylaNo {
             return res;
         }
 
-        public void PlayMusic(string name, bool loop, bool restart, float volume )
+        public void PlayMusic(string name, bool loop = true, bool restart = false, float volume = 1f )
         {
             Setting.m_volume_music = Setting.m_volume_music_defualt * volume;
             if ( !GameSystem.Get().Sound.Music.IsPlaying( name ) || restart ) {

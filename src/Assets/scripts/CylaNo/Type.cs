@@ -38,6 +38,9 @@ namespace CylaNo
 			Player_14,
 			Player_15,
 			Player_16,
+
+			Max,
+			Num = Max,
 		}
 
 		[System.Flags]
@@ -134,6 +137,8 @@ namespace CylaNo
 			Block_Hang_1,
 			Block_Hang_2,
 			Block_Zipline,
+
+			Block_Count,
 		}
 
 		// 블럭의 행동.
@@ -255,6 +260,7 @@ namespace CylaNo
 		// 플레이 모드.
 		public enum EPlayMode
 		{
+			None = -1,
 			Once = 0,
 			Repeat,
 			Loop,
@@ -408,6 +414,28 @@ namespace CylaNo
 		{
 			Unknown = -1,
 			Default = 0,
+
+			Max,
+		}
+
+
+		// 텍스트 아이디 (L10N 테이블).
+		public enum ELocalizeText
+		{
+			text_ok = 101,
+			text_yes,
+			text_no,
+			app_name,
+			free_gift,
+		}
+
+		// 텍스트 아이디 (L10N 테이블).
+		public enum ETextID
+		{
+			IAP096 = 201,
+			IAP097,
+			SHOP083,
+			SHOP091,
 		}
 
 
@@ -458,4 +486,14 @@ namespace CylaNo
 			}
 		}
     }
+
+	// 텍스트 아이디 (L10N 테이블).
+	public static class LocalTextKey
+	{
+		public const int GameStart = 301;
+		public const int Ready = 302;
+		public const int StageNumberTitle = 303;
+		public const int StageSkip = 304;
+		public const int TimeOver = 305;
+	}
 }

@@ -70,7 +70,7 @@ namespace CylaNo
       m_done_extra = done_action;
     }
 
-    public void OnEnter( Action done_action )
+    public void OnEnter( Action done_action = null )
     {
       for( int i = 0; i < m_anim_prop.Count; ++i )
       {

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using CylaNo;
-using Type;
+using static CylaNo.Type;
 
 namespace CylaNo
 {

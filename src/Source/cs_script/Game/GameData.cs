@@ -391,7 +391,7 @@ namespace CylaNo
       {
         GameSystem.OnGameEvent( "RemoveAds" );
         GameSystem.OnGameEvent( "PlayerChanged" );
-        GameSystem.OnGameEvent( "WorldChanged" );
+        GameSystem.OnGameEvent( "OnWorldChanged" );
         GameSystem.OnGameEvent( "OnCoinChanged" );
       }
     }
@@ -588,7 +588,7 @@ namespace CylaNo
       GameSystem.OnGameEvent( "GameLoaded" );
       GameSystem.OnGameEvent( "RemoveAds" );
       GameSystem.OnGameEvent( "PlayerChanged" );
-      GameSystem.OnGameEvent( "WorldChanged" );
+      GameSystem.OnGameEvent( "OnWorldChanged" );
       GameSystem.OnGameEvent( "OnCoinChanged" );
     }
 
@@ -707,8 +707,8 @@ namespace CylaNo
         return;
       }
 
-      string title = GameSystem.Get().L10n.GetText( Setting.m_language, L10nSys.Message.app_name );
-      string message = GameSystem.Get().L10n.GetText( Setting.m_language, Lang.UI.free_gift );
+      string title = GameSystem.Get().L10n.GetText( Setting.m_language, (int)Type.ELocalizeText.app_name );
+      string message = GameSystem.Get().L10n.GetText( Setting.m_language, (int)Type.ELocalizeText.free_gift );
       for (int i=1; i <= 3; ++i) {
         TimeSpan elapsedTime = (DateTime.Now + TimeSpan.FromDays(i)) - DateTime.Now;
         double elapsedTimeM = elapsedTime.TotalMinutes;

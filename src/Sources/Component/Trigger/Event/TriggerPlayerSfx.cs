@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using TriggerPlayerSfxProp = CylaNo.TriggerSfxProp;
 
 namespace CylaNo {
 	public class TriggerPlayerSfx : ITrigger {

@@ -1,0 +1,219 @@
+// The host's part of Unity's player: it creates the objects of each scene that the game's code finds or
+// reaches, wired to each other as the scene would wire them (there are no scene files here). Engine objects
+// the panels hold (Text, Image, Button ...) are blank placeholders.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace CylaNo.Host
+{
+	public static class Scenes
+	{
+		/// The game scene's panels and managers, each on its own object; false: the object starts hidden.
+		private static readonly (System.Type, bool)[] ms_ingame = {
+			(typeof(PanelInitialize), true),
+			(typeof(UIResources), true),
+			(typeof(PanelUILock), true),
+			(typeof(PanelCoin), true),
+			(typeof(PanelStar), true),
+			(typeof(PanelTitle), false),
+			(typeof(PanelGameMode), false),
+			(typeof(PanelChapterSelect), false),
+			(typeof(PanelLevelSelect), false),
+			(typeof(PanelGamePlay), false),
+			(typeof(PanelResult), false),
+			(typeof(PanelFreeGift), false),
+			(typeof(PanelOption), false),
+			(typeof(PanelCloudSave), false),
+			(typeof(PanelCharacter), false),
+			(typeof(PanelCardGashapon), false),
+			(typeof(PanelShop), false),
+			(typeof(PanelShop_IAP), false),
+			(typeof(PanelDailyReward), false),
+			(typeof(PanelMessageBox), false),
+		};
+
+		private static Dictionary<System.Type, Component> ms_scene = new Dictionary<System.Type, Component>();
+
+		public static bool IngameLoaded { get; private set; }
+
+		/// Points Resources and persistentDataPath at their folders, listens for scene loads and creates the
+		/// booting scene's GameSystem object.
+		public static GameObject Start(string resources_folder, string persistent_data_path)
+		{
+			EngineLoop.Reset(resources_folder, persistent_data_path);
+			IngameLoaded = false;
+			SceneManager.sceneLoaded += OnSceneLoaded;
+			return CreateBooting();
+		}
+
+		public static GameObject CreateBooting()
+		{
+			GameObject go = new GameObject("GameSystem");
+			go.SetActive(false);
+			go.AddComponent<SocialIntergration>();
+			go.AddComponent<IAPIntergration>();
+			go.AddComponent<GameSystem>();
+			go.SetActive(true);
+			GameSystem.AddGameEvent("IngameSceneLoaded", (param) => { IngameLoaded = true; });
+			return go;
+		}
+
+		private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+		{
+			Debug.Log("Host: scene " + scene.name);
+			switch (scene.name) {
+				case "loading": CreateLoading(); break;
+				case "ingame": CreateIngame(); break;
+			}
+		}
+
+		public static void CreateLoading()
+		{
+			GameObject camera = new GameObject("LoadingCamera");
+			camera.AddComponent<Camera>();
+			GameObject canvas = new GameObject("LoadingCanvas", typeof(RectTransform));
+			canvas.SetActive(false);
+			Add(canvas.transform, typeof(PanelLoading), true, new Dictionary<System.Type, Component>());
+			canvas.SetActive(true);
+		}
+
+		public static void CreateIngame()
+		{
+			Dictionary<System.Type, Component> scene = ms_scene = new Dictionary<System.Type, Component>();
+			GameObject root = new GameObject("Ingame");
+			root.SetActive(false);
+
+			GameObject camera = new GameObject("GameCamera");
+			camera.transform.SetParent(root.transform);
+			camera.AddComponent<Camera>();
+			scene[typeof(GameCamera)] = camera.AddComponent<GameCamera>();
+			GameObject background = new GameObject("BackgroundManager");
+			background.transform.SetParent(root.transform);
+			scene[typeof(BackgroundManager)] = background.AddComponent<BackgroundManager>();
+
+			GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
+			canvas.transform.SetParent(root.transform);
+			foreach (var panel in ms_ingame) {
+				GameObject go = new GameObject(panel.Item1.Name, typeof(RectTransform));
+				go.transform.SetParent(canvas.transform);
+				scene[panel.Item1] = AddWithCompanion(go, panel.Item1);
+			}
+			foreach (Component c in scene.Values.ToList()) Wire(c, scene, 0);
+			foreach (var panel in ms_ingame) scene[panel.Item1].gameObject.SetActive(panel.Item2);
+
+			// the scene's events: once the game is initialized, the chapter and level lists are built and the title comes up.
+			UnityEngine.Events.UnityEvent initialize = ((PanelInitialize)scene[typeof(PanelInitialize)]).m_event_initialize;
+			initialize.AddListener(((PanelChapterSelect)scene[typeof(PanelChapterSelect)]).Initialize);
+			initialize.AddListener(((PanelLevelSelect)scene[typeof(PanelLevelSelect)]).Initialize);
+			initialize.AddListener(() => scene[typeof(PanelTitle)].gameObject.SetActive(true));
+
+			root.SetActive(true);
+		}
+
+		private static Component Add(Transform parent, System.Type type, bool active, Dictionary<System.Type, Component> scene)
+		{
+			GameObject go = new GameObject(type.Name, typeof(RectTransform));
+			go.transform.SetParent(parent);
+			Component c = go.AddComponent(type);
+			Wire(c, scene, 0);
+			go.SetActive(active);
+			return c;
+		}
+
+		/// The components a script finds beside itself on its object.
+		private static readonly Dictionary<System.Type, System.Type> ms_companions = new Dictionary<System.Type, System.Type> {
+			{ typeof(UIAnimationColor), typeof(UnityEngine.UI.Image) },
+			{ typeof(PanelGamePlay), typeof(UITrigger) },
+		};
+
+		private static Component AddWithCompanion(GameObject go, System.Type type)
+		{
+			if (ms_companions.TryGetValue(type, out System.Type companion)) go.AddComponent(companion);
+			return go.AddComponent(type);
+		}
+
+		/// Arrays of slots the scene holds, by "Class.field".
+		private static readonly Dictionary<string, Func<int>> ms_slots = new Dictionary<string, Func<int>> {
+			{ "PanelLevelSelect.m_slots", () => Setting.m_chapter_stage_num },
+		};
+
+		private static GameObject Child(Component c, string name)
+		{
+			GameObject child = new GameObject(name, typeof(RectTransform));
+			child.transform.SetParent(c.transform, false);
+			return child;
+		}
+
+		/// Fills the serialized references the scene would hold: the scene's own panels and managers where the
+		/// field asks for one, else a blank child object with the asked component.
+		private static void Wire(Component c, Dictionary<System.Type, Component> scene, int depth)
+		{
+			for (System.Type t = c.GetType(); null != t && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType) {
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+					if (f.IsStatic || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+					System.Type ft = f.FieldType;
+					if (ft == typeof(GameObject[]) && ms_slots.TryGetValue(t.Name + "." + f.Name, out Func<int> count)) {
+						f.SetValue(c, Enumerable.Range(0, count()).Select(n => Child(c, f.Name + n)).ToArray());
+						continue;
+					}
+					if (!typeof(UnityEngine.Object).IsAssignableFrom(ft) || null != (UnityEngine.Object)f.GetValue(c)) continue;
+					if (scene.TryGetValue(ft, out Component found)) { f.SetValue(c, found); continue; }
+					if (ft == typeof(UIAnimationPlayer) && f.Name == "m_ui_anim") {
+						// a panel's own show and hide animation sits on the panel's object.
+						f.SetValue(c, c.GetComponent<UIAnimationPlayer>() ?? c.gameObject.AddComponent<UIAnimationPlayer>());
+						continue;
+					}
+					if (depth > 2 || ft.IsAbstract) continue;
+					if (ft == typeof(GameObject) || ft == typeof(Transform) || ft == typeof(RectTransform)) {
+						GameObject child = Child(c, f.Name);
+						f.SetValue(c, ft == typeof(GameObject) ? (object)child : child.transform);
+					}
+					else if (typeof(Component).IsAssignableFrom(ft)) {
+						GameObject child = Child(c, f.Name);
+						Component added = AddWithCompanion(child, ft);
+						f.SetValue(c, added);
+						Wire(added, scene, depth + 1);
+					}
+				}
+			}
+		}
+
+		/// The game scene's panel or manager of that type (shown or hidden).
+		public static T Get<T>() where T : Component { return ms_scene.TryGetValue(typeof(T), out Component c) ? (T)c : null; }
+
+		/// Starts the selected stage the way the title's start button does: the title's start, the game mode's
+		/// normal mode, then (when the mode asks for it) the chapter select's first chapter and the level select's
+		/// selected stage. True once the player is in the stage.
+		public static bool StartStage(int max_frames)
+		{
+			if (!WaitUnlocked(Get<PanelTitle>(), max_frames)) return false;
+			Get<PanelTitle>().OnClick_Start();
+			if (!WaitUnlocked(Get<PanelGameMode>(), max_frames)) return false;
+			Get<PanelGameMode>().OnClick_Normal();
+			EngineLoop.RunUntil(() => null != GameSystem.Get().Actor.Player || (Get<PanelChapterSelect>().isActiveAndEnabled && !PanelUILock.IsActived()), max_frames);
+			if (null == GameSystem.Get().Actor.Player) {
+				// the event system's click on the first chapter.
+				PanelChapterSelect chapter_select = Get<PanelChapterSelect>();
+				Vector2 chapter = chapter_select.m_drag_item_root.transform.GetChild(0).localPosition;
+				Vector2 screen = new Vector2(Screen.width * 0.5f, Screen.height * 0.5f + (chapter.y + chapter_select.m_trigger_drag_tm.anchoredPosition.y) * Screen.height / 1920f);
+				UnityEngine.EventSystems.PointerEventData pointer = new UnityEngine.EventSystems.PointerEventData(null) { position = screen };
+				chapter_select.m_trigger_drag.OnPointerDown(pointer);
+				chapter_select.m_trigger_drag.OnPointerUp(pointer);
+				if (!WaitUnlocked(Get<PanelLevelSelect>(), max_frames)) return false;
+				// the level button of the selected stage.
+				int stage = GameData.Get().SelectedStage().Get() % Setting.m_chapter_stage_num;
+				Get<PanelLevelSelect>().m_slots[stage].GetComponentInChildren<PanelLevel>().OnClick();
+			}
+			return WaitUnlocked(Get<PanelGamePlay>(), max_frames) && null != GameSystem.Get().Actor.Player;
+		}
+
+		private static bool WaitUnlocked(MonoBehaviour panel, int max_frames)
+		{
+			return EngineLoop.RunUntil(() => panel.isActiveAndEnabled && !PanelUILock.IsActived(), max_frames);
+		}
+	}
+}

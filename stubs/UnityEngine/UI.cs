@@ -1,0 +1,152 @@
+// Stand-in for UnityEngine.UI, UnityEngine.Events and UnityEngine.EventSystems (Unity cannot run here):
+// the UI graphics keep what the code sets (text, font, sprite, colour, fill, value...) and draw nothing;
+// UnityEvent and Button.onClick hold their listeners and call them; the pointer event data and the
+// handler interfaces are the shapes the event system would deliver.
+// Only the members the game's code calls.
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+
+	[System.Serializable]
+	public class UnityEvent
+	{
+		private readonly List<UnityAction> m_listeners = new List<UnityAction>();
+
+		public void AddListener(UnityAction call) { m_listeners.Add(call); }
+
+		public void RemoveListener(UnityAction call) { m_listeners.Remove(call); }
+
+		public void RemoveAllListeners() { m_listeners.Clear(); }
+
+		// As Unity: the listeners of the moment of the call, in the order they were added.
+		public void Invoke()
+		{
+			UnityAction[] calls = m_listeners.ToArray();
+			for (int i = 0; i < calls.Length; ++i) {
+				calls[i]();
+			}
+		}
+	}
+}
+
+namespace UnityEngine.EventSystems
+{
+	public abstract class UIBehaviour : MonoBehaviour
+	{
+	}
+
+	public class EventSystem : UIBehaviour
+	{
+		public static EventSystem current { get; set; }
+	}
+
+	public class BaseEventData
+	{
+		public BaseEventData(EventSystem eventSystem) { }
+	}
+
+	public class PointerEventData : BaseEventData
+	{
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+
+		public int pointerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 delta { get; set; }
+		public Vector2 pressPosition { get; set; }
+	}
+
+	public interface IEventSystemHandler { }
+	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+}
+
+namespace UnityEngine.UI
+{
+	using UnityEngine.Events;
+	using UnityEngine.EventSystems;
+
+	public abstract class Graphic : UIBehaviour
+	{
+		private Color m_color = Color.white;
+		private Material m_material;
+		private Material m_default_material;
+
+		public virtual Color color { get { return m_color; } set { m_color = value; } }
+
+		public bool raycastTarget { get; set; } = true;
+
+		// As Unity: with no material set, the graphic answers its default UI material.
+		public virtual Material material
+		{
+			get {
+				if (null != m_material) {
+					return m_material;
+				}
+				if (null == m_default_material) {
+					m_default_material = new Material();
+					m_default_material.name = "Default UI Material";
+				}
+				return m_default_material;
+			}
+			set { m_material = value; }
+		}
+	}
+
+	public abstract class MaskableGraphic : Graphic
+	{
+	}
+
+	public class Text : MaskableGraphic
+	{
+		private string m_text = string.Empty;
+
+		public virtual string text { get { return m_text; } set { m_text = value ?? string.Empty; } }
+
+		public Font font { get; set; }
+
+		public int fontSize { get; set; } = 14;
+
+		public FontStyle fontStyle { get; set; } = FontStyle.Normal;
+	}
+
+	public class Image : MaskableGraphic
+	{
+		private float m_fill_amount = 1.0f;
+
+		public Sprite sprite { get; set; }
+
+		public float fillAmount { get { return m_fill_amount; } set { m_fill_amount = Mathf.Clamp01(value); } }
+	}
+
+	public class Selectable : UIBehaviour
+	{
+	}
+
+	public class Button : Selectable
+	{
+		[System.Serializable]
+		public class ButtonClickedEvent : UnityEvent { }
+
+		private ButtonClickedEvent m_on_click = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick { get { return m_on_click; } set { m_on_click = value; } }
+	}
+
+	public class Slider : Selectable
+	{
+		private float m_value = 0.0f;
+
+		// Unity's default range is 0..1; the value is kept inside it.
+		public virtual float value { get { return m_value; } set { m_value = Mathf.Clamp01(value); } }
+	}
+
+	public class InputField : Selectable
+	{
+	}
+}

@@ -1,0 +1,92 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+namespace CylaNo.Tests
+{
+	/// Settings, protected counters and the UI lock (job 10 options, job 2 saved counters).
+	public class SettingTests : IDisposable
+	{
+		public SettingTests() { TestWorld.Reset(); }
+		public void Dispose() { TestWorld.Reset(); }
+
+		// the title's option button, as the player reaches the options.
+		private static PanelOption OpenOption(string data)
+		{
+			TestWorld.Boot(data);
+			Host.Scenes.Get<PanelTitle>().OnClick_Option();
+			PanelOption option = Host.Scenes.Get<PanelOption>();
+			Assert.True(EngineLoop.RunUntil(() => option.isActiveAndEnabled && !PanelUILock.IsActived(), 600));
+			return option;
+		}
+
+		[Fact]
+		public void OptionsChangedInPanelOptionSurviveARestart()
+		{
+			string data = TestWorld.Reset();
+			PanelOption option = OpenOption(data);
+			SystemLanguage before = Setting.m_language;
+			option.OnClick_Music();
+			option.OnClick_Sfx();
+			option.OnClick_Shadow();
+			option.OnClick_ConserveBattery();
+			option.OnClick_Language();
+			SystemLanguage chosen = Setting.m_language;
+			Assert.NotEqual(before, chosen);
+			option.OnClick_Back();
+			Assert.True(EngineLoop.RunUntil(() => !PanelUILock.IsActived(), 600));
+
+			TestWorld.Boot(data);
+			Assert.False(Setting.m_use_music);
+			Assert.False(Setting.m_use_sfx);
+			Assert.False(Setting.m_use_shadow);
+			Assert.True(Setting.m_conserve_battery);
+			Assert.Equal(chosen, Setting.m_language);
+			Assert.Equal(Setting.m_target_framerate_conserve_battery, Application.targetFrameRate);
+		}
+
+		[Fact]
+		public void ProtectedCountersSurviveGameDataSaveAndLoad()
+		{
+			string data = TestWorld.Reset();
+			TestWorld.Boot(data);
+			GameData game_data = GameData.Get();
+			game_data.m_stage_clear_count.Set(12);
+			game_data.m_actor_card_num[(int)Type.EActor.Player_3].Set(7);
+			game_data.SelectedStage(Type.EGameMode.Normal).Set(2);
+			game_data.UnlockedStage(Type.EGameMode.Normal).Set(3);
+			game_data.SelectedStage(Type.EGameMode.TimeAttack).Set(1);
+			game_data.UnlockedStage(Type.EGameMode.TimeAttack).Set(2);
+			game_data.SaveToFile();
+
+			TestWorld.Boot(data);
+			game_data = GameData.Get();
+			Assert.Equal(12, game_data.m_stage_clear_count.Get());
+			Assert.Equal(7, game_data.m_actor_card_num[(int)Type.EActor.Player_3].Get());
+			Assert.Equal(0, game_data.m_actor_card_num[(int)Type.EActor.Player_4].Get());
+			Assert.Equal(2, game_data.SelectedStage(Type.EGameMode.Normal).Get());
+			Assert.Equal(3, game_data.UnlockedStage(Type.EGameMode.Normal).Get());
+			Assert.Equal(1, game_data.SelectedStage(Type.EGameMode.TimeAttack).Get());
+			Assert.Equal(2, game_data.UnlockedStage(Type.EGameMode.TimeAttack).Get());
+		}
+
+		[Fact]
+		public void APanelIgnoresAClickWhileTheUIIsLocked()
+		{
+			PanelOption option = OpenOption(null);
+			bool music = Setting.m_use_music;
+
+			// the fan page button locks the UI until its click sound has played.
+			option.OnClick_Facebook();
+			Assert.True(Host.Scenes.Get<PanelUILock>().gameObject.activeSelf);
+			option.OnClick_Music();
+			Assert.Equal(music, Setting.m_use_music);
+
+			Assert.True(EngineLoop.RunUntil(() => !PanelUILock.IsActived(), 600));
+			Assert.False(Host.Scenes.Get<PanelUILock>().gameObject.activeSelf);
+			Assert.Equal(Setting.m_fan_page, Assert.Single(EngineLoop.OpenedUrls));
+			option.OnClick_Music();
+			Assert.NotEqual(music, Setting.m_use_music);
+		}
+	}
+}

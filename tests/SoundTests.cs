@@ -1,0 +1,131 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace CylaNo.Tests
+{
+	/// Job 13 (sound): SoundSystem's pooled SfxPlayers, the MusicPlayer, the UISoundPlayer prefab and TriggerPlayerSfx.
+	public class SoundTests : IDisposable
+	{
+		public SoundTests() { TestWorld.Reset(); }
+		public void Dispose() { TestWorld.Reset(); }
+
+		private static AudioSource Source(Component c) { return c.GetComponent<AudioSource>(); }
+
+		[Fact]
+		public void AnAttachedLoopFollowsItsTargetAndFadesBackIntoThePool()
+		{
+			TestWorld.Boot();
+			Transform target = new GameObject("target").transform;
+
+			SfxPlayer sfx = GameSystem.Get().Sound.Play(Setting.m_base_path_sfx + "swing", -1, true, true, target);
+			target.position = new Vector3(1f, 2f, 3f);
+			EngineLoop.RunSeconds(2f);
+
+			Assert.True(sfx.IsPlaying());
+			Assert.Equal(target.position, sfx.Transform.position);
+
+			sfx.Stop(true);
+			EngineLoop.Run(2);
+			Assert.True(sfx.IsPlaying());
+			Assert.True(EngineLoop.RunUntil(() => !sfx.gameObject.activeSelf, 60));
+			Assert.Equal("SoundSystem", sfx.Transform.parent.name);
+			Assert.Equal(-1, sfx.m_id);
+		}
+
+		[Fact]
+		public void AFullPoolTakesBackItsOldestPlayer()
+		{
+			TestWorld.Boot();
+			SoundSystem sound = GameSystem.Get().Sound;
+			bool loaded = false;
+			GameSystem.Get().StartCoroutine(sound.Load2("ui_tick", 2, 0.5f, () => loaded = true));
+			Assert.True(EngineLoop.RunUntil(() => loaded, 60));
+			Transform at = new GameObject("at").transform;
+			string path = Setting.m_base_path_sfx + "ui_tick";
+
+			SfxPlayer first = sound.Play(path, -1, false, false, at);
+			int first_id = first.m_id;
+			SfxPlayer second = sound.Play(path, -1, false, false, at);
+			SfxPlayer third = sound.Play(path, -1, false, false, at);
+
+			Assert.NotSame(first, second);
+			Assert.Same(first, third);
+			Assert.NotEqual(first_id, third.m_id);
+			Assert.Equal(0.5f, Source(third).volume);
+			// a one shot ends with its clip and its player goes back to the pool.
+			Assert.True(EngineLoop.RunUntil(() => !second.gameObject.activeSelf, 120));
+		}
+
+		[Fact]
+		public void MusicPlaysAtTheAskedVolumeStopsAndStaysOffWhenMusicIsOff()
+		{
+			TestWorld.Boot();
+			SoundSystem sound = GameSystem.Get().Sound;
+			AudioSource source = Source(sound.Music);
+
+			sound.PlayMusic("gameplay", true, true, 1f);
+			sound.PlayMusic("gameplay", true, false, 0.2f);
+			EngineLoop.RunSeconds(2f);
+			Assert.True(sound.Music.IsPlaying("gameplay"));
+			Assert.Equal(0.2f * Setting.m_volume_music_defualt, source.volume, 3);
+
+			sound.StopMusic();
+			Assert.False(sound.Music.IsPlaying("gameplay"));
+
+			Setting.m_use_music = false;
+			sound.PlayMusic("gameplay", true, true, 1f);
+			Assert.False(source.isPlaying);
+		}
+
+		[Fact]
+		public void AUIEventPlaysItsSoundUnlessSoundIsOff()
+		{
+			TestWorld.Boot();
+			UISoundPlayer ui = GameSystem.Get().Sound.UI;
+			AudioSource click = Source(ui.transform.Find("ui_click"));
+
+			ui.OnEvent("ui_click");
+			EngineLoop.Run(3);
+			ui.OnEvent("ui_click");	// within Setting.m_click_sound_wait_time : not restarted
+			Assert.True(click.isPlaying);
+			Assert.True(click.time > 0f);
+			click.Stop();
+			EngineLoop.RunSeconds(0.5f);
+
+			PanelOption option = Host.Scenes.Get<PanelOption>();
+			option.OnClick_Sfx();
+			ui.OnEvent("ui_click");
+			Assert.False(click.isPlaying);
+
+			option.OnClick_Sfx();
+			Assert.True(Source(ui.transform.Find("ui_option_on")).isPlaying);
+		}
+
+		[Fact]
+		public void TriggerPlayerSfxPlaysOnEnterAndLeave()
+		{
+			TestWorld.Boot();
+			Assert.True(Host.Scenes.StartStage(60 * 60));
+			Player player = GameSystem.Get().Actor.Player;
+			GameObject obj = new GameObject("trigger");
+			obj.SetActive(false);
+			TriggerPlayerSfx trigger = obj.AddComponent<TriggerPlayerSfx>();
+			trigger.m_enter_prop.m_name = "swing";
+			trigger.m_enter_prop.m_attach = true;
+			trigger.m_leave_prop.m_name = "hang";
+			trigger.m_leave_prop.m_attach = true;
+			obj.SetActive(true);
+			Func<string[]> playing = () => player.Transform.GetComponentsInChildren<SfxPlayer>()
+				.Where(s => s.IsPlaying()).Select(s => Source(s).clip.name).ToArray();
+
+			trigger.OnTriggerEnter(player.Collider);
+			Assert.Contains("swing", playing());
+			Assert.DoesNotContain("hang", playing());
+
+			trigger.OnTriggerExit(player.Collider);
+			Assert.Contains("hang", playing());
+		}
+	}
+}
