@@ -1,6 +1,7 @@
 // The start: plays the Unity player's part. It boots the game from the booting scene through the loading
 // scene to the game scene, starts the selected stage the way the title's start button does, plays a few
 // seconds and quits through GameSystem.Quit. The log is printed as the game writes it.
+// `editor [data-folder]`: starts as Play in the "editor" scene, places a few blocks, plays a test run and stops it.
 using System;
 using System.IO;
 using UnityEngine;
@@ -14,10 +15,13 @@ namespace CylaNo.Host
 		public static int Main(string[] args)
 		{
 			string resources = Path.Combine(AppContext.BaseDirectory, "Resources");
+			bool editor = args.Length > 0 && args[0] == "editor";
+			if (editor) args = args[1..];
 			string data = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CylaNo");
 			Directory.CreateDirectory(data);
 			Console.WriteLine("Host: Resources " + resources + ", persistentDataPath " + data);
 
+			if (editor) return RunEditor(resources, data);
 			Scenes.Start(resources, data);
 			if (!EngineLoop.RunUntil(() => Scenes.IngameLoaded, MaxFrames)) return Fail("the game scene did not load");
 			Console.WriteLine("Host: game scene loaded, coins " + GameData.Get().m_coin.Get() + ", next stage " + GameData.Get().NextStage(Type.EGameMode.Normal));
@@ -34,6 +38,45 @@ namespace CylaNo.Host
 			EngineLoop.Quit();
 			Console.WriteLine("Host: quit, saved to " + data + (EngineLoop.Errors.Count > 0 ? ", errors logged: " + EngineLoop.Errors.Count : ""));
 			return 0;
+		}
+
+		/// The developer's test in the editor scene: normal blocks, the spawn and a goal on them, Return to play
+		/// (Return again to run), a few seconds holding the right arrow, Return to stop.
+		private static int RunEditor(string resources, string data)
+		{
+			Scenes.StartEditor(resources, data);
+			if (!EngineLoop.RunUntil(() => Scenes.IngameLoaded, MaxFrames)) return Fail("the editor scene did not load");
+			StageEditor stage = Scenes.Get<StageEditor>();
+			Input.SetKey(KeyCode.Space, true);
+			foreach (var (block, row, column) in new[] { (Type.EBlock.Block_Normal_1, 3, 1), (Type.EBlock.Block_Normal_1, 4, 1), (Type.EBlock.Block_Normal_1, 5, 1), (Type.EBlock.Block_Spawn, 3, 2), (Type.EBlock.Block_Goal, 5, 2) }) {
+				stage.m_selected_block = block;
+				stage.OnMousePressing(row, column);
+			}
+			Input.SetKey(KeyCode.Space, false);
+			// the inspector's apply builds the rest of the grid (the walls filled around it).
+			stage.ApplyModifiedProperties();
+			Console.WriteLine("Host: editor grid " + stage.m_row_cnt + "x" + stage.m_column_cnt + ", placed a floor of normal blocks, the spawn and the goal on it");
+
+			for (int press = 0; press < 2; ++press) PressReturn();
+			Player player = GameSystem.Get().Actor.Player;
+			if (!stage.m_playing || null == player) return Fail("the test run did not start");
+			Console.WriteLine("Host: test run, player at " + player.Transform.position);
+			Input.SetKey(KeyCode.RightArrow, true);
+			EngineLoop.RunSeconds(3f);
+			Input.SetKey(KeyCode.RightArrow, false);
+			Console.WriteLine("Host: after 3 s running right the player is at " + player.Transform.position + (stage.m_pause ? ", at the goal" : ""));
+
+			PressReturn();
+			Console.WriteLine("Host: test run stopped" + (stage.m_playing ? " (still playing!)" : "") + (EngineLoop.Errors.Count > 0 ? ", errors logged: " + EngineLoop.Errors.Count : ""));
+			return stage.m_playing ? 1 : 0;
+		}
+
+		private static void PressReturn()
+		{
+			Input.SetKey(KeyCode.Return, true);
+			EngineLoop.Frame();
+			Input.SetKey(KeyCode.Return, false);
+			EngineLoop.Frame();
 		}
 
 		private static int Fail(string why)

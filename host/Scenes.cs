@@ -50,6 +50,16 @@ namespace CylaNo.Host
 			return CreateBooting();
 		}
 
+		/// Starts as Play in the "editor" scene does: that scene holds its own GameSystem object, the StageEditor and its camera.
+		public static void StartEditor(string resources_folder, string persistent_data_path)
+		{
+			EngineLoop.Reset(resources_folder, persistent_data_path);
+			IngameLoaded = false;
+			SceneManager.sceneLoaded += OnSceneLoaded;
+			SceneManager.LoadScene("editor");
+			EngineLoop.Frame();
+		}
+
 		public static GameObject CreateBooting()
 		{
 			GameObject go = new GameObject("GameSystem");
@@ -68,6 +78,7 @@ namespace CylaNo.Host
 			switch (scene.name) {
 				case "loading": CreateLoading(); break;
 				case "ingame": CreateIngame(); break;
+				case "editor": CreateBooting(); CreateEditor(); break;
 			}
 		}
 
@@ -87,13 +98,7 @@ namespace CylaNo.Host
 			GameObject root = new GameObject("Ingame");
 			root.SetActive(false);
 
-			GameObject camera = new GameObject("GameCamera");
-			camera.transform.SetParent(root.transform);
-			camera.AddComponent<Camera>();
-			scene[typeof(GameCamera)] = camera.AddComponent<GameCamera>();
-			GameObject background = new GameObject("BackgroundManager");
-			background.transform.SetParent(root.transform);
-			scene[typeof(BackgroundManager)] = background.AddComponent<BackgroundManager>();
+			CreateObjects(root, scene, typeof(GameCamera), typeof(BackgroundManager));
 
 			GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
 			canvas.transform.SetParent(root.transform);
@@ -109,9 +114,45 @@ namespace CylaNo.Host
 			UnityEngine.Events.UnityEvent initialize = ((PanelInitialize)scene[typeof(PanelInitialize)]).m_event_initialize;
 			initialize.AddListener(((PanelChapterSelect)scene[typeof(PanelChapterSelect)]).Initialize);
 			initialize.AddListener(((PanelLevelSelect)scene[typeof(PanelLevelSelect)]).Initialize);
-			initialize.AddListener(() => scene[typeof(PanelTitle)].gameObject.SetActive(true));
+			initialize.AddListener(() => {
+				// the title comes in with its enter animation (after which it offers the daily reward).
+				PanelTitle title = (PanelTitle)scene[typeof(PanelTitle)];
+				PanelUILock.SetActive(true);
+				title.gameObject.SetActive(true);
+				title.m_ui_anim.OnEnter(() => PanelUILock.SetActive(false));
+			});
+			// the gameplay panel's count-down (its UITrigger's enable events): ready, go, then the play starts.
+			PanelGamePlay gameplay = (PanelGamePlay)scene[typeof(PanelGamePlay)];
+			foreach (var (delay, action) in new (float, UnityEngine.Events.UnityAction)[] { (0.5f, gameplay.OnReady), (1.5f, gameplay.OnPreStart), (2f, gameplay.OnStart) }) {
+				DelayEvent evt = new DelayEvent { m_delay = delay, m_event = new UnityEngine.Events.UnityEvent() };
+				evt.m_event.AddListener(action);
+				gameplay.GetComponent<UITrigger>().m_enable_events.Add(evt);
+			}
 
 			root.SetActive(true);
+		}
+
+		/// The editor scene: the StageEditor and its StageEditorCamera, the game camera and the background.
+		public static void CreateEditor()
+		{
+			Dictionary<System.Type, Component> scene = ms_scene = new Dictionary<System.Type, Component>();
+			GameObject root = new GameObject("Editor");
+			root.SetActive(false);
+			CreateObjects(root, scene, typeof(GameCamera), typeof(BackgroundManager), typeof(StageEditor), typeof(StageEditorCamera));
+			foreach (Component c in scene.Values.ToList()) Wire(c, scene, 0);
+			root.SetActive(true);
+		}
+
+		/// The scene's managers, each on its own object.
+		private static void CreateObjects(GameObject root, Dictionary<System.Type, Component> scene, params System.Type[] types)
+		{
+			foreach (System.Type type in types) {
+				GameObject go = new GameObject(type.Name);
+				go.transform.SetParent(root.transform);
+				scene[type] = AddWithCompanion(go, type);
+				// the camera's shake clip, as the scene holds it.
+				if (scene[type] is GameCamera camera) camera.m_shake_clip = new[] { Resources.Load<AnimationClip>("Camera/shake") };
+			}
 		}
 
 		private static Component Add(Transform parent, System.Type type, bool active, Dictionary<System.Type, Component> scene)
@@ -128,6 +169,8 @@ namespace CylaNo.Host
 		private static readonly Dictionary<System.Type, System.Type> ms_companions = new Dictionary<System.Type, System.Type> {
 			{ typeof(UIAnimationColor), typeof(UnityEngine.UI.Image) },
 			{ typeof(PanelGamePlay), typeof(UITrigger) },
+			{ typeof(GameCamera), typeof(Camera) },
+			{ typeof(StageEditorCamera), typeof(Camera) },
 		};
 
 		private static Component AddWithCompanion(GameObject go, System.Type type)
@@ -136,9 +179,22 @@ namespace CylaNo.Host
 			return go.AddComponent(type);
 		}
 
-		/// Arrays of slots the scene holds, by "Class.field".
+		/// How many objects the scene holds in an array, by "Class.field"; other arrays hold three (the stars).
 		private static readonly Dictionary<string, Func<int>> ms_slots = new Dictionary<string, Func<int>> {
 			{ "PanelLevelSelect.m_slots", () => Setting.m_chapter_stage_num },
+			{ "StageEditor.m_grids", () => 0 },
+			{ "PanelFreeGift.m_image_back", () => PanelFreeGift.m_num_of_item },
+			{ "PanelFreeGift.m_text_rewards", () => PanelFreeGift.m_num_of_item },
+			{ "PanelShop.m_panel_characters", () => Type.EActorCount },
+			{ "PanelCardGashapon.m_panel_characters", () => Type.EActorCount },
+			{ "PanelShop_IAP.m_text_prices", () => Type.EProductCount },
+			{ "PanelShop_IAP.m_unable_products", () => Type.EProductCount },
+			{ "PanelInitialize.m_safe_area_tm", () => 0 },
+			{ "PanelInitialize.m_safe_area_tm_2", () => 0 },
+			{ "PanelInitialize.m_android_only", () => 0 },
+			{ "PanelInitialize.m_ios_only", () => 0 },
+			{ "PanelInitialize.m_editor_only", () => 0 },
+			{ "PanelInitialize.m_devbuild_only", () => 0 },
 		};
 
 		private static GameObject Child(Component c, string name)
@@ -156,8 +212,22 @@ namespace CylaNo.Host
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (f.IsStatic || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
 					System.Type ft = f.FieldType;
-					if (ft == typeof(GameObject[]) && ms_slots.TryGetValue(t.Name + "." + f.Name, out Func<int> count)) {
-						f.SetValue(c, Enumerable.Range(0, count()).Select(n => Child(c, f.Name + n)).ToArray());
+					if (ft.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(ft.GetElementType()) && depth <= 2) {
+						System.Type et = ft.GetElementType();
+						if (!(et == typeof(GameObject) || typeof(Component).IsAssignableFrom(et)) || ((Array)f.GetValue(c)).Length > 0) continue;
+						int count = ms_slots.TryGetValue(t.Name + "." + f.Name, out Func<int> slots) ? slots() : 3;
+						Array items = Array.CreateInstance(et, count);
+						for (int n = 0; n < count; ++n) {
+							GameObject child = Child(c, f.Name + n);
+							if (et == typeof(GameObject)) items.SetValue(child, n);
+							else if (et == typeof(Transform) || et == typeof(RectTransform)) items.SetValue(child.transform, n);
+							else {
+								Component added = AddWithCompanion(child, et);
+								items.SetValue(added, n);
+								Wire(added, scene, depth + 1);
+							}
+						}
+						f.SetValue(c, items);
 						continue;
 					}
 					if (!typeof(UnityEngine.Object).IsAssignableFrom(ft) || null != (UnityEngine.Object)f.GetValue(c)) continue;

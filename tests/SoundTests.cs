@@ -5,34 +5,14 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Job 13 (sound): SoundSystem's pooled SfxPlayers, the MusicPlayer, the UISoundPlayer prefab and TriggerPlayerSfx.
+	/// Job 13 (sound): SoundSystem's pooled SfxPlayers, the MusicPlayer, the UISoundPlayer prefab and TriggerPlayerSfx
+	/// (a looping sound's fade back into the pool goes through TriggerTests' TriggerSfxArea).
 	public class SoundTests : IDisposable
 	{
 		public SoundTests() { TestWorld.Reset(); }
 		public void Dispose() { TestWorld.Reset(); }
 
 		private static AudioSource Source(Component c) { return c.GetComponent<AudioSource>(); }
-
-		[Fact]
-		public void AnAttachedLoopFollowsItsTargetAndFadesBackIntoThePool()
-		{
-			TestWorld.Boot();
-			Transform target = new GameObject("target").transform;
-
-			SfxPlayer sfx = GameSystem.Get().Sound.Play(Setting.m_base_path_sfx + "swing", -1, true, true, target);
-			target.position = new Vector3(1f, 2f, 3f);
-			EngineLoop.RunSeconds(2f);
-
-			Assert.True(sfx.IsPlaying());
-			Assert.Equal(target.position, sfx.Transform.position);
-
-			sfx.Stop(true);
-			EngineLoop.Run(2);
-			Assert.True(sfx.IsPlaying());
-			Assert.True(EngineLoop.RunUntil(() => !sfx.gameObject.activeSelf, 60));
-			Assert.Equal("SoundSystem", sfx.Transform.parent.name);
-			Assert.Equal(-1, sfx.m_id);
-		}
 
 		[Fact]
 		public void AFullPoolTakesBackItsOldestPlayer()

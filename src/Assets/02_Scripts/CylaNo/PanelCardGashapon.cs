@@ -243,7 +243,29 @@ namespace CylaNo {
 			return num_of_actor;
 		}
 		private int OpenCard() {
-			return 0;
+			int num_of_actor = GetReadyGashaponActors(true);
+			int open_num = Mathf.Min(m_open_card_kind, num_of_actor);
+			for (int ii=0; ii<open_num; ++ii) {
+				int total = 0;
+				for (int jj=ii; jj<num_of_actor; ++jj) {
+					total += m_card_chance_prop[jj].m_chance;
+				}
+				int rand = UnityEngine.Random.Range(0, total);
+				int pick = num_of_actor - 1;
+				for (int jj=ii; jj<num_of_actor; ++jj) {
+					if (rand < m_card_chance_prop[jj].m_chance) {
+						pick = jj;
+						break;
+					}
+					rand -= m_card_chance_prop[jj].m_chance;
+				}
+				CardChanceProp prop = m_card_chance_prop[ii];
+				m_card_chance_prop[ii] = m_card_chance_prop[pick];
+				m_card_chance_prop[pick] = prop;
+				m_open_type[ii] = m_card_chance_prop[ii].m_type;
+				m_open_card[ii] = 1;
+			}
+			return open_num;
 		}
 		public void OnEscKey() {
 			OnClick_Back();

@@ -39,7 +39,7 @@ namespace CylaNo {
 			m_text_star.text = string.Format("{0} / {1}", num_of_earned_star, (end_id-start_id+1)*3);
 			m_text_unlock_star.text = unlock_star.ToString();
 			m_text_unlock_stage.text = m_text_stage.text;
-			m_lock = start_id > GameData.Get().UnlockedStage().Get();
+			m_lock = start_id > GameData.Get().UnlockedStage().Get() || unlock_star > GameData.Get().NumOfStageRatings();
 			m_image_locked.gameObject.SetActive(m_lock);
 			m_image_unlocked.gameObject.SetActive(!m_lock);
 		}

@@ -131,7 +131,7 @@ namespace CylaNo {
 		protected override void OnAwake() {
 			// name + hash :
 			if(!string.IsNullOrEmpty(m_name)) {
-				m_name = Setting.m_base_path_sfx + m_name;
+				m_name = Setting.m_base_path_vfx + m_name;
 				m_hash = m_name.ToLower().GetHashCode();
 			}
 		}

@@ -1,0 +1,261 @@
+using System;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace CylaNo.Tests
+{
+	/// Jobs 5 and 6: play a stage from PanelGamePlay's triggers and buttons (the shipped stage 1: spawn, a jump block,
+	/// a trap, a star above it, the goal), and finish it through the goal, death and time-over events into PanelResult.
+	public class PlayTests : IDisposable
+	{
+		public PlayTests() { TestWorld.Reset(); }
+		public void Dispose() { foreach (var e in EngineLoop.Errors) Console.WriteLine("ERR " + e); TestWorld.Reset(); }
+
+		static PanelGamePlay GamePlay { get { return Host.Scenes.Get<PanelGamePlay>(); } }
+		static PanelResult Result { get { return Host.Scenes.Get<PanelResult>(); } }
+		static Player Player { get { return GameSystem.Get().Actor.Player; } }
+		static string Behaviour { get { return Player.BehaviourController.ActivedBehaviour.Name; } }
+		static readonly PointerEventData ms_finger = new PointerEventData(null);
+
+		/// A finger on the left or right half of the screen: the event system presses its UITrigger and the scene's
+		/// EventTrigger on it calls the panel's key handlers.
+		static void Touch(int dir, bool down)
+		{
+			UITrigger trigger = 0 > dir ? GamePlay.m_trigger_left : GamePlay.m_trigger_right;
+			if (down) { trigger.OnPointerDown(ms_finger); GamePlay.OnKeyDown(dir); }
+			else { trigger.OnPointerUp(ms_finger); GamePlay.OnKeyUp(dir); }
+		}
+
+		static Block Find(Type.EBlock type) { return GameSystem.Get().Stage.ActivedBlocks.Find(b => b.m_block_type == type); }
+
+		/// Boots, starts the selected stage from the title and waits for the count-down to start the play.
+		static void Play()
+		{
+			TestWorld.Boot();
+			Assert.True(Host.Scenes.StartStage(60 * 60));
+			WaitPlaying();
+		}
+
+		/// The count-down's end starts the play and the player's run.
+		static void WaitPlaying()
+		{
+			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsPlaying && "normal" == Behaviour, 60 * 10));
+		}
+
+		static void WaitUnlocked(MonoBehaviour panel)
+		{
+			Assert.True(EngineLoop.RunUntil(() => panel.isActiveAndEnabled && !PanelUILock.IsActived(), 60 * 30), panel.name + " did not come up");
+		}
+
+		/// The star and goal blocks' triggers raise these events as the player passes them; the goal's clear
+		/// animation hands on to PanelResult.
+		static void ClearStage(bool with_star)
+		{
+			if (with_star) GameSystem.OnGameEvent("TriggerStar", Find(Type.EBlock.Block_Star));
+			GameSystem.OnGameEvent("TriggerGoal", Find(Type.EBlock.Block_Goal));
+			WaitUnlocked(Result);
+		}
+
+		[Fact]
+		public void TheTriggersRunThePlayerOntoTheJumpBlockAndItLandsBackOnTheFloor()
+		{
+			Play();
+			Block spawn = Find(Type.EBlock.Block_Spawn);
+			Assert.Equal("normal", Behaviour);
+
+			Touch(1, true);
+			Assert.True(EngineLoop.RunUntil(() => "jump_1" == Behaviour, 120));
+			Assert.Equal(Type.EDirection.Right, Player.LookAt);
+			EngineLoop.Run(3);
+			Assert.True(Player.Transform.position.y > spawn.Transform.position.y - 0.9f);
+
+			// in the air the left trigger turns it back; it lands on the floor left of the jump block.
+			Touch(1, false);
+			Touch(-1, true);
+			Assert.True(EngineLoop.RunUntil(() => "normal" == Behaviour, 120));
+			Touch(-1, false);
+
+			Assert.Equal(Type.EDirection.Left, Player.LookAt);
+			Block floor = Player.Transform.parent.GetComponent<Block>();
+			Assert.Equal(Type.EBlock.Block_Normal_1, floor.m_block_type);
+			Assert.True(floor.Transform.position.z < Find(Type.EBlock.Block_Jump_1).Transform.position.z);
+			Assert.Equal(floor.Transform.position.y + 1f, Player.Transform.position.y, 1);
+			float z = Player.Transform.position.z;
+			EngineLoop.Run(10);
+			Assert.Equal(z, Player.Transform.position.z);
+		}
+
+		[Fact]
+		public void TheStageSkipPausesTheGameAndNoResumesIt()
+		{
+			Play();
+			Touch(1, true);
+			EngineLoop.Run(3);
+
+			GamePlay.OnClick_Skip();
+			WaitUnlocked(PanelMessageBox.Get());
+			float z = Player.Transform.position.z;
+			EngineLoop.Run(30);
+			Assert.Equal(0f, Time.timeScale);
+			Assert.Equal(z, Player.Transform.position.z);
+
+			// not enough coins for the skip: its ok only resumes the play.
+			PanelMessageBox.Get().OnClick_Ok();
+			Assert.True(EngineLoop.RunUntil(() => !PanelMessageBox.Get().IsActived(), 120));
+			Assert.Equal(1f, Time.timeScale);
+			EngineLoop.Run(3);
+			Assert.True(Player.Transform.position.z > z);
+			Assert.True(GamePlay.isActiveAndEnabled);
+			Assert.Equal(0, GameData.Get().m_coin.Get());
+		}
+
+		[Fact]
+		public void ABoughtSkipClearsTheStageWithThreeStars()
+		{
+			Play();
+			GameData.Get().m_coin.Set(Setting.m_stage_skip_coin.Get() + 5);
+
+			GamePlay.OnClick_Skip();
+			WaitUnlocked(PanelMessageBox.Get());
+			PanelMessageBox.Get().OnClick_Ok();
+			WaitUnlocked(Result);
+
+			int stars = 0;
+			foreach (CryptInt c in Setting.m_star_reward_coins) stars += c.Get();
+			Assert.Equal(5 + stars, GameData.Get().m_coin.Get());
+			Assert.Equal(3, GameData.Get().NumOfStageRating(0));
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Null(GameSystem.Get().Actor.Player);
+		}
+
+		[Fact]
+		public void RetryRestartsTheStageWithAShorterCountDown()
+		{
+			Play();
+			int game = GameProperty.Get().GameID;
+			GameSystem.OnGameEvent("TriggerStar", Find(Type.EBlock.Block_Star));
+			Touch(1, true);
+			EngineLoop.Run(6);
+
+			GamePlay.OnClick_Retry();
+			Assert.True(EngineLoop.RunUntil(() => game != GameProperty.Get().GameID, 120));
+			float restarted = Time.unscaledTime;
+
+			Assert.Equal(spawn(), Player.Transform.position);
+			Assert.Equal("ready", Behaviour);
+			Assert.Equal(0, GameProperty.Get().m_rating.Get());
+			Assert.True(Find(Type.EBlock.Block_Star).gameObject.activeSelf);
+			Assert.False(GamePlay.m_trigger_right.IsPressing);
+			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsPlaying, 600));
+			Assert.InRange(Time.unscaledTime - restarted, 1.3f, 1.7f);
+		}
+
+		static Vector3 spawn()
+		{
+			GameSystem.Get().Stage.GetSpawn(out Type.EDirection look_at, out Vector3 position);
+			return position;
+		}
+
+		[Fact]
+		public void TheTrapKillsThePlayerAndTheStageStartsAgain()
+		{
+			Play();
+			int game = GameProperty.Get().GameID;
+			Touch(1, true);
+
+			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsDead, 120));
+			Assert.Equal("dead", Behaviour);
+			// the dead player takes no more input.
+			GamePlay.OnKeyDown(-1);
+			EngineLoop.Run(1);
+			Assert.Equal(Type.EDirection.Right, Player.LookAt);
+
+			Assert.True(EngineLoop.RunUntil(() => game != GameProperty.Get().GameID, 60 * 3));
+			Assert.False(GameProperty.Get().IsDead);
+			Assert.Equal(spawn(), Player.Transform.position);
+			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsPlaying, 600));
+			Assert.False(Result.gameObject.activeSelf);
+			Assert.Equal(0, GameData.Get().NumOfStageRating(0));
+		}
+
+		[Fact]
+		public void TheTimeAttacksTimeLimitEndsThePlayWithTimeOver()
+		{
+			TestWorld.Boot();
+			// the time attack opens with enough stars in the normal mode.
+			for (int i = 0; i < 10; ++i) GameData.Get().StageRatings(Type.EGameMode.Normal)[i] = 4;
+			WaitUnlocked(Host.Scenes.Get<PanelTitle>());
+			Host.Scenes.Get<PanelTitle>().OnClick_Start();
+			WaitUnlocked(Host.Scenes.Get<PanelGameMode>());
+			Host.Scenes.Get<PanelGameMode>().OnClick_TimeAttack();
+			WaitUnlocked(GamePlay);
+			int limit = GameSystem.Get().Stage.ActivedStage.m_time_limit;
+			Assert.Equal(string.Format("{0:D2}", limit), GamePlay.m_text_time_left_u.text);
+			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsPlaying, 600));
+			float start = Time.time;
+
+			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsDead, 60 * (limit + 2)));
+			Assert.InRange(Time.time - start, limit, limit + 0.1f);
+			Assert.Equal("dead", Behaviour);
+			Assert.Equal("00", GamePlay.m_text_time_left_u.text);
+			Assert.Equal(0f, GamePlay.m_image_time_left.fillAmount);
+			Assert.True(EngineLoop.RunUntil(() => "Start!" != GamePlay.m_text_message.text, 120));
+			Assert.Equal(GameSystem.Get().L10n.GetText(Setting.m_language, LocalTextKey.TimeOver), GamePlay.m_text_message.text);
+			Assert.Equal(0, GameData.Get().NumOfStageRating(Type.EGameMode.TimeAttack, 0));
+		}
+
+		[Fact]
+		public void TheGoalRatesTheStagePaysItsStarsAndUnlocksTheNextStage()
+		{
+			Play();
+			ClearStage(true);
+
+			Assert.Equal(2, GameData.Get().StageRatings()[0]);
+			Assert.Equal(Setting.m_star_reward_coins[0].Get(), GameData.Get().m_coin.Get());
+			Assert.Equal(1, GameData.Get().UnlockedStage().Get());
+			Assert.Equal(1, GameData.Get().SelectedStage().Get());
+			Assert.Equal(1, GameData.Get().m_stage_clear_count.Get());
+			Assert.False(GamePlay.gameObject.activeSelf);
+			Assert.True(Result.m_anim_stars[0].gameObject.activeSelf);
+			Assert.False(Result.m_anim_stars[1].gameObject.activeSelf);
+			Assert.True(Result.m_image_next_stage.activeSelf);
+			// it is saved: a new GameData reads it back.
+			GameData saved = new GameData();
+			saved.LoadFromFile();
+			Assert.Equal(2, saved.StageRatings()[0]);
+			GameData.Get().LoadFromFile();
+
+			// the next stage button starts stage 2.
+			Result.OnClick_NextStage();
+			WaitUnlocked(GamePlay);
+			Assert.Equal(1, GameProperty.Get().m_stage.Get());
+			Assert.NotNull(GameSystem.Get().Actor.Player);
+		}
+
+		[Fact]
+		public void AReplayPaysOnlyTheNewStarsAndKeepsTheBestRating()
+		{
+			Play();
+			ClearStage(false);
+			Assert.Equal(1, GameData.Get().StageRatings()[0]);
+			Assert.Equal(0, GameData.Get().m_coin.Get());
+
+			// the result's retry plays the same stage again.
+			Result.OnClick_RetryStage();
+			WaitPlaying();
+			Assert.Equal(0, GameProperty.Get().m_stage.Get());
+			ClearStage(true);
+			Assert.Equal(2, GameData.Get().StageRatings()[0]);
+			Assert.Equal(Setting.m_star_reward_coins[0].Get(), GameData.Get().m_coin.Get());
+
+			Result.OnClick_RetryStage();
+			WaitPlaying();
+			ClearStage(false);
+			Assert.Equal(2, GameData.Get().StageRatings()[0]);
+			Assert.Equal(Setting.m_star_reward_coins[0].Get(), GameData.Get().m_coin.Get());
+			Assert.Equal(1, GameData.Get().UnlockedStage().Get());
+			Assert.Equal(3, GameData.Get().m_stage_clear_count.Get());
+		}
+	}
+}
