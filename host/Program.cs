@@ -64,7 +64,7 @@ namespace CylaNo.Host
 			Input.SetKey(KeyCode.RightArrow, true);
 			EngineLoop.RunSeconds(3f);
 			Input.SetKey(KeyCode.RightArrow, false);
-			Console.WriteLine("Host: after 3 s running right the player is at " + player.Transform.position + (stage.m_pause ? ", at the goal" : ""));
+			Console.WriteLine("Host: after 3 s running right the player is at " + player.Transform.position);
 
 			PressReturn();
 			Console.WriteLine("Host: test run stopped" + (stage.m_playing ? " (still playing!)" : "") + (EngineLoop.Errors.Count > 0 ? ", errors logged: " + EngineLoop.Errors.Count : ""));

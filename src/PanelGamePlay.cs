@@ -672,7 +672,7 @@ public void OnClick_Retry()
 
 	GameSystem.Get().ChangeUI(gameObject, gameObject, () =>
 	{
-		m_quick_start = true;
+		m_quick_start = false;
 
 		GameSystem.Get().IngameEnd();
 		GameSystem.Get().IngameStart();

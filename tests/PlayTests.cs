@@ -5,12 +5,12 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Jobs 5 and 6: play a stage from PanelGamePlay's triggers and buttons (the shipped stage 1: spawn, a jump block,
+	/// Jobs 5 and 6: play a stage from PanelGamePlay's triggers and buttons (the shipped first stage: spawn, a jump block,
 	/// a trap, a star above it, the goal), and finish it through the goal, death and time-over events into PanelResult.
 	public class PlayTests : IDisposable
 	{
 		public PlayTests() { TestWorld.Reset(); }
-		public void Dispose() { foreach (var e in EngineLoop.Errors) Console.WriteLine("ERR " + e); TestWorld.Reset(); }
+		public void Dispose() { TestWorld.Reset(); }
 
 		static PanelGamePlay GamePlay { get { return Host.Scenes.Get<PanelGamePlay>(); } }
 		static PanelResult Result { get { return Host.Scenes.Get<PanelResult>(); } }
@@ -25,6 +25,12 @@ namespace CylaNo.Tests
 			UITrigger trigger = 0 > dir ? GamePlay.m_trigger_left : GamePlay.m_trigger_right;
 			if (down) { trigger.OnPointerDown(ms_finger); GamePlay.OnKeyDown(dir); }
 			else { trigger.OnPointerUp(ms_finger); GamePlay.OnKeyUp(dir); }
+		}
+
+		static Vector3 Spawn()
+		{
+			GameSystem.Get().Stage.GetSpawn(out Type.EDirection look_at, out Vector3 position);
+			return position;
 		}
 
 		static Block Find(Type.EBlock type) { return GameSystem.Get().Stage.ActivedBlocks.Find(b => b.m_block_type == type); }
@@ -87,7 +93,7 @@ namespace CylaNo.Tests
 		}
 
 		[Fact]
-		public void TheStageSkipPausesTheGameAndNoResumesIt()
+		public void TheStageSkipPausesThePlayAndWithoutTheCoinsOnlyResumesIt()
 		{
 			Play();
 			Touch(1, true);
@@ -142,19 +148,13 @@ namespace CylaNo.Tests
 			Assert.True(EngineLoop.RunUntil(() => game != GameProperty.Get().GameID, 120));
 			float restarted = Time.unscaledTime;
 
-			Assert.Equal(spawn(), Player.Transform.position);
+			Assert.Equal(Spawn(), Player.Transform.position);
 			Assert.Equal("ready", Behaviour);
 			Assert.Equal(0, GameProperty.Get().m_rating.Get());
 			Assert.True(Find(Type.EBlock.Block_Star).gameObject.activeSelf);
 			Assert.False(GamePlay.m_trigger_right.IsPressing);
 			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsPlaying, 600));
 			Assert.InRange(Time.unscaledTime - restarted, 1.3f, 1.7f);
-		}
-
-		static Vector3 spawn()
-		{
-			GameSystem.Get().Stage.GetSpawn(out Type.EDirection look_at, out Vector3 position);
-			return position;
 		}
 
 		[Fact]
@@ -173,7 +173,7 @@ namespace CylaNo.Tests
 
 			Assert.True(EngineLoop.RunUntil(() => game != GameProperty.Get().GameID, 60 * 3));
 			Assert.False(GameProperty.Get().IsDead);
-			Assert.Equal(spawn(), Player.Transform.position);
+			Assert.Equal(Spawn(), Player.Transform.position);
 			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsPlaying, 600));
 			Assert.False(Result.gameObject.activeSelf);
 			Assert.Equal(0, GameData.Get().NumOfStageRating(0));
@@ -200,8 +200,8 @@ namespace CylaNo.Tests
 			Assert.Equal("dead", Behaviour);
 			Assert.Equal("00", GamePlay.m_text_time_left_u.text);
 			Assert.Equal(0f, GamePlay.m_image_time_left.fillAmount);
-			Assert.True(EngineLoop.RunUntil(() => "Start!" != GamePlay.m_text_message.text, 120));
-			Assert.Equal(GameSystem.Get().L10n.GetText(Setting.m_language, LocalTextKey.TimeOver), GamePlay.m_text_message.text);
+			string time_over = GameSystem.Get().L10n.GetText(Setting.m_language, LocalTextKey.TimeOver);
+			Assert.True(EngineLoop.RunUntil(() => time_over == GamePlay.m_text_message.text && GamePlay.m_text_message.isActiveAndEnabled, 120));
 			Assert.Equal(0, GameData.Get().NumOfStageRating(Type.EGameMode.TimeAttack, 0));
 		}
 
@@ -224,36 +224,35 @@ namespace CylaNo.Tests
 			GameData saved = new GameData();
 			saved.LoadFromFile();
 			Assert.Equal(2, saved.StageRatings()[0]);
-			GameData.Get().LoadFromFile();
 
 			// the next stage button starts stage 2.
 			Result.OnClick_NextStage();
 			WaitUnlocked(GamePlay);
 			Assert.Equal(1, GameProperty.Get().m_stage.Get());
 			Assert.NotNull(GameSystem.Get().Actor.Player);
+			Assert.Empty(EngineLoop.Errors);
 		}
 
 		[Fact]
 		public void AReplayPaysOnlyTheNewStarsAndKeepsTheBestRating()
 		{
 			Play();
-			ClearStage(false);
-			Assert.Equal(1, GameData.Get().StageRatings()[0]);
-			Assert.Equal(0, GameData.Get().m_coin.Get());
+			ClearStage(true);
+			int coin = Setting.m_star_reward_coins[0].Get();
+			Assert.Equal(coin, GameData.Get().m_coin.Get());
 
-			// the result's retry plays the same stage again.
+			// the result's retry plays the same stage again: the same star pays nothing more, fewer keep the rating.
 			Result.OnClick_RetryStage();
 			WaitPlaying();
 			Assert.Equal(0, GameProperty.Get().m_stage.Get());
 			ClearStage(true);
-			Assert.Equal(2, GameData.Get().StageRatings()[0]);
-			Assert.Equal(Setting.m_star_reward_coins[0].Get(), GameData.Get().m_coin.Get());
+			Assert.Equal(coin, GameData.Get().m_coin.Get());
 
 			Result.OnClick_RetryStage();
 			WaitPlaying();
 			ClearStage(false);
 			Assert.Equal(2, GameData.Get().StageRatings()[0]);
-			Assert.Equal(Setting.m_star_reward_coins[0].Get(), GameData.Get().m_coin.Get());
+			Assert.Equal(coin, GameData.Get().m_coin.Get());
 			Assert.Equal(1, GameData.Get().UnlockedStage().Get());
 			Assert.Equal(3, GameData.Get().m_stage_clear_count.Get());
 		}

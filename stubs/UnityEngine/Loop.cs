@@ -78,6 +78,7 @@ namespace UnityEngine
 			Application.persistentDataPath = persistent_data_path;
 			SceneManagement.SceneManager.Reset();
 			Social.Reset();
+			Screen.SetResolution(1080, 1920, true);
 		}
 
 		public static void Run(int frames) { for (int n = 0; n < frames; ++n) Frame(); }
