@@ -672,7 +672,7 @@ public void OnClick_Retry()
 
 	GameSystem.Get().ChangeUI(gameObject, gameObject, () =>
 	{
-		m_quick_start = false;
+		m_quick_start = true;
 
 		GameSystem.Get().IngameEnd();
 		GameSystem.Get().IngameStart();

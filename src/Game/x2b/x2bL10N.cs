@@ -5,16 +5,8 @@ using UnityEngine;
 namespace CylaNo
 {
 	// x2b : Script/L10N/L10N.bytes
-	public class x2bL10N_font
+	public class x2bL10N_font : L10NTextProp
 	{
-		public string m_eng = string.Empty;
-		public string m_fra = string.Empty;
-		public string m_ger = string.Empty;
-		public string m_kor = string.Empty;
-		public string m_jpn = string.Empty;
-		public string m_chs = string.Empty;
-		public string m_cht = string.Empty;
-
 		public void Load(BinaryReader reader)
 		{
 			m_eng = reader.ReadString();
@@ -27,27 +19,14 @@ namespace CylaNo
 		}
 	}
 
-	public class x2bL10N_data
+	public class x2bL10N_data : x2bL10N_font
 	{
 		public int m_id = 0;
-		public string m_eng = string.Empty;
-		public string m_fra = string.Empty;
-		public string m_ger = string.Empty;
-		public string m_kor = string.Empty;
-		public string m_jpn = string.Empty;
-		public string m_chs = string.Empty;
-		public string m_cht = string.Empty;
 
-		public void Load(BinaryReader reader)
+		public new void Load(BinaryReader reader)
 		{
 			m_id = reader.ReadInt32();
-			m_eng = reader.ReadString();
-			m_fra = reader.ReadString();
-			m_ger = reader.ReadString();
-			m_kor = reader.ReadString();
-			m_jpn = reader.ReadString();
-			m_chs = reader.ReadString();
-			m_cht = reader.ReadString();
+			base.Load(reader);
 		}
 	}
 

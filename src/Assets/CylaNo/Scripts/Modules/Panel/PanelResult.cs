@@ -121,7 +121,7 @@ namespace CylaNo
 
 				for (int ii = 1; ii <= GameProperty.Get().m_rating.Get(); ++ii)
 				{
-					if (0 <= ii)
+					if (old_rating < ii)
 					{
 						++count;
 						m_reward_coin.Set(m_reward_coin.Get() + Setting.m_star_reward_coins[ii - 1].Get());
