@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 namespace CylaNo.Host
@@ -127,6 +128,16 @@ namespace CylaNo.Host
 				DelayEvent evt = new DelayEvent { m_delay = delay, m_event = new UnityEngine.Events.UnityEvent() };
 				evt.m_event.AddListener(action);
 				gameplay.GetComponent<UITrigger>().m_enable_events.Add(evt);
+			}
+
+			// the touch areas' EventTriggers: a finger down and up on either half of the screen is the panel's key.
+			foreach (var (trigger, dir) in new[] { (gameplay.m_trigger_left, -1), (gameplay.m_trigger_right, 1) }) {
+				EventTrigger events = trigger.gameObject.AddComponent<EventTrigger>();
+				foreach (var (id, key) in new (EventTriggerType, Action<int>)[] { (EventTriggerType.PointerDown, gameplay.OnKeyDown), (EventTriggerType.PointerUp, gameplay.OnKeyUp) }) {
+					EventTrigger.Entry entry = new EventTrigger.Entry { eventID = id };
+					entry.callback.AddListener((data) => key(dir));
+					events.triggers.Add(entry);
+				}
 			}
 
 			root.SetActive(true);

@@ -23,8 +23,8 @@ namespace CylaNo.Tests
 		static void Touch(int dir, bool down)
 		{
 			UITrigger trigger = 0 > dir ? GamePlay.m_trigger_left : GamePlay.m_trigger_right;
-			if (down) { trigger.OnPointerDown(ms_finger); GamePlay.OnKeyDown(dir); }
-			else { trigger.OnPointerUp(ms_finger); GamePlay.OnKeyUp(dir); }
+			if (down) ExecuteEvents.Execute(trigger.gameObject, ms_finger, ExecuteEvents.pointerDownHandler);
+			else ExecuteEvents.Execute(trigger.gameObject, ms_finger, ExecuteEvents.pointerUpHandler);
 		}
 
 		static Vector3 Spawn()

@@ -29,6 +29,24 @@ namespace UnityEngine.Events
 			}
 		}
 	}
+
+	public delegate void UnityAction<T0>(T0 arg0);
+
+	[System.Serializable]
+	public class UnityEvent<T0>
+	{
+		private readonly List<UnityAction<T0>> m_listeners = new List<UnityAction<T0>>();
+
+		public void AddListener(UnityAction<T0> call) { m_listeners.Add(call); }
+
+		public void Invoke(T0 arg0)
+		{
+			UnityAction<T0>[] calls = m_listeners.ToArray();
+			for (int i = 0; i < calls.Length; ++i) {
+				calls[i](arg0);
+			}
+		}
+	}
 }
 
 namespace UnityEngine.EventSystems
@@ -58,6 +76,55 @@ namespace UnityEngine.EventSystems
 	}
 
 	public interface IEventSystemHandler { }
+
+	public enum EventTriggerType { PointerDown = 2, PointerUp = 3, PointerClick = 4 }
+
+	// As Unity's EventTrigger: the scene's listeners for the pointer events its object receives.
+	public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+	{
+		[System.Serializable]
+		public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
+
+		[System.Serializable]
+		public class Entry
+		{
+			public EventTriggerType eventID = EventTriggerType.PointerClick;
+			public TriggerEvent callback = new TriggerEvent();
+		}
+
+		public List<Entry> triggers = new List<Entry>();
+
+		private void Execute(EventTriggerType id, BaseEventData eventData)
+		{
+			foreach (Entry entry in triggers) {
+				if (entry.eventID == id) entry.callback.Invoke(eventData);
+			}
+		}
+		public virtual void OnPointerDown(PointerEventData eventData) { Execute(EventTriggerType.PointerDown, eventData); }
+		public virtual void OnPointerUp(PointerEventData eventData) { Execute(EventTriggerType.PointerUp, eventData); }
+		public virtual void OnPointerClick(PointerEventData eventData) { Execute(EventTriggerType.PointerClick, eventData); }
+	}
+
+	// As Unity's ExecuteEvents: the event system hands an event to every handler on the target object.
+	public static class ExecuteEvents
+	{
+		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+
+		public static EventFunction<IPointerDownHandler> pointerDownHandler { get { return (h, d) => h.OnPointerDown((PointerEventData)d); } }
+		public static EventFunction<IPointerUpHandler> pointerUpHandler { get { return (h, d) => h.OnPointerUp((PointerEventData)d); } }
+		public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return (h, d) => h.OnPointerClick((PointerEventData)d); } }
+
+		public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+		{
+			bool handled = false;
+			foreach (T handler in target.GetComponents<T>()) {
+				if (handler is Behaviour b && !b.isActiveAndEnabled) continue;
+				functor(handler, eventData);
+				handled = true;
+			}
+			return handled;
+		}
+	}
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }

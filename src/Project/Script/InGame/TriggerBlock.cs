@@ -17,4 +17,28 @@ namespace CylaNo
             return ( actor.Transform.parent == m_block.Transform );
         }
     }
+    // 액터가 들어가 있는 블럭 하나를 기억하는 트리거. ( 발사, 그네, 매달리기, 집라인 )
+    public abstract class TriggerBlockActived<T> : TriggerBlock where T : TriggerBlockActived<T>
+    {
+        protected static T ms_actived = null;
+        protected override void OnEnter( Actor actor )
+        {
+            ms_actived = (T)this;
+            OnUserEvent( actor );
+        }
+        protected override void OnLeave( Actor actor )
+        {
+            if( this == ms_actived && !IsAttached( actor ) )
+            {
+                ms_actived = null;
+            }
+        }
+        public override void OnStop()
+        {
+            if( this == ms_actived )
+            {
+                ms_actived = null;
+            }
+        }
+    }
 }

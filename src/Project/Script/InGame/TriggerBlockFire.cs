@@ -5,32 +5,13 @@ using CylaNo;
 namespace CylaNo
 {
     // 발사 블럭 : 들어온 액터를 안에 넣고 ( Fire_Ready ), 발사하면 ( Fire ) 블럭이 보는 방향으로 날린다.
-    public class TriggerBlockFire : TriggerBlock
+    public class TriggerBlockFire : TriggerBlockActived<TriggerBlockFire>
     {
         [NonSerialized] public float m_fire_speed = 0.0f;              // Setting.m_block_fire_speeds
         // 액터가 들어가 있는 발사 블럭.
         public static TriggerBlockFire FireTrigger()
         {
             return ms_actived;
-        }
-        protected override void OnEnter( Actor actor )
-        {
-            ms_actived = this;
-            OnUserEvent( actor );
-        }
-        protected override void OnLeave( Actor actor )
-        {
-            if( this == ms_actived && !IsAttached( actor ) )
-            {
-                ms_actived = null;
-            }
-        }
-        public override void OnStop()
-        {
-            if( this == ms_actived )
-            {
-                ms_actived = null;
-            }
         }
         // 발사 준비 : 액터를 블럭 가운데에 붙인다.
         public void OnActor( Actor actor )
@@ -51,6 +32,5 @@ namespace CylaNo
                 ms_actived = null;
             }
         }
-        private static TriggerBlockFire ms_actived = null;
     }
 }

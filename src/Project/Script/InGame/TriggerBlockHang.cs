@@ -5,7 +5,7 @@ using CylaNo;
 namespace CylaNo
 {
     // 매달리기 블럭 : 들어온 액터는 ( Hang ) 블럭 아래에 매달려 블럭과 같이 움직인다.
-    public class TriggerBlockHang : TriggerBlock
+    public class TriggerBlockHang : TriggerBlockActived<TriggerBlockHang>
     {
         public Vector3 m_actor_offset = new Vector3( 0.0f, -2.2f, 0.0f );  // 매달린 액터의 발 위치 ( 블럭 중심 기준 )
         // 블럭이 움직이는 방향. ( 멈춰 있으면 zero )
@@ -25,29 +25,10 @@ namespace CylaNo
             pos.x = actor.Transform.position.x;
             actor.Transform.position = pos;
         }
-        protected override void OnEnter( Actor actor )
-        {
-            ms_actived = this;
-            OnUserEvent( actor );
-        }
-        protected override void OnLeave( Actor actor )
-        {
-            if( this == ms_actived && !IsAttached( actor ) )
-            {
-                ms_actived = null;
-            }
-        }
         public override void OnReady( bool editor )
         {
             m_last_pos = m_block.Transform.position;
             m_swing_dir = Vector3.zero;
-        }
-        public override void OnStop()
-        {
-            if( this == ms_actived )
-            {
-                ms_actived = null;
-            }
         }
         public override void OnFixedUpdate( float delta_time )
         {
@@ -55,7 +36,6 @@ namespace CylaNo
             m_swing_dir = ( pos != m_last_pos ) ? ( pos - m_last_pos ).normalized : Vector3.zero;
             m_last_pos = pos;
         }
-        private static TriggerBlockHang ms_actived = null;
         private Vector3 m_last_pos = Vector3.zero;
         private Vector3 m_swing_dir = Vector3.zero;
     }

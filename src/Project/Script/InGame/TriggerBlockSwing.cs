@@ -5,7 +5,7 @@ using CylaNo;
 namespace CylaNo
 {
     // 그네 블럭 : SubTransform ( 줄 ) 이 좌우로 흔들리고, 들어온 액터는 ( Swing ) 줄 끝에 매달려 간다.
-    public class TriggerBlockSwing : TriggerBlock
+    public class TriggerBlockSwing : TriggerBlockActived<TriggerBlockSwing>
     {
         public float m_angle = 60.0f;                                   // 흔들리는 각도 ( 좌우 )
         public Vector3 m_actor_offset = new Vector3( 0.0f, -2.2f, 0.0f );  // 매달린 액터의 발 위치 ( 줄 기준 )
@@ -34,25 +34,6 @@ namespace CylaNo
             Vector3 pos = tm.TransformPoint( m_actor_offset );
             pos.x = actor.Transform.position.x;
             actor.Transform.position = pos;
-        }
-        protected override void OnEnter( Actor actor )
-        {
-            ms_actived = this;
-            OnUserEvent( actor );
-        }
-        protected override void OnLeave( Actor actor )
-        {
-            if( this == ms_actived && !IsAttached( actor ) )
-            {
-                ms_actived = null;
-            }
-        }
-        public override void OnStop()
-        {
-            if( this == ms_actived )
-            {
-                ms_actived = null;
-            }
         }
         public override void OnFixedUpdate( float delta_time )
         {
@@ -92,7 +73,6 @@ namespace CylaNo
                 m_swing_dir = tm.rotation * new Vector3( 0.0f, 0.0f, -dir );
             }
         }
-        private static TriggerBlockSwing ms_actived = null;
         private float m_time = 0.0f;
         private float m_speed = 0.0f;
         private float m_wait_time = 0.0f;

@@ -5,7 +5,7 @@ using CylaNo;
 namespace CylaNo
 {
     // 집라인 블럭 : 블럭에서 이어진 그리드까지 줄이 있고, 들어온 액터는 ( ZiplineA, ZiplineB ) 줄에 매달려 간다.
-    public class TriggerBlockZipline : TriggerBlock
+    public class TriggerBlockZipline : TriggerBlockActived<TriggerBlockZipline>
     {
         public Vector3 m_actor_offset = new Vector3( 0.0f, -2.2f, 0.0f );  // 매달린 액터의 발 위치 ( 줄 기준 )
         // 액터가 매달린 집라인 블럭.
@@ -48,26 +48,6 @@ namespace CylaNo
             pos.x = actor.Transform.position.x;
             actor.Transform.position = pos;
         }
-        protected override void OnEnter( Actor actor )
-        {
-            ms_actived = this;
-            OnUserEvent( actor );
-        }
-        protected override void OnLeave( Actor actor )
-        {
-            if( this == ms_actived && !IsAttached( actor ) )
-            {
-                ms_actived = null;
-            }
-        }
-        public override void OnStop()
-        {
-            if( this == ms_actived )
-            {
-                ms_actived = null;
-            }
-        }
-        private static TriggerBlockZipline ms_actived = null;
         private Vector3 m_direction = Vector3.zero;
         private float m_rate = 0.0f;
     }
