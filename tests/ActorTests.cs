@@ -45,6 +45,15 @@ namespace CylaNo.Tests
 		}
 
 		[Fact]
+		public void AnActionAnswersItsDelegatesEvent_FireOutsideAFireBlockHurts()
+		{
+			Player player = Play();
+			Assert.True(null == TriggerBlockFire.FireTrigger());
+			Assert.Equal(Type.EUserEvent.Damage, BehaviourActionCreator.OnFire(Type.EUserEvent.Fire, player).Fire(0f));
+			Assert.Equal(Type.EUserEvent.Jump_1, BehaviourAction.New(Type.EUserEvent.Jump_1, true, null).Fire(0f));
+		}
+
+		[Fact]
 		public void BehaviourTable_SkipsWhatTheActorLacksAndLoadsTheRest()
 		{
 			Player player = Play();
