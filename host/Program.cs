@@ -22,16 +22,23 @@ namespace CylaNo.Host
 			Console.WriteLine("Host: Resources " + resources + ", persistentDataPath " + data);
 
 			if (editor) return RunEditor(resources, data);
+			bool saved = Directory.GetFiles(data).Length > 0;
 			Scenes.Start(resources, data);
 			if (!EngineLoop.RunUntil(() => Scenes.IngameLoaded, MaxFrames)) return Fail("the game scene did not load");
-			Console.WriteLine("Host: game scene loaded, coins " + GameData.Get().m_coin.Get() + ", next stage " + GameData.Get().NextStage(Type.EGameMode.Normal));
+			Console.WriteLine("Host: game scene loaded" + (saved ? " from the saved game" : " (new game)") + ", coins " + GameData.Get().m_coin.Get() + ", next stage " + GameData.Get().NextStage(Type.EGameMode.Normal));
 
 			if (!Scenes.StartStage(MaxFrames)) return Fail("the stage did not start");
 			Player player = GameSystem.Get().Actor.Player;
 			Console.WriteLine("Host: playing stage " + (GameProperty.Get().m_stage.Get() + 1) + " as " + player.name + " at " + player.Transform.position);
 
-			EngineLoop.RunSeconds(3f);
-			Console.WriteLine("Host: after 3 s the player is at " + player.Transform.position);
+			// a finger on the right half of the screen through the count-down and a few seconds of play.
+			GameObject right = Scenes.Get<PanelGamePlay>().m_trigger_right.gameObject;
+			UnityEngine.EventSystems.PointerEventData finger = new UnityEngine.EventSystems.PointerEventData(null);
+			UnityEngine.EventSystems.ExecuteEvents.Execute(right, finger, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+			EngineLoop.RunSeconds(2.3f);
+			UnityEngine.EventSystems.ExecuteEvents.Execute(right, finger, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+			EngineLoop.RunSeconds(0.5f);
+			Console.WriteLine("Host: after the count-down and a moment holding the right side the player is at " + player.Transform.position + " (" + player.BehaviourController.ActivedBehaviour.Name + ")");
 
 			GameSystem.Get().Quit();
 			if (!EngineLoop.RunUntil(() => EngineLoop.QuitRequested, MaxFrames)) return Fail("the game did not quit");

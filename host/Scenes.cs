@@ -221,7 +221,7 @@ namespace CylaNo.Host
 		{
 			for (System.Type t = c.GetType(); null != t && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType) {
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (f.IsStatic || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+					if (f.IsStatic || 0 != (f.Attributes & FieldAttributes.NotSerialized) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
 					System.Type ft = f.FieldType;
 					if (ft.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(ft.GetElementType()) && depth <= 2) {
 						System.Type et = ft.GetElementType();

@@ -202,7 +202,7 @@ namespace UnityEngine
 
 		internal static bool IsSerialized(FieldInfo f)
 		{
-			if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized) return false;
+			if (f.IsStatic || f.IsInitOnly || f.IsLiteral || 0 != (f.Attributes & FieldAttributes.NotSerialized)) return false;
 			if (f.DeclaringType.Assembly == ms_engine) return !ms_bookkeeping.Contains(f.Name);
 			return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
 		}
@@ -212,7 +212,7 @@ namespace UnityEngine
 			if (t.IsAbstract || t.IsInterface || t.IsArray || t == typeof(string) || !t.IsClass) return false;
 			if (typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t)) return false;
 			if (t.IsGenericType) return false;
-			return t.IsSerializable || (t.Assembly == ms_engine && t.Namespace == "UnityEngine.Events");
+			return 0 != (t.Attributes & TypeAttributes.Serializable) || (t.Assembly == ms_engine && t.Namespace == "UnityEngine.Events");
 		}
 
 		/// Unity's serializer leaves no serialized array, list, string or [Serializable] class null.
