@@ -45,6 +45,16 @@ namespace CylaNo.Tests
 		}
 
 		[Fact]
+		public void TheHigherPriorityEventOfAFrameWins()
+		{
+			Player player = Play();
+			player.OnUserEvent(Type.EUserEvent.Jump_2, false);
+			player.OnUserEvent(Type.EUserEvent.Jump_1, false);
+			EngineLoop.Run(2);
+			Assert.Equal("jump_2", Now(player));
+		}
+
+		[Fact]
 		public void AnActionAnswersItsDelegatesEvent_FireOutsideAFireBlockHurts()
 		{
 			Player player = Play();
