@@ -228,16 +228,7 @@ namespace CylaNo.Host
 						if (!(et == typeof(GameObject) || typeof(Component).IsAssignableFrom(et)) || ((Array)f.GetValue(c)).Length > 0) continue;
 						int count = ms_slots.TryGetValue(t.Name + "." + f.Name, out Func<int> slots) ? slots() : 3;
 						Array items = Array.CreateInstance(et, count);
-						for (int n = 0; n < count; ++n) {
-							GameObject child = Child(c, f.Name + n);
-							if (et == typeof(GameObject)) items.SetValue(child, n);
-							else if (et == typeof(Transform) || et == typeof(RectTransform)) items.SetValue(child.transform, n);
-							else {
-								Component added = AddWithCompanion(child, et);
-								items.SetValue(added, n);
-								Wire(added, scene, depth + 1);
-							}
-						}
+						for (int n = 0; n < count; ++n) items.SetValue(Placeholder(c, f.Name + n, et, scene, depth), n);
 						f.SetValue(c, items);
 						continue;
 					}
@@ -248,19 +239,22 @@ namespace CylaNo.Host
 						f.SetValue(c, c.GetComponent<UIAnimationPlayer>() ?? c.gameObject.AddComponent<UIAnimationPlayer>());
 						continue;
 					}
-					if (depth > 2 || ft.IsAbstract) continue;
-					if (ft == typeof(GameObject) || ft == typeof(Transform) || ft == typeof(RectTransform)) {
-						GameObject child = Child(c, f.Name);
-						f.SetValue(c, ft == typeof(GameObject) ? (object)child : child.transform);
-					}
-					else if (typeof(Component).IsAssignableFrom(ft)) {
-						GameObject child = Child(c, f.Name);
-						Component added = AddWithCompanion(child, ft);
-						f.SetValue(c, added);
-						Wire(added, scene, depth + 1);
-					}
+					if (depth > 2 || ft.IsAbstract || !(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))) continue;
+					f.SetValue(c, Placeholder(c, f.Name, ft, scene, depth));
 				}
 			}
+		}
+
+		/// A blank child object for a field of that type: the object itself, its transform, or the asked
+		/// component (wired in turn).
+		private static object Placeholder(Component c, string name, System.Type type, Dictionary<System.Type, Component> scene, int depth)
+		{
+			GameObject child = Child(c, name);
+			if (type == typeof(GameObject)) return child;
+			if (type == typeof(Transform) || type == typeof(RectTransform)) return child.transform;
+			Component added = AddWithCompanion(child, type);
+			Wire(added, scene, depth + 1);
+			return added;
 		}
 
 		/// The game scene's panel or manager of that type (shown or hidden).

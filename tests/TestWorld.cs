@@ -76,7 +76,7 @@ namespace CylaNo.Tests
 			for (System.Type b = t; null != b; b = b.BaseType)
 				foreach (FieldInfo f in b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					f.SetValue(c, Copy(f.GetValue(v), seen));
-			return t.IsValueType ? c : c;
+			return c;
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace UnityEngine
 	public class Object
 	{
 		private static int ms_next_id = 1;
-		internal readonly int m_instance_id = ms_next_id++;
+		internal int m_instance_id = ms_next_id++;
 		internal bool m_destroyed;
 		private string m_name = "";
 
@@ -91,7 +91,7 @@ namespace UnityEngine
 		internal virtual Object MemberwiseCloneAsset()
 		{
 			Object o = (Object)MemberwiseClone();
-			typeof(Object).GetField("m_instance_id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(o, ms_next_id++);
+			o.m_instance_id = ms_next_id++;
 			return o;
 		}
 
