@@ -94,25 +94,26 @@ namespace CylaNo.Tests
 		public void TheRunTakesStarsAndPausesAtTheGoal()
 		{
 			Boot();
-			Press(Type.EBlock.Block_Spawn, 3, 1);
-			Press(Type.EBlock.Block_Star, 4, 1);
-			Press(Type.EBlock.Block_Goal, 6, 1);
+			for (int row = 3; row < 7; ++row) Press(Type.EBlock.Block_Normal_1, row, 1);
+			Press(Type.EBlock.Block_Spawn, 3, 2);
+			Press(Type.EBlock.Block_Star, 4, 2);
+			Press(Type.EBlock.Block_Goal, 6, 2);
 			Key(KeyCode.Return);
 			Key(KeyCode.Return);
 			Player player = GameSystem.Get().Actor.Player;
 
-			// the physics' trigger message as the player's collider enters the blocks.
-			At(4, 1).SendMessage("OnTriggerEnter", player.Collider);
-			Assert.False(At(4, 1).gameObject.activeSelf);
-			At(6, 1).SendMessage("OnTriggerEnter", player.Collider);
-			Assert.True(m_stage.m_pause);
+			// run right through the star into the goal.
+			Input.SetKey(KeyCode.RightArrow, true);
+			Assert.True(EngineLoop.RunUntil(() => m_stage.m_pause, 180));
+			Input.SetKey(KeyCode.RightArrow, false);
+			Assert.False(At(4, 2).gameObject.activeSelf);
 			float time = m_stage.m_play_time;
 			EngineLoop.Run(30);
 			Assert.Equal(time, m_stage.m_play_time);
 
 			// stop and play again: the star is back and the run goes on from the start.
 			Key(KeyCode.Return);
-			Assert.True(At(4, 1).gameObject.activeSelf);
+			Assert.True(At(4, 2).gameObject.activeSelf);
 			Key(KeyCode.Return);
 			Key(KeyCode.Return);
 			Assert.False(m_stage.m_pause);

@@ -6,7 +6,7 @@ using Xunit;
 namespace CylaNo.Tests
 {
 	/// Jobs 5 and 6: play a stage from PanelGamePlay's triggers and buttons (the shipped first stage: spawn, a jump block,
-	/// a trap, a star above it, the goal), and finish it through the goal, death and time-over events into PanelResult.
+	/// a trap two grids on with the star above it, the goal), and finish it through the goal, death and time-over events into PanelResult.
 	public class PlayTests : IDisposable
 	{
 		public PlayTests() { TestWorld.Reset(); }
@@ -162,6 +162,11 @@ namespace CylaNo.Tests
 		{
 			Play();
 			int game = GameProperty.Get().GameID;
+			// let go on the jump block: the player bounces straight up; run right as it falls, short of the trap.
+			Touch(1, true);
+			Assert.True(EngineLoop.RunUntil(() => "jump_1" == Behaviour, 120));
+			Touch(1, false);
+			Assert.True(EngineLoop.RunUntil(() => "fall" == Behaviour, 120));
 			Touch(1, true);
 
 			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsDead, 120));
@@ -206,10 +211,13 @@ namespace CylaNo.Tests
 		}
 
 		[Fact]
-		public void TheGoalRatesTheStagePaysItsStarsAndUnlocksTheNextStage()
+		public void HoldingTheRightSideFinishesTheStageWithItsStarAndTheNextStageStartsInTheFireBlock()
 		{
 			Play();
-			ClearStage(true);
+			// the jump block bounces the player over the trap through the star; it falls into the goal.
+			Touch(1, true);
+			WaitUnlocked(Result);
+			Touch(1, false);
 
 			Assert.Equal(2, GameData.Get().StageRatings()[0]);
 			Assert.Equal(Setting.m_star_reward_coins[0].Get(), GameData.Get().m_coin.Get());
@@ -225,11 +233,13 @@ namespace CylaNo.Tests
 			saved.LoadFromFile();
 			Assert.Equal(2, saved.StageRatings()[0]);
 
-			// the next stage button starts stage 2.
+			// the next stage button starts stage 2; held right, the player runs into its fire block.
 			Result.OnClick_NextStage();
-			WaitUnlocked(GamePlay);
+			WaitPlaying();
 			Assert.Equal(1, GameProperty.Get().m_stage.Get());
-			Assert.NotNull(GameSystem.Get().Actor.Player);
+			Touch(1, true);
+			Assert.True(EngineLoop.RunUntil(() => "fire_ready" == Behaviour, 60));
+			Assert.Same(Find(Type.EBlock.Block_Fire).FireTrigger, TriggerBlockFire.FireTrigger());
 			Assert.Empty(EngineLoop.Errors);
 		}
 

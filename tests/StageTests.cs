@@ -76,25 +76,6 @@ namespace CylaNo.Tests
 			m_player = GameSystem.Get().Actor.Player;
 			GameProperty.Get().IsPlaying = true;
 			m_player.OnUserEvent(Type.EUserEvent.Fire, false);
-			new GameObject("TriggerContacts").AddComponent<TriggerContacts>().m_player = m_player.Collider;
-		}
-
-		// plays the physics engine's part after each fixed step: OnTriggerEnter / OnTriggerExit to each enabled
-		// trigger collider whose bounds the player's collider starts / stops overlapping
-		private class TriggerContacts : MonoBehaviour
-		{
-			public Collider m_player;
-			private readonly HashSet<Collider> m_inside = new HashSet<Collider>();
-			void FixedUpdate()
-			{
-				foreach (Collider c in FindObjectsOfType<Collider>()) {
-					Vector3 d = c.bounds.center - m_player.bounds.center, s = (c.bounds.size + m_player.bounds.size) * 0.5f;
-					bool inside = c.enabled && c.isTrigger && System.Math.Abs(d.x) < s.x && System.Math.Abs(d.y) < s.y && System.Math.Abs(d.z) < s.z;
-					if (inside == m_inside.Contains(c)) continue;
-					if (inside) m_inside.Add(c); else m_inside.Remove(c);
-					c.SendMessage(inside ? "OnTriggerEnter" : "OnTriggerExit", m_player, SendMessageOptions.DontRequireReceiver);
-				}
-			}
 		}
 
 		private Block At(int z, int y) { return GameSystem.Get().Stage.ActivedBlocks.Find(b => b.m_row_index == z && b.m_column_index == y); }

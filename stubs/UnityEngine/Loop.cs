@@ -72,6 +72,7 @@ namespace UnityEngine
 			PlayerPrefs.DeleteAll();
 			Input.Reset();
 			Physics.queriesHitTriggers = true;
+			Physics.ResetStep();
 			Application.targetFrameRate = -1;
 			Resources.RootFolder = resources_folder;
 			Resources.ClearCache();
@@ -123,6 +124,7 @@ namespace UnityEngine
 				Time.deltaTime = Time.fixedDeltaTime;
 				Time.inFixedTimeStep = true;
 				Message("FixedUpdate");
+				Physics.Step();
 				Time.inFixedTimeStep = false;
 				Time.deltaTime = dt;
 			}

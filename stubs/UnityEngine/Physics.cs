@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine's physics (Unity cannot run here): colliders, Rigidbody, collision data and the
-// Physics queries. Nothing is simulated: a Rigidbody holds its values only, and OnTrigger*/OnCollision*
-// come only through SendMessage. Queries answer from the enabled colliders' axis-aligned world bounds on
+// Physics queries. A Rigidbody holds its values only (no collision response, no OnCollision*); after each
+// fixed step, as Unity's physics step does, Step sends OnTriggerEnter/OnTriggerExit to both objects where a
+// trigger collider and a collider with a Rigidbody (on its object or a parent) start or stop overlapping
+// (their world bounds; a disabled, deactivated or destroyed collider stops overlapping). Queries answer from the enabled colliders' axis-aligned world bounds on
 // active objects, honouring layer masks (1 << gameObject.layer), isTrigger and QueryTriggerInteraction,
 // as Unity's do; like Unity's, casts skip colliders they start inside and report the nearest hit.
 using System;
@@ -254,6 +256,79 @@ namespace UnityEngine
 				}
 			}
 			return false;
+		}
+
+		//==================================================
+		// the physics step's trigger messages
+
+		private static readonly Dictionary<(Collider, Collider), bool> ms_touching = new Dictionary<(Collider, Collider), bool>();
+
+		internal static void ResetStep()
+		{
+			ms_touching.Clear();
+		}
+
+		// After the fixed step's FixedUpdate: OnTriggerEnter for the pairs that start overlapping, OnTriggerExit
+		// for those that stop.
+		internal static void Step()
+		{
+			List<Collider> all = new List<Collider>(Candidates(~0, QueryTriggerInteraction.Collide));
+			HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
+			foreach (Collider body in all)
+			{
+				if (null == body.GetComponentInParent<Rigidbody>())
+				{
+					continue;
+				}
+				Vector3 bmin, bmax;
+				MinMax(body, out bmin, out bmax);
+				foreach (Collider other in all)
+				{
+					if (other == body || (!body.isTrigger && !other.isTrigger))
+					{
+						continue;
+					}
+					// a pair of two bodies is kept once, in the order of their ids
+					if (null != other.GetComponentInParent<Rigidbody>() && other.GetInstanceID() < body.GetInstanceID())
+					{
+						continue;
+					}
+					Vector3 min, max;
+					MinMax(other, out min, out max);
+					if (bmin.x < max.x && min.x < bmax.x && bmin.y < max.y && min.y < bmax.y && bmin.z < max.z && min.z < bmax.z)
+					{
+						now.Add((body, other));
+					}
+				}
+			}
+			foreach ((Collider, Collider) pair in new List<(Collider, Collider)>(ms_touching.Keys))
+			{
+				if (!now.Contains(pair))
+				{
+					ms_touching.Remove(pair);
+					SendTrigger("OnTriggerExit", pair.Item1, pair.Item2);
+				}
+			}
+			foreach ((Collider, Collider) pair in now)
+			{
+				if (!ms_touching.ContainsKey(pair))
+				{
+					ms_touching[pair] = true;
+					SendTrigger("OnTriggerEnter", pair.Item1, pair.Item2);
+				}
+			}
+		}
+
+		private static void SendTrigger(string message, Collider a, Collider b)
+		{
+			if (!Object.IsNull(a.m_game_object))
+			{
+				a.m_game_object.SendMessage(message, b, SendMessageOptions.DontRequireReceiver);
+			}
+			if (!Object.IsNull(b.m_game_object))
+			{
+				b.m_game_object.SendMessage(message, a, SendMessageOptions.DontRequireReceiver);
+			}
 		}
 
 		//==================================================
