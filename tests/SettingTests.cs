@@ -23,13 +23,17 @@ namespace CylaNo.Tests
 		[Fact]
 		public void OptionsChangedInPanelOptionSurviveARestart()
 		{
+			// a Chinese device starts a new game in simplified Chinese.
 			string data = TestWorld.Reset();
+			Application.systemLanguage = SystemLanguage.Chinese;
 			PanelOption option = OpenOption(data);
 			SystemLanguage before = Setting.m_language;
+			Assert.Equal(SystemLanguage.ChineseSimplified, before);
 			option.OnClick_Music();
 			option.OnClick_Sfx();
 			option.OnClick_Shadow();
 			option.OnClick_ConserveBattery();
+			Assert.Equal(Setting.m_target_framerate_conserve_battery, Application.targetFrameRate);
 			option.OnClick_Language();
 			SystemLanguage chosen = Setting.m_language;
 			Assert.NotEqual(before, chosen);

@@ -21,7 +21,7 @@ namespace CylaNo.Tests
 			{ 'G', Type.EBlock.Block_Goal }, { 'R', Type.EBlock.Block_Result }, { '*', Type.EBlock.Block_Star },
 			{ 'D', Type.EBlock.Block_Normal_Destroy_1 }, { 'X', Type.EBlock.Block_Trap_1 }, { 'F', Type.EBlock.Block_Fire },
 			{ 'P', Type.EBlock.Block_Portal }, { 'Z', Type.EBlock.Block_Zipline }, { 'H', Type.EBlock.Block_Hang_1 },
-			{ 'w', Type.EBlock.Block_Swing }, { 'T', Type.EBlock.Block_Trigger_1 },
+			{ 'w', Type.EBlock.Block_Swing }, { 'T', Type.EBlock.Block_Trigger_1 }, { 'J', Type.EBlock.Block_Jump_1 },
 		};
 
 		// a grid's settings other than its block ( -1 : none )
@@ -131,11 +131,15 @@ namespace CylaNo.Tests
 		[Fact]
 		public void FireBlock_HoldsThePlayerAndLaunchesIt()
 		{
-			Play(new[] { "WWWWWWWWW", "W.......W", "W.......W", "WSF.....W", "WNNNNNNNW", "WWWWWWWWW" });
-			Block fire = At(2, 2);
+			// jumped off a swing into it, the player stays in the block until it fires.
+			Play(new[] { "WWWWWWWWW", "W.......W", "W..w.F..W", "WS......W", "WNNNNNNNW", "WWWWWWWWW" });
+			Block fire = At(5, 3);
 
-			Assert.True(Run(Type.EUserEvent.Right, () => "fire_ready" == Behaviour));
+			Assert.True(Run(Type.EUserEvent.Right, () => "swing" == Behaviour));
 			EngineLoop.Run(2);
+			m_player.OnUserEvent(Type.EUserEvent.Fire, true);
+			Assert.True(Run(Type.EUserEvent.Right, () => "fire_ready" == Behaviour));
+			Run(Type.EUserEvent.Right, () => false, 30);
 			Assert.Same(fire.FireTrigger, TriggerBlockFire.FireTrigger());
 			Assert.Equal(fire.Transform.position.z, m_player.Transform.position.z, 3);
 
@@ -198,14 +202,16 @@ namespace CylaNo.Tests
 		[Fact]
 		public void Portal_MovesThePlayerToItsOtherPortal()
 		{
-			Play(new[] { "WWWWWWWWW", "W.....P.W", "W.....N.W", "WS.P....W", "WNNNNNNNW", "WWWWWWWWW" },
-				new Dictionary<(int, int), Grid> { { (3, 2), new Grid { m_portal = Index(6, 4) } }, { (6, 4), new Grid { m_portal = Index(3, 2) } } });
+			// bounced up into the portal from below, the player comes out standing at the other portal's height.
+			Play(new[] { "WWWWWWWWW", "W.....P.W", "W..P..N.W", "WS......W", "WNNJNNNNW", "WWWWWWWWW" },
+				new Dictionary<(int, int), Grid> { { (3, 3), new Grid { m_portal = Index(6, 4) } }, { (6, 4), new Grid { m_portal = Index(3, 3) } } });
 
-			Assert.True(Run(Type.EUserEvent.Right, () => m_player.Transform.position.y > 1f));
+			Assert.True(Run(Type.EUserEvent.Right, () => m_player.Transform.position.z > 0f));
 			Run(Type.EUserEvent.Idle, () => false, 60);
 
-			// lands beside the other portal, on the block under it, and is not sent back
-			Assert.InRange(m_player.Transform.position.z, Center(6, 4).z - 1.5f, Center(6, 4).z);
+			// lands on the block under the other portal, and is not sent back
+			Assert.Equal("normal", Behaviour);
+			Assert.InRange(m_player.Transform.position.z, Center(6, 3).z - 1f, Center(6, 3).z + 1f);
 			Assert.InRange(m_player.Transform.position.y, 2f, 2.01f);
 		}
 

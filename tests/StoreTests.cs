@@ -33,7 +33,7 @@ namespace CylaNo.Tests
 		}
 
 		[Fact]
-		public void ARewardedVideoDoublesTheResultCoins()
+		public void RewardedVideosDoubleTheResultCoinsAndOpenTheFreeGiftOncePerClear()
 		{
 			TestWorld.Boot();
 			GameProperty.Get().m_stage.Set(0);
@@ -47,6 +47,20 @@ namespace CylaNo.Tests
 
 			int reward = Setting.m_star_reward_coins.Sum(c => c.Get());
 			Assert.Equal(coin + reward, GameData.Get().m_coin.Get());
+
+			// the free gift's video opens its spins once a clear: back on the result, its button is spent.
+			PanelFreeGift gift = Host.Scenes.Get<PanelFreeGift>();
+			WaitUnlocked();
+			result.OnClick_FreeGift();
+			WaitUnlocked();
+			Assert.True(gift.isActiveAndEnabled);
+			gift.OnClick_Spin();
+			Assert.True(UnityEngine.EngineLoop.RunUntil(() => gift.m_image_spin_again.gameObject.activeSelf && !PanelUILock.IsActived(), 60 * 30));
+			gift.OnClick_Back();
+			Assert.True(UnityEngine.EngineLoop.RunUntil(() => result.isActiveAndEnabled && !PanelUILock.IsActived(), 60 * 30));
+			result.OnClick_FreeGift();
+			WaitUnlocked();
+			Assert.False(gift.isActiveAndEnabled);
 		}
 
 		[Fact]
@@ -111,23 +125,46 @@ namespace CylaNo.Tests
 		}
 
 		[Fact]
-		public void SignInThroughPanelCloudSaveAndACloudSaveLoadsBack()
+		public void SignedOutTheCloudSaveSignsInSignedInItUploadsAndDownloadsAndTheNextStartSignsInAgain()
 		{
-			TestWorld.Boot();
+			// a device whose sign-in service refuses: the new game starts signed out.
+			string data = TestWorld.Reset();
+			Host.Scenes.Start(TestWorld.ResourcesFolder, data);
+			UnityEngine.Social.SignInRefused = true;
+			Assert.True(UnityEngine.EngineLoop.RunUntil(() => Host.Scenes.IngameLoaded, 60 * 60));
+			WaitUnlocked();
+			Assert.False(GameSystem.Get().Social.IsLoggedIn);
+			Assert.Equal(Type.ESocialAutoLogin.No, GameData.Get().m_social_auto_login);
+
+			// signed out, Download only signs in; signed in, the leaderboard button shows the leaderboard.
+			UnityEngine.Social.SignInRefused = false;
 			PanelCloudSave cloud = Host.Scenes.Get<PanelCloudSave>();
 			cloud.gameObject.SetActive(true);
 			WaitUnlocked();
-
-			cloud.OnClick_Upload();
+			cloud.OnClick_Download();
+			WaitUnlocked();
 			Assert.True(GameSystem.Get().Social.IsLoggedIn);
-			Assert.Equal(Type.ESocialAutoLogin.Yes, GameData.Get().m_social_auto_login);
+			Assert.False(PanelMessageBox.Get().IsActived());
+			Host.Scenes.Get<PanelOption>().OnClick_Leaderboard();
+			WaitUnlocked();
+			Assert.Equal(1, UnityEngine.Social.LeaderboardShown);
 
+			// upload, change the coins, download: the uploaded coins are back.
 			GameData.Get().m_coin.Set(77);
-			MemoryStream stream = new MemoryStream();
-			GameData.Get().SaveToCloud(ref stream);
+			cloud.OnClick_Upload();
+			WaitUnlocked();
+			Assert.True(PanelMessageBox.Get().IsActived());
+			PanelMessageBox.Get().OnClick_Ok();
+			WaitUnlocked();
 			GameData.Get().m_coin.Set(0);
-			GameData.Get().LoadFromCloud(new MemoryStream(stream.ToArray()));
+			cloud.OnClick_Download();
+			WaitUnlocked();
 			Assert.Equal(77, GameData.Get().m_coin.Get());
+
+			// saved signed in, the next start signs in by itself.
+			UnityEngine.EngineLoop.Pause(true);
+			TestWorld.Boot(data);
+			Assert.True(GameSystem.Get().Social.IsLoggedIn);
 		}
 
 		[Fact]

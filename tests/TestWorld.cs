@@ -22,6 +22,7 @@ namespace CylaNo.Tests
 			string data = Path.Combine(Path.GetTempPath(), "cylano-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(data);
 			EngineLoop.PrintLog = false;
+			Application.systemLanguage = SystemLanguage.English;
 			EngineLoop.Reset(ResourcesFolder, data);
 			ResetStatics(typeof(GameSystem).Assembly);
 			ResetStatics(typeof(com.apptutti.sdk.ApptuttiSDK).Assembly);

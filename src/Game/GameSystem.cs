@@ -82,6 +82,7 @@ namespace CylaNo
 			Setting.Initialize();
 
 			AddGameEvent("IngameSceneLoaded", OnIngameSceneLoaded);
+			AddGameEvent("GraphicOptionChanged", OnGraphicOptionChanged);
 
 			m_game_property = new GameProperty();
 			m_game_data = new GameData();
@@ -92,7 +93,7 @@ namespace CylaNo
 
 			// 전역설정.
 			QualitySettings.vSyncCount = 0;
-			Application.targetFrameRate = Setting.m_conserve_battery ? Setting.m_target_framerate_conserve_battery : Setting.m_target_framerate_default;
+			OnGraphicOptionChanged(null);
 			Application.runInBackground = false;
 			Physics.queriesHitTriggers = false;
 			Time.fixedDeltaTime = 1.0f / Setting.m_fixed_time_delta;
@@ -160,6 +161,11 @@ namespace CylaNo
 
 		private void OnApplicationQuit()
 		{
+		}
+
+		private void OnGraphicOptionChanged(UnityEngine.Object param)
+		{
+			Application.targetFrameRate = Setting.m_conserve_battery ? Setting.m_target_framerate_conserve_battery : Setting.m_target_framerate_default;
 		}
 
 		public void Quit()

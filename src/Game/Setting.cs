@@ -155,21 +155,8 @@ namespace CylaNo
 		{
 			m_user_data_path = Path.Combine(Application.persistentDataPath, "userdata.dat");
 
-			// 지원하는 언어만. ( 저장된 언어는 GameData.LoadFromFile 이 덮어쓴다 )
-			switch (Application.systemLanguage) {
-				case SystemLanguage.English:
-				case SystemLanguage.French:
-				case SystemLanguage.German:
-				case SystemLanguage.Korean:
-				case SystemLanguage.Japanese:
-				case SystemLanguage.ChineseSimplified:
-				case SystemLanguage.ChineseTraditional:
-					m_language = Application.systemLanguage;
-					break;
-				default:
-					m_language = SystemLanguage.English;
-					break;
-			}
+			// 저장된 언어는 GameData.LoadFromFile 이 덮어쓴다.
+			m_language = L10NSystem.DefaultLanguage();
 		}
 
 		// 무료 선물 룰렛의 당첨 칸.

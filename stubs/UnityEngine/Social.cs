@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's Social API and UnityEngine.SocialPlatforms (Unity cannot run here): a plain
-// sign-in service on this machine. Authenticate succeeds at once; scores and achievement progress are
+// sign-in service on this machine. Authenticate succeeds at once (unless a test set SignInRefused); scores and achievement progress are
 // accepted while the user is signed in (answering false otherwise), and achievements keep their reported
 // progress.
 using System;
@@ -49,10 +49,10 @@ namespace UnityEngine
 
 			public void Authenticate(Action<bool> callback)
 			{
-				m_authenticated = true;
+				m_authenticated = !SignInRefused;
 				if (null != callback)
 				{
-					callback(true);
+					callback(m_authenticated);
 				}
 			}
 
@@ -115,11 +115,23 @@ namespace UnityEngine
 		{
 		}
 
+		// Stand-in only: a test's own call makes the service refuse sign-in (a device without it).
+		public static bool SignInRefused { get; set; }
+
+		// No UI here: it counts the times it was shown (stand-in only).
+		public static int LeaderboardShown { get; private set; }
+		public static void ShowLeaderboardUI()
+		{
+			LeaderboardShown++;
+		}
+
 		// Stand-in only: a fresh, signed-out service (for EngineLoop.Reset).
 		internal static void Reset()
 		{
 			ms_local_user = new LocalUser();
 			ms_progress.Clear();
+			LeaderboardShown = 0;
+			SignInRefused = false;
 		}
 	}
 }

@@ -55,6 +55,17 @@ namespace CylaNo
                 );
                 return;
             }
+            GameSystem.Get().UILock(Setting.m_click_sound_wait_time, () =>
+            {
+                System.IO.MemoryStream tmp_stream = new System.IO.MemoryStream();
+                GameData.Get().SaveToCloud(ref tmp_stream);
+                tmp_social.SaveToCloud(tmp_stream.ToArray(), (bool result) =>
+                {
+                    if (false == result) return;
+                    PanelMessageBox.Get().Show(Type.EMessageBox.Ok, string.Format(GameSystem.Get().L10n.GetText(Setting.m_language, LocalTextKey.CloudSaved), NowToString()), null);
+                });
+            }
+            );
         }
 
         // ダウンロードクリック
@@ -70,7 +81,18 @@ namespace CylaNo
                 {
                 }
                 );
+                return;
             }
+            GameSystem.Get().UILock(Setting.m_click_sound_wait_time, () =>
+            {
+                tmp_social.LoadFromCloud((byte[] data) =>
+                {
+                    if (null == data) return;
+                    GameData.Get().LoadFromCloud(new System.IO.MemoryStream(data));
+                    PanelMessageBox.Get().Show(Type.EMessageBox.Ok, GameSystem.Get().L10n.GetText(Setting.m_language, LocalTextKey.CloudLoaded), null);
+                });
+            }
+            );
         }
 
         // エスケープキー

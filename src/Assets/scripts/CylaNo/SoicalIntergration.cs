@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
+using SavedGames;
 
 namespace CylaNo
 {
@@ -38,6 +39,12 @@ namespace CylaNo
 			}
 			
 			m_initialized = true;
+
+			// 지난번에 로그인했으면 자동 로그인.
+			if ( Type.ESocialAutoLogin.Yes == GameData.Get().m_social_auto_login )
+			{
+				LogIn();
+			}
 		}
 		
 
@@ -74,6 +81,8 @@ namespace CylaNo
 			{
 				return;
 			}
+
+			Social.ShowLeaderboardUI();
         }
 
 		// 업적 보기.
@@ -135,6 +144,19 @@ namespace CylaNo
 				m_achievements.Add( hash, true );
             }
         }
+
+
+		// 클라우드 저장 ( 게임 서비스의 저장 슬롯 ).
+		public void SaveToCloud( byte[] data, Action< bool > done_acton )
+		{
+			SavedGameSlot.Save( data, done_acton );
+		}
+
+		// 클라우드 불러오기 ( 없으면 null ).
+		public void LoadFromCloud( Action< byte[] > done_acton )
+		{
+			SavedGameSlot.Load( done_acton );
+		}
 
 
 		// 해당 업적을 완료 했는지 조회...

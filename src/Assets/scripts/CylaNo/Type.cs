@@ -495,5 +495,7 @@ namespace CylaNo
 		public const int StageNumberTitle = 303;
 		public const int StageSkip = 304;
 		public const int TimeOver = 305;
+		public const int CloudSaved = 306;
+		public const int CloudLoaded = 307;
 	}
 }

@@ -16,6 +16,7 @@ namespace CylaNo
         // 발사 준비 : 액터를 블럭 가운데에 붙인다.
         public void OnActor( Actor actor )
         {
+            actor.Movement.Bounce = 0f;
             actor.Movement.Force = Vector3.zero;
             actor.Movement.Velocity = Vector3.zero;
             actor.Transform.SetParent( m_block.Transform );

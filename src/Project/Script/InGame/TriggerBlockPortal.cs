@@ -18,6 +18,8 @@ namespace CylaNo
             }
             if( null == m_portal ) return;
             Vector3 pos = actor.Transform.position - m_block.Transform.position + m_portal.Transform.position;
+            // 나가는 포탈에 서는 높이 ( StageSystem.GetSpawn 과 같다 )
+            pos.y = m_portal.Transform.position.y - ( Setting.m_grid_size * 0.5f - 0.005f );
             actor.Transform.SetParent( null );
             actor.Transform.position = pos;
             if( null != m_portal.PortalTrigger )

@@ -814,6 +814,7 @@ namespace CylaNo
 			{
 				GameSystem.Get().AnalyticsEvent("1_VideoAd", new System.Collections.Generic.Dictionary<string, object>() { { "Type", "Spin" } });
 
+				m_used_free_coin = true;
 				GameSystem.Get().ChangeUI(m_ui_anim, m_panel_freegift.m_ui_anim, () => { });
 			}
 		}
