@@ -18,8 +18,8 @@ namespace CylaNo.Host
 			(typeof(PanelInitialize), true),
 			(typeof(UIResources), true),
 			(typeof(PanelUILock), true),
-			(typeof(PanelCoin), true),
-			(typeof(PanelStar), true),
+			(typeof(PanelCoin), false),
+			(typeof(PanelStar), false),
 			(typeof(PanelTitle), false),
 			(typeof(PanelGameMode), false),
 			(typeof(PanelChapterSelect), false),
@@ -108,6 +108,14 @@ namespace CylaNo.Host
 				go.transform.SetParent(canvas.transform);
 				scene[panel.Item1] = AddWithCompanion(go, panel.Item1);
 			}
+			// the shop's coin tab is the in-app products panel, under the shop.
+			PanelShop shop = (PanelShop)scene[typeof(PanelShop)];
+			shop.m_tab_coin = scene[typeof(PanelShop_IAP)].gameObject;
+			shop.m_tab_coin.transform.SetParent(shop.transform);
+			// the actor and world pictures: blank placeholder art.
+			UIResources resources = (UIResources)scene[typeof(UIResources)];
+			resources.m_sprite_actor = Enumerable.Range(0, Type.EActorCount).Select(n => Resources.Load<Sprite>("UI/Actor/" + (Type.EActor)n)).ToArray();
+			resources.m_sprite_world = Enumerable.Range(0, Type.EWorldCount).Select(n => Resources.Load<Sprite>("UI/World/" + (Type.EWorld)n)).ToArray();
 			foreach (Component c in scene.Values.ToList()) Wire(c, scene, 0);
 			foreach (var panel in ms_ingame) scene[panel.Item1].gameObject.SetActive(panel.Item2);
 
@@ -151,6 +159,12 @@ namespace CylaNo.Host
 			root.SetActive(false);
 			CreateObjects(root, scene, typeof(GameCamera), typeof(BackgroundManager), typeof(StageEditor), typeof(StageEditorCamera));
 			foreach (Component c in scene.Values.ToList()) Wire(c, scene, 0);
+			// the editor camera looks at the grid (the y-z plane) from +x; its pick panel is what the mouse's ray hits (layer 0).
+			StageEditorCamera editor_camera = (StageEditorCamera)scene[typeof(StageEditorCamera)];
+			editor_camera.transform.SetPositionAndRotation(new Vector3(10f, 0f, 0f), Quaternion.Euler(0f, -90f, 0f));
+			editor_camera.GetComponent<Camera>().orthographic = true;
+			editor_camera.m_pick_panel.transform.localPosition = new Vector3(0f, 0f, 10f);
+			editor_camera.m_pick_panel.AddComponent<BoxCollider>().size = new Vector3(1000f, 1000f, 0.01f);
 			root.SetActive(true);
 		}
 
@@ -161,8 +175,11 @@ namespace CylaNo.Host
 				GameObject go = new GameObject(type.Name);
 				go.transform.SetParent(root.transform);
 				scene[type] = AddWithCompanion(go, type);
-				// the camera's shake clip, as the scene holds it.
-				if (scene[type] is GameCamera camera) camera.m_shake_clip = new[] { Resources.Load<AnimationClip>("Camera/shake") };
+				// the camera's shake clip and its place, looking at the grid from +x tilted down, as the scene holds them.
+				if (scene[type] is GameCamera camera) {
+					camera.m_shake_clip = new[] { Resources.Load<AnimationClip>("Camera/shake") };
+					camera.transform.SetPositionAndRotation(new Vector3(10f, 0f, 0f), Quaternion.Euler(10f, -90f, 0f));
+				}
 			}
 		}
 
