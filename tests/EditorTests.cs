@@ -211,6 +211,17 @@ namespace CylaNo.Tests
 			Assert.False(fire.gameObject.activeSelf);
 			Assert.Single(m_stage.m_grids[2 + 3 * 15].GetComponentsInChildren<Block>(true));
 
+			// every kind is placed; the same block pressed with a number key held takes that material.
+			foreach (Type.EBlock kind in Enum.GetValues<Type.EBlock>().Where(k => Type.EBlock.Block_Empty < k && k < Type.EBlock.Block_Count)) {
+				Press(kind, 2, 3);
+				Assert.Equal(kind, At(2, 3).m_block_type);
+			}
+			Input.SetKey(KeyCode.Alpha3, true);
+			Press(Type.EBlock.Block_Zipline, 2, 3);
+			Input.SetKey(KeyCode.Alpha3, false);
+			Assert.Equal(3, Grid(2, 3).m_material_id);
+			Assert.Same(At(2, 3).Prefab.m_materials[3], At(2, 3).Prefab.GetComponent<Renderer>().sharedMaterial);
+
 			// C clears the cell.
 			Press(Type.EBlock.Block_Normal_1, 2, 3, KeyCode.C);
 			Assert.Equal(Type.EBlock.Block_Empty, Grid(2, 3).m_block_type);

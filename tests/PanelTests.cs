@@ -269,6 +269,7 @@ namespace CylaNo.Tests
 			Assert.True(Host.Scenes.IngameLoaded);
 			Assert.NotEmpty(bar);
 			Assert.Equal(bar.OrderBy(v => v), bar);
+			Assert.All(bar.Zip(bar.Skip(1), (a, b) => b - a), step => Assert.True(step < 0.1f));	// no jump: the systems count to the total
 			Assert.Equal(1f, bar.Last());
 		}
 

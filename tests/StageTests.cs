@@ -253,6 +253,8 @@ namespace CylaNo.Tests
 			List<UnityEngine.Object> got = new List<UnityEngine.Object>();
 			GameSystem.AddGameEvent("TriggerStar", p => got.Add(p));
 			GameSystem.AddGameEvent("TriggerGoal", p => got.Add(p));
+			EngineLoop.RunSeconds(1.5f);
+			Assert.True(At(5, 2).RootTransform.GetComponentInChildren<VfxPlayer>().gameObject.activeSelf);	// the goal's effect loops
 
 			Assert.True(Run(Type.EUserEvent.Right, () => 2 == got.Count));
 
@@ -265,6 +267,8 @@ namespace CylaNo.Tests
 			Play(new[] { "WWWWWWWWW", "W.......W", "W.......W", "WS.X....W", "WNNNNNNNW", "WWWWWWWWW" });
 			bool dead = false;
 			GameSystem.AddGameEvent("PlayerDeadAnimBegin", p => dead = true);
+			Animation clip = At(3, 2).GetComponentInChildren<Animation>();
+			Assert.True(Run(Type.EUserEvent.Idle, () => clip.IsPlaying("event"), 90));	// the stage's block events play the trap's clip
 
 			Assert.True(Run(Type.EUserEvent.Right, () => dead));
 			Assert.Equal("dead", Behaviour);
