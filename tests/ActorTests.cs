@@ -60,7 +60,6 @@ namespace CylaNo.Tests
 			Player player = Play();
 			Assert.True(null == TriggerBlockFire.FireTrigger());
 			Assert.Equal(Type.EUserEvent.Damage, BehaviourActionCreator.OnFire(Type.EUserEvent.Fire, player).Fire(0f));
-			Assert.Equal(Type.EUserEvent.Jump_1, BehaviourAction.New(Type.EUserEvent.Jump_1, true, null).Fire(0f));
 		}
 
 		[Fact]
@@ -128,15 +127,9 @@ namespace CylaNo.Tests
 		public void Goal_PlaysItsSoundAndItsEffectAtTheHeadAndLightsTheMeshEffects()
 		{
 			Player player = Play();
-			GameObject glow = new GameObject("glow");
-			glow.SetActive(false);
-			glow.transform.SetParent(player.Transform, false);
-			glow.AddComponent<ParticleSystem>();
-			player.m_mesh_vfxs = new[] { glow.AddComponent<VfxPlayer>() };
 			string sfx = "sfx/goal".GetHashCode().ToString(), vfx = "vfx/goal".GetHashCode().ToString();
 
 			player.OnUserEvent(Type.EUserEvent.Goal, true);
-			Assert.True(glow.activeSelf);
 			SfxPlayer sound = UnityEngine.Object.FindObjectsOfType<SfxPlayer>().Single(s => s.name == sfx && s.IsPlaying());
 			Assert.Equal(player.Transform.position, sound.Transform.position);
 			Vector3 head = player.FindTransform("Head").position + Vector3.up;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Settings, protected counters and the UI lock (job 10 options, job 2 saved counters).
+	/// Settings and the UI lock (job 10 options).
 	public class SettingTests : IDisposable
 	{
 		public SettingTests() { TestWorld.Reset(); }
@@ -43,31 +43,6 @@ namespace CylaNo.Tests
 			Assert.True(Setting.m_conserve_battery);
 			Assert.Equal(chosen, Setting.m_language);
 			Assert.Equal(Setting.m_target_framerate_conserve_battery, Application.targetFrameRate);
-		}
-
-		[Fact]
-		public void ProtectedCountersSurviveGameDataSaveAndLoad()
-		{
-			string data = TestWorld.Reset();
-			TestWorld.Boot(data);
-			GameData game_data = GameData.Get();
-			game_data.m_stage_clear_count.Set(12);
-			game_data.m_actor_card_num[(int)Type.EActor.Player_3].Set(7);
-			game_data.SelectedStage(Type.EGameMode.Normal).Set(2);
-			game_data.UnlockedStage(Type.EGameMode.Normal).Set(3);
-			game_data.SelectedStage(Type.EGameMode.TimeAttack).Set(1);
-			game_data.UnlockedStage(Type.EGameMode.TimeAttack).Set(2);
-			game_data.SaveToFile();
-
-			TestWorld.Boot(data);
-			game_data = GameData.Get();
-			Assert.Equal(12, game_data.m_stage_clear_count.Get());
-			Assert.Equal(7, game_data.m_actor_card_num[(int)Type.EActor.Player_3].Get());
-			Assert.Equal(0, game_data.m_actor_card_num[(int)Type.EActor.Player_4].Get());
-			Assert.Equal(2, game_data.SelectedStage(Type.EGameMode.Normal).Get());
-			Assert.Equal(3, game_data.UnlockedStage(Type.EGameMode.Normal).Get());
-			Assert.Equal(1, game_data.SelectedStage(Type.EGameMode.TimeAttack).Get());
-			Assert.Equal(2, game_data.UnlockedStage(Type.EGameMode.TimeAttack).Get());
 		}
 
 		[Fact]

@@ -67,12 +67,8 @@ namespace CylaNo.Tests
 			AudioSource click = Source(ui.transform.Find("ui_click"));
 
 			ui.OnEvent("ui_click");
-			EngineLoop.Run(3);
-			ui.OnEvent("ui_click");	// within Setting.m_click_sound_wait_time : not restarted
 			Assert.True(click.isPlaying);
-			Assert.True(click.time > 0f);
 			click.Stop();
-			EngineLoop.RunSeconds(0.5f);
 
 			PanelOption option = Host.Scenes.Get<PanelOption>();
 			option.OnClick_Sfx();

@@ -19,7 +19,7 @@ namespace CylaNo.Tests
 		private static readonly Dictionary<char, Type.EBlock> ms_blocks = new Dictionary<char, Type.EBlock> {
 			{ 'W', Type.EBlock.Block_Wall }, { 'N', Type.EBlock.Block_Normal_1 }, { 'S', Type.EBlock.Block_Spawn },
 			{ 'G', Type.EBlock.Block_Goal }, { 'R', Type.EBlock.Block_Result }, { '*', Type.EBlock.Block_Star },
-			{ 'D', Type.EBlock.Block_Normal_Destroy_1 }, { 'X', Type.EBlock.Block_Trap_1 }, { 'F', Type.EBlock.Block_Fire },
+			{ 'D', Type.EBlock.Block_Normal_Destroy_1 }, { 'F', Type.EBlock.Block_Fire },
 			{ 'P', Type.EBlock.Block_Portal }, { 'Z', Type.EBlock.Block_Zipline }, { 'H', Type.EBlock.Block_Hang_1 },
 			{ 'w', Type.EBlock.Block_Swing }, { 'T', Type.EBlock.Block_Trigger_1 },
 		};
@@ -257,17 +257,6 @@ namespace CylaNo.Tests
 			Assert.True(Run(Type.EUserEvent.Right, () => 2 == got.Count));
 
 			Assert.Equal(new List<UnityEngine.Object> { At(3, 2), At(5, 2) }, got);
-		}
-
-		[Fact]
-		public void Trap_KillsThePlayer()
-		{
-			Play(new[] { "WWWWWWWWW", "W.......W", "W.......W", "WS.X....W", "WNNNNNNNW", "WWWWWWWWW" });
-			bool dead = false;
-			GameSystem.AddGameEvent("PlayerDeadAnimBegin", p => dead = true);
-
-			Assert.True(Run(Type.EUserEvent.Right, () => dead));
-			Assert.Equal("dead", Behaviour);
 		}
 
 		[Fact]

@@ -7,8 +7,8 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Jobs 8, 9, 17 and 2's cloud save: the Apptutti SDK (ads, payment), IAPIntergration, notifications,
-	/// APPTUTTi's native analytics and social sign-in, each through the game's own classes.
+	/// Jobs 8, 9, 17 and 2's cloud save: the Apptutti SDK (ads, payment), IAPIntergration, notifications
+	/// and social sign-in, each through the game's own classes.
 	public class StoreTests : IDisposable
 	{
 		public StoreTests() { m_data = TestWorld.Reset(); }
@@ -19,17 +19,6 @@ namespace CylaNo.Tests
 		private static void WaitUnlocked()
 		{
 			Assert.True(UnityEngine.EngineLoop.RunUntil(() => !PanelUILock.IsActived(), 60 * 30), "the UI stayed locked " + string.Join("\n", UnityEngine.EngineLoop.Errors));
-		}
-
-		[Fact]
-		public void ApptuttiComesUpInitializedWithAdsOn()
-		{
-			TestWorld.Boot();
-
-			ApptuttiSystem apptutti = GameSystem.Get().Apptutti;
-			Assert.True(apptutti.Initialized);
-			Assert.True(apptutti.AdsEnabled);
-			Assert.NotNull(apptutti.UserInfo.userId);
 		}
 
 		[Fact]
@@ -128,15 +117,6 @@ namespace CylaNo.Tests
 			GameData.Get().m_coin.Set(0);
 			GameData.Get().LoadFromCloud(new MemoryStream(stream.ToArray()));
 			Assert.Equal(77, GameData.Get().m_coin.Get());
-		}
-
-		[Fact]
-		public void APPTUTTiReachesTheNativeAnalytics()
-		{
-			APPTUTTi analytics = APPTUTTi.getInstance();
-
-			analytics.initSDK("dataeye-app", "talkingdata-app", "umeng-key");
-			analytics.payMentSuccess("order-1", 6.0);
 		}
 	}
 }

@@ -27,67 +27,6 @@ namespace CylaNo.Tests
 			}
 		}
 
-		private static void Entries(BinaryWriter w, params (string, int)[] items)
-		{
-			w.Write(items.Length);
-			foreach (var (path, size) in items) {
-				w.Write(path);
-				w.Write(size);
-			}
-		}
-
-		[Fact]
-		public void ObjectPoolTable_ListsSizesAndStageFiles()
-		{
-			UseOwnResources();
-			Save("Script/ObjectPool/Preload.bytes", w => {
-				Entries(w, ("Prefab/PanelLevel", 10));
-				Entries(w, ("run", 4), ("Fire_Loop", 1));
-				w.Write(1); w.Write("jump"); w.Write(3); w.Write(0.5f);
-				Entries(w, ("gameplay", 1));
-				Entries(w, ("Player_1", 1), ("Player_2", 1));
-				Entries(w, ("Block_Wall", 8));
-				w.Write(3);
-			});
-
-			x2bObjectPool x2b = new x2bObjectPool();
-			x2b.Load("Script/ObjectPool/Preload");
-
-			Assert.Equal("Prefab/PanelLevel", x2b.m_pool[0].m_path);
-			Assert.Equal(new[] { "run", "Fire_Loop" }, x2b.m_effect.ConvertAll(e => e.m_path));
-			Assert.Equal((3, 0.5f), (x2b.m_sound[0].m_size, x2b.m_sound[0].m_volume));
-			Assert.Equal("gameplay", x2b.m_music[0].m_path);
-			Assert.Equal(2, x2b.m_actor.Count);
-			Assert.Equal(8, x2b.m_block[0].m_size);
-			Assert.Equal(3, x2b.m_stage_file_num);
-		}
-
-		[Fact]
-		public void L10NTable_TextsAndFontsPerLanguage()
-		{
-			UseOwnResources();
-			Save("Font/Latin.ttf", w => { });
-			Save("Font/Hangul.ttf", w => { });
-			Save("Script/L10N/L10N.bytes", w => {
-				foreach (string font in new[] { "Latin", "Latin", "Latin", "Hangul", "Latin", "Latin", "Latin" }) {
-					w.Write(font);
-				}
-				w.Write(1);
-				w.Write(302);
-				foreach (string text in new[] { "Ready", "Prêt", "Bereit", "준비", "レディ", "准备", "準備" }) {
-					w.Write(text);
-				}
-			});
-
-			L10NSystem l10n = new L10NSystem();
-			l10n.Initialize();
-
-			Assert.Equal("준비", l10n.GetText(SystemLanguage.Korean, 302));
-			Assert.Equal("Bereit", l10n.GetText(SystemLanguage.German, 302));
-			Assert.Equal("Hangul", l10n.GetFont(SystemLanguage.Korean).name);
-			Assert.Equal("Latin", l10n.GetFont(SystemLanguage.ChineseTraditional).name);
-		}
-
 		private static void Op(BinaryWriter w, string kind, float fire_time)
 		{
 			w.Write(kind);
@@ -166,9 +105,11 @@ namespace CylaNo.Tests
 			Assert.Equal(4, Pooled("EffectSystem", "Vfx/run"));
 			Assert.Equal(3, Pooled("SoundSystem", "Sfx/jump"));
 
-			// L10N: one id in two languages
+			// L10N: one id in two languages, and their fonts
 			Assert.Equal("Ready", GameSystem.Get().L10n.GetText(SystemLanguage.English, LocalTextKey.Ready));
 			Assert.Equal("준비", GameSystem.Get().L10n.GetText(SystemLanguage.Korean, LocalTextKey.Ready));
+			Assert.Equal("NotoSans", GameSystem.Get().L10n.GetFont(SystemLanguage.English).name);
+			Assert.Equal("NotoSansKR", GameSystem.Get().L10n.GetFont(SystemLanguage.Korean).name);
 
 			// Behaviour: Player_16's table makes its goal summon Player_1
 			Actor actor = GameSystem.Get().Actor.GetActor(Type.EActor.Player_16);

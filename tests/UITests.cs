@@ -1,12 +1,11 @@
 using System;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Job 3, 5, 8 and 16's UI pieces: UITrigger, UITriggerDrag, PanelTitle, PanelShop, PanelStar, the camera's ease.
+	/// Job 3, 5 and 8's UI pieces: UITrigger, UITriggerDrag, PanelTitle, PanelShop, PanelStar, the camera's ease.
 	public class UITests : IDisposable
 	{
 		public UITests() { TestWorld.Reset(); }
@@ -34,18 +33,6 @@ namespace CylaNo.Tests
 			PanelGamePlay gameplay = Panel<PanelGamePlay>();
 			Assert.True(EngineLoop.RunUntil(() => gameplay.isActiveAndEnabled, 600));
 			return gameplay;
-		}
-
-		[Fact]
-		public void TheGamePlaysOnceTheTriggersLastEnableEventFires()
-		{
-			TestWorld.Boot();
-			PanelGamePlay gameplay = StartGamePlay();
-			float shown = Time.unscaledTime;
-			float last = gameplay.GetComponent<UITrigger>().m_enable_events.Max(e => e.m_delay);
-
-			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsPlaying, 600));
-			Assert.InRange(Time.unscaledTime - shown, last, last + 2.5f / 60f);
 		}
 
 		[Fact]

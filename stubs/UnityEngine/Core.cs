@@ -9,7 +9,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideAndDontSave = 61, DontSave = 52 }
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 
 	public class Object
@@ -20,7 +19,6 @@ namespace UnityEngine
 		private string m_name = "";
 
 		public virtual string name { get { return m_name; } set { m_name = value ?? ""; } }
-		public HideFlags hideFlags { get; set; }
 
 		public int GetInstanceID() { return m_instance_id; }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -56,34 +54,15 @@ namespace UnityEngine
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Clone(original, parent, worldPositionStays, null, null);
-		}
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-		{
-			return (T)Clone(original, null, false, position, rotation);
-		}
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-		{
-			return (T)Clone(original, parent, false, position, rotation);
-		}
-		public static Object Instantiate(Object original) { return Clone(original, null, false, null, null); }
-		public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, false, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, false, position, rotation); }
+		public static Object Instantiate(Object original) { return Clone(original); }
 
-		private static Object Clone(Object original, Transform parent, bool stays, Vector3? position, Quaternion? rotation)
+		private static Object Clone(Object original)
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject src = original as GameObject ?? (original as Component)?.gameObject;
 			if (src == null) return original.MemberwiseCloneAsset();
 			GameObject copy = Serializer.CloneHierarchy(src, out Dictionary<object, object> map);
 			copy.name = src.name + "(Clone)";
-			copy.m_scene = SceneManagement.SceneManager.ActiveSceneIndex;
-			if (null != parent) copy.transform.SetParent(parent, stays);
-			if (position.HasValue) copy.transform.position = position.Value;
-			if (rotation.HasValue) copy.transform.rotation = rotation.Value;
 			copy.Register();
 			copy.ActivateHierarchyIfNeeded();
 			return original is GameObject ? copy : (Object)map[original];
@@ -100,10 +79,6 @@ namespace UnityEngine
 		{
 			if (typeof(GameObject) == typeof(T)) return EngineRegistry.Objects().Where(g => g.activeInHierarchy).Cast<T>().ToArray();
 			return EngineRegistry.AllComponents().Where(c => c is T && c.gameObject.activeInHierarchy).Cast<T>().ToArray();
-		}
-		public static Object FindObjectOfType(System.Type type)
-		{
-			return EngineRegistry.AllComponents().FirstOrDefault(c => type.IsInstanceOfType(c) && c.gameObject.activeInHierarchy);
 		}
 	}
 
@@ -127,10 +102,8 @@ namespace UnityEngine
 		internal bool m_asset;
 		internal bool m_registered;
 		internal bool m_dont_destroy;
-		internal int m_scene;
 		private Transform m_transform;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, false) { }
 		public GameObject(string name, params System.Type[] components) : this(name, false, Array.IndexOf(components, typeof(RectTransform)) >= 0)
 		{
@@ -140,7 +113,6 @@ namespace UnityEngine
 		{
 			this.name = name;
 			m_asset = asset;
-			m_scene = SceneManagement.SceneManager.ActiveSceneIndex;
 			m_transform = rect ? new RectTransform() : new Transform();
 			m_transform.m_game_object = this;
 			m_components.Add(m_transform);
@@ -158,8 +130,6 @@ namespace UnityEngine
 		public Transform transform { get { return m_transform; } }
 		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
-		public string tag { get; set; } = "Untagged";
-		public bool isStatic { get; set; }
 		public bool activeSelf { get { return m_active_self; } }
 		public bool activeInHierarchy
 		{
@@ -169,8 +139,6 @@ namespace UnityEngine
 				return true;
 			}
 		}
-		public SceneManagement.Scene scene { get { return SceneManagement.SceneManager.GetSceneAt(m_dont_destroy ? -1 : m_scene); } }
-		public bool CompareTag(string t) { return tag == t; }
 
 		internal IEnumerable<GameObject> SelfAndDescendants()
 		{
@@ -222,17 +190,13 @@ namespace UnityEngine
 
 		public Component GetComponent(System.Type type) { return m_components.FirstOrDefault(c => !c.m_destroyed && type.IsInstanceOfType(c)); }
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component GetComponent(string type) { return m_components.FirstOrDefault(c => !c.m_destroyed && c.GetType().Name == type); }
 		public Component[] GetComponents(System.Type type) { return m_components.Where(c => !c.m_destroyed && type.IsInstanceOfType(c)).ToArray(); }
 		public T[] GetComponents<T>() { return m_components.Where(c => !c.m_destroyed && c is T).Cast<T>().ToArray(); }
-		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
-		public Component GetComponentInChildren(System.Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
 		public Component[] GetComponentsInChildren(System.Type type, bool includeInactive)
 		{
 			List<Component> list = new List<Component>();
@@ -255,9 +219,7 @@ namespace UnityEngine
 		}
 
 		// messages
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			bool received = false;
@@ -267,10 +229,6 @@ namespace UnityEngine
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (GameObject g in SelfAndDescendants().ToList()) if (g.activeInHierarchy) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
 		}
 
 		public static GameObject Find(string name)
@@ -283,7 +241,6 @@ namespace UnityEngine
 			}
 			return EngineRegistry.Objects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string tag) { return EngineRegistry.Objects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
 
 		internal override void DestroyNow()
 		{
@@ -305,23 +262,15 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return m_game_object; } }
 		public Transform transform { get { return m_game_object?.transform; } }
-		public string tag { get { return m_game_object.tag; } set { m_game_object.tag = value; } }
 		public override string name { get { return null == m_game_object ? base.name : m_game_object.name; } set { if (null == m_game_object) base.name = value; else m_game_object.name = value; } }
-		public bool CompareTag(string t) { return m_game_object.CompareTag(t); }
 
-		public Component GetComponent(System.Type type) { return m_game_object.GetComponent(type); }
 		public T GetComponent<T>() { return m_game_object.GetComponent<T>(); }
 		public T[] GetComponents<T>() { return m_game_object.GetComponents<T>(); }
-		public void GetComponents<T>(List<T> results) { m_game_object.GetComponents(results); }
 		public T GetComponentInChildren<T>() { return m_game_object.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return m_game_object.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return m_game_object.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_game_object.GetComponentsInChildren<T>(includeInactive); }
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { m_game_object.GetComponentsInChildren(includeInactive, results); }
 		public T GetComponentInParent<T>() { return m_game_object.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_game_object.GetComponentsInParent<T>(includeInactive); }
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_game_object.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_game_object.BroadcastMessage(methodName, value, options); }
 
 		/// Called on an Instantiate copy once its fields are copied from the source.
 		internal virtual void OnCloned(Component source) { }
@@ -366,9 +315,6 @@ namespace UnityEngine
 		internal bool m_started;
 		internal bool m_enabled_called;
 		private readonly List<Coroutine> m_coroutines = new List<Coroutine>();
-		private readonly List<(string, float, float)> m_invokes = new List<(string, float, float)>();
-
-		public bool useGUILayout { get; set; } = true;
 
 		internal static MethodInfo FindMethod(System.Type type, string name)
 		{
@@ -392,7 +338,7 @@ namespace UnityEngine
 				result = m.Invoke(this, m.GetParameters().Length == 1 ? new[] { arg } : null);
 			}
 			catch (TargetInvocationException e) {
-				Debug.LogException(e.InnerException);
+				Debug.LogError(e.InnerException);
 				return true;
 			}
 			if (result is IEnumerator routine && m.ReturnType == typeof(IEnumerator)) StartCoroutine(routine);
@@ -451,47 +397,13 @@ namespace UnityEngine
 			c.Step();
 			return c;
 		}
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value)
-		{
-			MethodInfo m = FindMethod(GetType(), methodName);
-			return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null));
-		}
 		public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
-		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in m_coroutines.ToList()) if (c.m_root == routine) c.Stop(); }
-		public void StopCoroutine(string methodName) { foreach (Coroutine c in m_coroutines.ToList()) if (c.m_root.GetType().Name.Contains("<" + methodName + ">")) c.Stop(); }
 		public void StopAllCoroutines() { foreach (Coroutine c in m_coroutines.ToList()) c.Stop(); }
 		internal void RemoveCoroutine(Coroutine c) { m_coroutines.Remove(c); }
-
-		// invoke
-		public void Invoke(string methodName, float time) { m_invokes.Add((methodName, Time.time + time, -1f)); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { m_invokes.Add((methodName, Time.time + time, repeatRate)); }
-		public void CancelInvoke() { m_invokes.Clear(); }
-		public void CancelInvoke(string methodName) { m_invokes.RemoveAll(i => i.Item1 == methodName); }
-		public bool IsInvoking(string methodName) { return m_invokes.Any(i => i.Item1 == methodName); }
-		public bool IsInvoking() { return m_invokes.Count > 0; }
-		internal void RunInvokes()
-		{
-			for (int n = 0; n < m_invokes.Count; ++n) {
-				var inv = m_invokes[n];
-				if (inv.Item2 > Time.time) continue;
-				if (inv.Item3 < 0f) m_invokes.RemoveAt(n--);
-				else m_invokes[n] = (inv.Item1, inv.Item2 + Mathf.Max(inv.Item3, 0.0001f), inv.Item3);
-				Call(inv.Item1);
-			}
-		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction { }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal float m_seconds;
-		public WaitForSeconds(float seconds) { m_seconds = seconds; }
-	}
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -514,33 +426,18 @@ namespace UnityEngine
 			}
 		}
 	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		private readonly Func<bool> m_predicate;
-		public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting { get { return !m_predicate(); } }
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		private readonly Func<bool> m_predicate;
-		public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-		public override bool keepWaiting { get { return m_predicate(); } }
-	}
 
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour m_owner;
-		internal readonly IEnumerator m_root;
 		private readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
 		private object m_wait;
-		private float m_wait_until;
 		internal bool m_done;
 		internal bool m_end_of_frame;
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			m_owner = owner;
-			m_root = routine;
 			m_stack.Push(routine);
 		}
 
@@ -557,7 +454,6 @@ namespace UnityEngine
 			if (end_of_frame) return false;
 			switch (m_wait) {
 				case null: return true;
-				case WaitForSeconds _: return Time.time >= m_wait_until;
 				case Coroutine c: return c.m_done;
 				case AsyncOperation op: return op.isDone;
 				case IEnumerator e: return !e.MoveNext();
@@ -577,7 +473,7 @@ namespace UnityEngine
 					more = top.MoveNext();
 				}
 				catch (Exception e) {
-					Debug.LogException(e);
+					Debug.LogError(e);
 					Stop();
 					return;
 				}
@@ -593,7 +489,6 @@ namespace UnityEngine
 				}
 				else if (y is IEnumerator nested) { m_stack.Push(nested); continue; }
 				else if (y is WaitForEndOfFrame) m_end_of_frame = true;
-				else if (y is WaitForSeconds w) { m_wait = w; m_wait_until = Time.time + w.m_seconds; }
 				else if (y is Coroutine c) { if (c.m_done) continue; m_wait = c; }
 				else if (y is AsyncOperation op) { if (op.isDone) continue; m_wait = op; }
 				else m_wait = null;
@@ -602,7 +497,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform m_parent;
 		internal readonly List<Transform> m_children = new List<Transform>();
@@ -630,8 +525,6 @@ namespace UnityEngine
 		{
 			get { return null == m_parent ? m_local_scale : Mul(m_parent.lossyScale, m_local_scale); }
 		}
-		public Vector3 forward { get { return rotation * new Vector3(0f, 0f, 1f); } set { rotation = Quaternion.LookRotation(value); } }
-		public Vector3 right { get { return rotation * new Vector3(1f, 0f, 0f); } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		public Vector3 TransformPoint(Vector3 p)
@@ -639,7 +532,6 @@ namespace UnityEngine
 			Vector3 local = m_local_position + m_local_rotation * Mul(m_local_scale, p);
 			return null == m_parent ? local : m_parent.TransformPoint(local);
 		}
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 in_parent = null == m_parent ? p : m_parent.InverseTransformPoint(p);
@@ -648,47 +540,12 @@ namespace UnityEngine
 		}
 		private static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 		internal static Vector3 Mul(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
-
-		public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-		public void Translate(Vector3 t) { position += rotation * t; }
-		public void Translate(Vector3 t, Space relativeTo) { position += relativeTo == Space.World ? t : rotation * t; }
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
-		public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
-		public void Rotate(Vector3 euler, Space relativeTo)
-		{
-			if (relativeTo == Space.Self) Rotate(euler);
-			else rotation = Quaternion.Euler(euler) * rotation;
-		}
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-		{
-			Vector3 dir = worldPosition - position;
-			if (dir.x * dir.x + dir.y * dir.y + dir.z * dir.z > 0f) rotation = Quaternion.LookRotation(dir, worldUp);
-		}
 
 		// hierarchy
 		public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
 		public Transform root { get { Transform t = this; while (null != t.m_parent) t = t.m_parent; return t; } }
 		public int childCount { get { return m_children.Count; } }
 		public Transform GetChild(int index) { return m_children[index]; }
-		public IEnumerator GetEnumerator() { return m_children.ToList().GetEnumerator(); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; null != t; t = t.m_parent) if (t == p) return true; return false; }
-		public int GetSiblingIndex() { return null == m_parent ? 0 : m_parent.m_children.IndexOf(this); }
-		public void SetSiblingIndex(int index)
-		{
-			if (null == m_parent) return;
-			m_parent.m_children.Remove(this);
-			m_parent.m_children.Insert(Mathf.Clamp(index, 0, m_parent.m_children.Count), this);
-		}
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-		public void DetachChildren() { foreach (Transform c in m_children.ToList()) c.SetParent(null); }
 
 		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
@@ -728,16 +585,12 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string n) { return Find(n); }
 	}
-
-	public enum Space { World = 0, Self = 1 }
 
 	public class RectTransform : Transform
 	{
 		private static Vector2 Mul2(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
 		public Vector2 anchoredPosition { get { return new Vector2(localPosition.x, localPosition.y); } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
-		public Vector3 anchoredPosition3D { get { return localPosition; } set { localPosition = value; } }
 		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
@@ -769,12 +622,5 @@ namespace UnityEngine
 				return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
 			}
 		}
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			Vector2 s = sizeDelta;
-			if (axis == Axis.Horizontal) s.x = size; else s.y = size;
-			sizeDelta = s;
-		}
-		public enum Axis { Horizontal = 0, Vertical = 1 }
 	}
 }

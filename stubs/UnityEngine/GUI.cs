@@ -6,8 +6,6 @@ namespace UnityEngine
 	public enum ScaleMode
 	{
 		StretchToFill,
-		ScaleAndCrop,
-		ScaleToFit,
 	}
 
 	public class GUIContent

@@ -16,20 +16,15 @@ namespace UnityEngine
 		public static float time { get; internal set; }
 		public static float unscaledTime { get; internal set; }
 		public static float realtimeSinceStartup { get; internal set; }
-		public static float timeSinceLevelLoad { get; internal set; }
 		public static float fixedTime { get; internal set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; internal set; }
 		public static int renderedFrameCount { get { return frameCount; } }
-		public static bool inFixedTimeStep { get; internal set; }
 
 		internal static void Reset()
 		{
-			deltaTime = unscaledDeltaTime = time = unscaledTime = realtimeSinceStartup = timeSinceLevelLoad = fixedTime = 0f;
+			deltaTime = unscaledDeltaTime = time = unscaledTime = realtimeSinceStartup = fixedTime = 0f;
 			fixedDeltaTime = 0.02f;
 			timeScale = 1f;
 			frameCount = 0;
@@ -69,7 +64,7 @@ namespace UnityEngine
 			OpenedUrls.Clear();
 			Errors.Clear();
 			Time.Reset();
-			PlayerPrefs.DeleteAll();
+			PlayerPrefs.Reset();
 			Input.Reset();
 			Physics.queriesHitTriggers = true;
 			Physics.ResetStep();
@@ -113,7 +108,6 @@ namespace UnityEngine
 			Time.unscaledTime += FrameTime;
 			Time.realtimeSinceStartup += FrameTime;
 			Time.time += Time.deltaTime;
-			Time.timeSinceLevelLoad += Time.deltaTime;
 
 			RunStarts();
 
@@ -122,15 +116,12 @@ namespace UnityEngine
 				Time.fixedTime += Time.fixedDeltaTime;
 				float dt = Time.deltaTime;
 				Time.deltaTime = Time.fixedDeltaTime;
-				Time.inFixedTimeStep = true;
 				Message("FixedUpdate");
 				Physics.Step();
-				Time.inFixedTimeStep = false;
 				Time.deltaTime = dt;
 			}
 
 			Message("Update");
-			foreach (MonoBehaviour b in Live()) b.RunInvokes();
 			RunCoroutines(false);
 			foreach (Action a in ms_frame_actions.ToList()) a();
 			Animation.TickAll(Time.deltaTime);
@@ -192,7 +183,7 @@ namespace UnityEngine
 		private static readonly Assembly ms_engine = typeof(Object).Assembly;
 		private static readonly HashSet<string> ms_bookkeeping = new HashSet<string> {
 			"m_instance_id", "m_destroyed", "m_game_object", "m_awoken", "m_started", "m_enabled_called",
-			"m_coroutines", "m_invokes", "m_parent", "m_children",
+			"m_coroutines", "m_parent", "m_children",
 		};
 
 		private static IEnumerable<FieldInfo> Fields(System.Type type)
@@ -251,7 +242,6 @@ namespace UnityEngine
 		{
 			GameObject g = new GameObject(src.name, true, src.transform is RectTransform);
 			g.layer = src.layer;
-			g.tag = src.tag;
 			g.m_active_self = src.m_active_self;
 			map[src] = g;
 			map[src.transform] = g.transform;

@@ -1,7 +1,7 @@
 // Stand-in for Unity's audio, particles, renderers, materials, cameras, projectors, sprites, textures and
 // fonts (Unity cannot run here): they play, draw and simulate nothing and keep what the code sets.
 // Where the game's logic reads engine state back, it behaves as Unity does: an AudioSource is playing from
-// Play until Stop, Pause or the end of a non-looping clip; a non-looping ParticleSystem stops after its
+// Play until Stop or the end of a non-looping clip; a non-looping ParticleSystem stops after its
 // duration; a camera projects world points to the screen (Screen.width x Screen.height) from its transform,
 // orthographic or perspective. AudioSource.TickAll and ParticleSystem.TickAll advance them each frame.
 // Only the members the game's code calls.
@@ -19,15 +19,7 @@ namespace UnityEngine
 
 	public enum TextAnchor
 	{
-		UpperLeft,
-		UpperCenter,
-		UpperRight,
-		MiddleLeft,
-		MiddleCenter,
-		MiddleRight,
-		LowerLeft,
-		LowerCenter,
-		LowerRight,
+		MiddleCenter = 4,
 	}
 
 	// ---------------------------------------------------------------------------------------------
@@ -35,7 +27,6 @@ namespace UnityEngine
 	// ---------------------------------------------------------------------------------------------
 	public class Font : Object
 	{
-		public Font() { }
 	}
 
 	public class Texture : Object
@@ -150,8 +141,6 @@ namespace UnityEngine
 
 	public class SpriteRenderer : Renderer
 	{
-		public Sprite sprite { get; set; }
-
 		public Color color { get; set; } = Color.white;
 	}
 
@@ -236,30 +225,18 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		private bool m_playing = false;
-		private bool m_paused = false;
 		private float m_time = 0.0f;
 		private float m_volume = 1.0f;
-		private float m_spatial_blend = 0.0f;
-		private readonly List<float> m_one_shots = new List<float>();   // time left of each one shot
 
 		public AudioClip clip { get; set; }
 
 		public float volume { get { return m_volume; } set { m_volume = Mathf.Clamp01(value); } }
 
-		public float pitch { get; set; } = 1.0f;
-
 		public bool loop { get; set; } = false;
-
-		public bool mute { get; set; } = false;
 
 		public bool playOnAwake { get; set; } = true;
 
-		public float spatialBlend { get { return m_spatial_blend; } set { m_spatial_blend = Mathf.Clamp01(value); } }
-
-		// The play position in the clip, in seconds.
-		public float time { get { return m_time; } set { m_time = Mathf.Max(0.0f, value); } }
-
-		public bool isPlaying { get { return !m_paused && (m_playing || 0 < m_one_shots.Count); } }
+		public bool isPlaying { get { return m_playing; } }
 
 		public void Play()
 		{
@@ -270,43 +247,16 @@ namespace UnityEngine
 			if (null == clip) {
 				return;
 			}
-			if (m_playing || m_paused) {
+			if (m_playing) {
 				m_time = 0.0f;
 			}
 			m_playing = true;
-			m_paused = false;
-		}
-
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1.0f)
-		{
-			if (!isActiveAndEnabled) {
-				Debug.LogWarning("Can not play a disabled audio source");
-				return;
-			}
-			if (null == clip) {
-				return;
-			}
-			m_one_shots.Add(clip.length);
 		}
 
 		public void Stop()
 		{
 			m_playing = false;
-			m_paused = false;
 			m_time = 0.0f;
-			m_one_shots.Clear();
-		}
-
-		public void Pause()
-		{
-			if (m_playing || 0 < m_one_shots.Count) {
-				m_paused = true;
-			}
-		}
-
-		public void UnPause()
-		{
-			m_paused = false;
 		}
 
 		// As Unity: a source stops when it is disabled or its object deactivated.
@@ -327,36 +277,22 @@ namespace UnityEngine
 
 		private void Tick(float dt)
 		{
-			if (!m_playing && 0 == m_one_shots.Count) {
+			if (!m_playing) {
 				return;
 			}
 			if (!isActiveAndEnabled) {
 				Stop();
 				return;
 			}
-			if (m_paused) {
-				return;
-			}
 
-			float step = dt * pitch;
-
-			for (int i = m_one_shots.Count - 1; i >= 0; --i) {
-				m_one_shots[i] -= step;
-				if (0.0f >= m_one_shots[i]) {
-					m_one_shots.RemoveAt(i);
-				}
-			}
-
-			if (m_playing) {
-				float length = null != clip ? clip.length : 0.0f;
-				m_time += step;
-				if (m_time >= length) {
-					if (loop && 0.0f < length) {
-						m_time %= length;
-					} else {
-						m_playing = false;
-						m_time = 0.0f;
-					}
+			float length = null != clip ? clip.length : 0.0f;
+			m_time += dt;
+			if (m_time >= length) {
+				if (loop && 0.0f < length) {
+					m_time %= length;
+				} else {
+					m_playing = false;
+					m_time = 0.0f;
 				}
 			}
 		}
@@ -390,9 +326,6 @@ namespace UnityEngine
 
 			internal MainModule(ParticleSystem system) { m_system = system; }
 
-			public float duration { get { return m_system.lengthInSec; } set { m_system.lengthInSec = value; } }
-			public bool loop { get { return m_system.looping; } set { m_system.looping = value; } }
-			public float simulationSpeed { get { return m_system.simulationSpeed; } set { m_system.simulationSpeed = value; } }
 			public bool startRotation3D { get { return m_system.m_start_rotation_3d; } set { m_system.m_start_rotation_3d = value; } }
 			public MinMaxCurve startRotationY { get { return m_system.m_start_rotation_y; } set { m_system.m_start_rotation_y = value; } }
 		}
@@ -412,8 +345,6 @@ namespace UnityEngine
 		public MainModule main { get { return new MainModule(this); } }
 
 		public bool isPlaying { get { return m_playing && !m_paused; } }
-
-		public bool isStopped { get { return !m_playing && !m_paused; } }
 
 		public void Play()
 		{

@@ -41,11 +41,8 @@ namespace UnityEngine
 
 	public struct ContactPoint
 	{
-		private Vector3 m_Normal;
-		private float m_Separation;
-
-		public Vector3 normal { get { return m_Normal; } }
-		public float separation { get { return m_Separation; } }
+		public Vector3 normal { get; }
+		public float separation { get; }
 	}
 
 	public class Collision

@@ -1,17 +1,13 @@
 // Stand-in for UnityEngine's Social API and UnityEngine.SocialPlatforms (Unity cannot run here): a plain
 // sign-in service on this machine. Authenticate succeeds at once; scores and achievement progress are
-// accepted while the user is signed in (answering false otherwise), and achievements keep their reported
-// progress.
+// accepted while the user is signed in (answering false otherwise).
 using System;
-using System.Collections.Generic;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms
 {
 	public interface IUserProfile
 	{
-		string userName { get; }
-		string id { get; }
 	}
 
 	public interface ILocalUser : IUserProfile
@@ -43,7 +39,6 @@ namespace UnityEngine
 			private bool m_authenticated = false;
 
 			public string userName { get { return "Player"; } }
-			public string id { get { return "0"; } }
 			public bool authenticated { get { return m_authenticated; } }
 			public IUserProfile[] friends { get { return new IUserProfile[0]; } }
 
@@ -71,14 +66,6 @@ namespace UnityEngine
 			public void ReportProgress(Action<bool> callback)
 			{
 				bool ok = ms_local_user.authenticated && !string.IsNullOrEmpty(id);
-				if (ok)
-				{
-					double kept;
-					if (!ms_progress.TryGetValue(id, out kept) || kept < percentCompleted)
-					{
-						ms_progress[id] = percentCompleted;
-					}
-				}
 				if (null != callback)
 				{
 					callback(ok);
@@ -92,8 +79,6 @@ namespace UnityEngine
 		}
 
 		private static LocalUser ms_local_user = new LocalUser();
-		// achievement id -> the highest progress reported (percent)
-		private static Dictionary<string, double> ms_progress = new Dictionary<string, double>();
 
 		public static ILocalUser localUser { get { return ms_local_user; } }
 
@@ -119,7 +104,6 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			ms_local_user = new LocalUser();
-			ms_progress.Clear();
 		}
 	}
 }

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI, UnityEngine.Events and UnityEngine.EventSystems (Unity cannot run here):
 // the UI graphics keep what the code sets (text, font, sprite, colour, fill, value...) and draw nothing;
-// UnityEvent and Button.onClick hold their listeners and call them; the pointer event data and the
+// UnityEvent holds its listeners and calls them; the pointer event data and the
 // handler interfaces are the shapes the event system would deliver.
 // Only the members the game's code calls.
 using System.Collections.Generic;
@@ -15,10 +15,6 @@ namespace UnityEngine.Events
 		private readonly List<UnityAction> m_listeners = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { m_listeners.Add(call); }
-
-		public void RemoveListener(UnityAction call) { m_listeners.Remove(call); }
-
-		public void RemoveAllListeners() { m_listeners.Clear(); }
 
 		// As Unity: the listeners of the moment of the call, in the order they were added.
 		public void Invoke()
@@ -57,7 +53,6 @@ namespace UnityEngine.EventSystems
 
 	public class EventSystem : UIBehaviour
 	{
-		public static EventSystem current { get; set; }
 	}
 
 	public class BaseEventData
@@ -68,11 +63,8 @@ namespace UnityEngine.EventSystems
 	public class PointerEventData : BaseEventData
 	{
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-
-		public int pointerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 	}
 
 	public interface IEventSystemHandler { }
@@ -80,7 +72,7 @@ namespace UnityEngine.EventSystems
 	public enum EventTriggerType { PointerDown = 2, PointerUp = 3, PointerClick = 4 }
 
 	// As Unity's EventTrigger: the scene's listeners for the pointer events its object receives.
-	public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+	public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 	{
 		[System.Serializable]
 		public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
@@ -102,7 +94,6 @@ namespace UnityEngine.EventSystems
 		}
 		public virtual void OnPointerDown(PointerEventData eventData) { Execute(EventTriggerType.PointerDown, eventData); }
 		public virtual void OnPointerUp(PointerEventData eventData) { Execute(EventTriggerType.PointerUp, eventData); }
-		public virtual void OnPointerClick(PointerEventData eventData) { Execute(EventTriggerType.PointerClick, eventData); }
 	}
 
 	// As Unity's ExecuteEvents: the event system hands an event to every handler on the target object.
@@ -112,7 +103,6 @@ namespace UnityEngine.EventSystems
 
 		public static EventFunction<IPointerDownHandler> pointerDownHandler { get { return (h, d) => h.OnPointerDown((PointerEventData)d); } }
 		public static EventFunction<IPointerUpHandler> pointerUpHandler { get { return (h, d) => h.OnPointerUp((PointerEventData)d); } }
-		public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return (h, d) => h.OnPointerClick((PointerEventData)d); } }
 
 		public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
 		{
@@ -127,8 +117,6 @@ namespace UnityEngine.EventSystems
 	}
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
-	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 }
@@ -197,12 +185,6 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable
 	{
-		[System.Serializable]
-		public class ButtonClickedEvent : UnityEvent { }
-
-		private ButtonClickedEvent m_on_click = new ButtonClickedEvent();
-
-		public ButtonClickedEvent onClick { get { return m_on_click; } set { m_on_click = value; } }
 	}
 
 	public class Slider : Selectable

@@ -1,5 +1,6 @@
 // Stand-in for the Apptutti SDK's Unity plugin (com.apptutti.sdk: ads, sign-in and payment),
-// written from the calls of ApptuttiSystem, ApptuttiSDKDemo, PanelResult, PanelFreeGift and IAPIntergration.
+// written from the calls of ApptuttiSystem, ApptuttiSDKDemo and IAPIntergration (PanelResult and PanelFreeGift
+// only make IAdsListeners for ApptuttiSystem).
 // Init answers a UserInfo; ads are enabled and a rewarded video reports loaded and completed;
 // Pay always answers unpaid (its failure callback); QueryInventory answers what was paid:
 // nothing, unless a test's own call to MarkPaid marked a product paid.

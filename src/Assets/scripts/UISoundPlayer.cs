@@ -28,17 +28,9 @@ namespace CylaNo {
                 return;
             }
 
-            // 連打防止 : 同じ音は待ち時間内に鳴らし直さない
-            float played_time;
-            if ( m_played_times.TryGetValue( name, out played_time ) && Time.unscaledTime < played_time + Setting.m_click_sound_wait_time ) {
-                return;
-            }
-            m_played_times[ name ] = Time.unscaledTime;
-
             source.Play();
         }
 
         private Dictionary<string, AudioSource> m_sounds = new Dictionary<string, AudioSource>();
-        private Dictionary<string, float> m_played_times = new Dictionary<string, float>();
     }
 }

@@ -7,17 +7,11 @@ namespace CylaNo
 	// x2b : Script/Stage/StageSet_N.bytes ( StageSystem.Load : 스테이지 개수, 스테이지마다 x2bStage.Load )
 	public class x2bStage
 	{
-		public int m_id = 0;
 		public int m_row_cnt = 0;												// 가로 그리드 개수
 		public int m_column_cnt = 0;											// 세로 그리드 개수
 		public int m_time_limit = 0;											// 타임어택 제한 시간 ( 초 )
 		public Type.EDirection m_spawn_dir = Type.EDirection.Auto;				// 시작 방향
 		public List<GridEditor> m_grids = new List<GridEditor>();				// 빈 칸이 아닌 그리드
-
-		public x2bStage(int id)
-		{
-			m_id = id;
-		}
 
 		public void Load(BinaryReader reader)
 		{

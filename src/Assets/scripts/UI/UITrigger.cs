@@ -1,19 +1,16 @@
 using System.Collections.Generic;
 
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace CylaNo
 { // namespace CylaNo
 
-  public class UITrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+  public class UITrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
   {
     // 누르고 있는 동안의 스케일 비율.
     [Range(0.5f, 1.0f)]
     public float m_press_scale          = 0.9f;
-
-    public UnityEvent m_click_event;
 
     // 활성화된 뒤 m_delay 초가 지나면 발생하는 이벤트들.
     public List<DelayEvent> m_enable_events = new List<DelayEvent>();
@@ -104,14 +101,6 @@ namespace CylaNo
       m_pressing = false;
 
       m_transform.localScale = m_local_scl;
-    }
-
-    public void OnPointerClick( PointerEventData event_data )
-    {
-      if( null != m_click_event )
-      {
-        m_click_event.Invoke();
-      }
     }
 
   } // class UITrigger
