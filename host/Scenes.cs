@@ -161,7 +161,8 @@ namespace CylaNo.Host
 			foreach (Component c in scene.Values.ToList()) Wire(c, scene, 0);
 			// the editor camera looks at the grid (the y-z plane) from +x; its pick panel is what the mouse's ray hits (layer 0).
 			StageEditorCamera editor_camera = (StageEditorCamera)scene[typeof(StageEditorCamera)];
-			editor_camera.transform.SetPositionAndRotation(new Vector3(10f, 0f, 0f), Quaternion.Euler(0f, -90f, 0f));
+			editor_camera.transform.position = new Vector3(10f, 0f, 0f);
+			editor_camera.transform.rotation = Quaternion.Euler(0f, -90f, 0f);
 			editor_camera.GetComponent<Camera>().orthographic = true;
 			editor_camera.m_pick_panel.transform.localPosition = new Vector3(0f, 0f, 10f);
 			editor_camera.m_pick_panel.AddComponent<BoxCollider>().size = new Vector3(1000f, 1000f, 0.01f);
@@ -178,7 +179,8 @@ namespace CylaNo.Host
 				// the camera's shake clip and its place, looking at the grid from +x tilted down, as the scene holds them.
 				if (scene[type] is GameCamera camera) {
 					camera.m_shake_clip = new[] { Resources.Load<AnimationClip>("Camera/shake") };
-					camera.transform.SetPositionAndRotation(new Vector3(10f, 0f, 0f), Quaternion.Euler(10f, -90f, 0f));
+					camera.transform.position = new Vector3(10f, 0f, 0f);
+					camera.transform.rotation = Quaternion.Euler(10f, -90f, 0f);
 				}
 			}
 		}

@@ -162,6 +162,9 @@ namespace CylaNo.Tests
 		{
 			Play();
 			int game = GameProperty.Get().GameID;
+			// the stage's block events play the trap's clip.
+			Animation clip = Find(Type.EBlock.Block_Trap_1).GetComponentInChildren<Animation>();
+			Assert.True(EngineLoop.RunUntil(() => clip.IsPlaying("event"), 90));
 			// let go on the jump block: the player bounces straight up; run right as it falls, short of the trap.
 			Touch(1, true);
 			Assert.True(EngineLoop.RunUntil(() => "jump_1" == Behaviour, 120));

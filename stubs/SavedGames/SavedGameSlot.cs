@@ -1,7 +1,8 @@
 // Stand-in for the game service's saved-game slot (the cloud save of the sign-in service behind
 // CylaNo.SocialIntergration, "SNS(GPGS)"), written from SocialIntergration's calls. It keeps the last bytes
-// saved for the signed-in user (UnityEngine.Social.localUser) in a file under Application.persistentDataPath,
-// so they survive a restart, and answers them, or null, on load; signed out it refuses (false, null).
+// saved for the signed-in user (the one user of the UnityEngine.Social stand-in) in a file under
+// Application.persistentDataPath, so they survive a restart, and answers them, or null, on load; signed out
+// it refuses (false, null).
 using System;
 using System.IO;
 using UnityEngine;
@@ -12,7 +13,7 @@ namespace SavedGames
 	{
 		private static string SlotPath()
 		{
-			return Path.Combine(Application.persistentDataPath, "savedgame_" + Social.localUser.id + ".bin");
+			return Path.Combine(Application.persistentDataPath, "savedgame.bin");
 		}
 
 		public static void Save(byte[] data, Action<bool> callback)
