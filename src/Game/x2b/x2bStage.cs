@@ -13,6 +13,11 @@ namespace CylaNo
 		public Type.EDirection m_spawn_dir = Type.EDirection.Auto;				// 시작 방향
 		public List<GridEditor> m_grids = new List<GridEditor>();				// 빈 칸이 아닌 그리드
 
+		// id : 스테이지 순서 ( StageSystem 이 넣는 순서, 따로 두지 않는다 )
+		public x2bStage(int id)
+		{
+		}
+
 		public void Load(BinaryReader reader)
 		{
 			m_row_cnt = reader.ReadInt32();

@@ -589,7 +589,7 @@ namespace CylaNo
                     int stage_num = reader.ReadInt32();
                     for( int j=0;j<stage_num;j++ )
                     {
-                        x2bStage new_stage = new x2bStage();
+                        x2bStage new_stage = new x2bStage( m_stages.Count );
                         new_stage.Load( reader );
                         m_stages.Add( new_stage );
                     }
