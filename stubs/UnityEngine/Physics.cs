@@ -2,9 +2,10 @@
 // Physics queries. A Rigidbody holds its values only (no collision response, no OnCollision*); after each
 // fixed step, as Unity's physics step does, Step sends OnTriggerEnter/OnTriggerExit to both objects where a
 // trigger collider and a collider with a Rigidbody (on its object or a parent) start or stop overlapping
-// (their world bounds; a disabled, deactivated or destroyed collider stops overlapping). Queries answer from the enabled colliders' axis-aligned world bounds on
-// active objects, honouring layer masks (1 << gameObject.layer), isTrigger and QueryTriggerInteraction,
-// as Unity's do; like Unity's, casts skip colliders they start inside and report the nearest hit.
+// (their world bounds; a disabled, deactivated or destroyed collider stops overlapping). Queries answer from
+// the enabled colliders' axis-aligned world bounds on active objects, honouring layer masks
+// (1 << gameObject.layer), isTrigger and QueryTriggerInteraction, as Unity's do; like Unity's, casts skip
+// colliders they start inside and report the nearest hit.
 using System;
 using System.Collections.Generic;
 
@@ -258,7 +259,7 @@ namespace UnityEngine
 		//==================================================
 		// the physics step's trigger messages
 
-		private static readonly Dictionary<(Collider, Collider), bool> ms_touching = new Dictionary<(Collider, Collider), bool>();
+		private static readonly HashSet<(Collider, Collider)> ms_touching = new HashSet<(Collider, Collider)>();
 
 		internal static void ResetStep()
 		{
@@ -298,7 +299,7 @@ namespace UnityEngine
 					}
 				}
 			}
-			foreach ((Collider, Collider) pair in new List<(Collider, Collider)>(ms_touching.Keys))
+			foreach ((Collider, Collider) pair in new List<(Collider, Collider)>(ms_touching))
 			{
 				if (!now.Contains(pair))
 				{
@@ -308,9 +309,8 @@ namespace UnityEngine
 			}
 			foreach ((Collider, Collider) pair in now)
 			{
-				if (!ms_touching.ContainsKey(pair))
+				if (ms_touching.Add(pair))
 				{
-					ms_touching[pair] = true;
 					SendTrigger("OnTriggerEnter", pair.Item1, pair.Item2);
 				}
 			}
