@@ -271,13 +271,10 @@ namespace UnityEngine
 		internal static void Step()
 		{
 			List<Collider> all = new List<Collider>(Candidates(~0, QueryTriggerInteraction.Collide));
+			HashSet<Collider> bodies = new HashSet<Collider>(all.FindAll(c => null != c.GetComponentInParent<Rigidbody>()));
 			HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
-			foreach (Collider body in all)
+			foreach (Collider body in bodies)
 			{
-				if (null == body.GetComponentInParent<Rigidbody>())
-				{
-					continue;
-				}
 				Vector3 bmin, bmax;
 				MinMax(body, out bmin, out bmax);
 				foreach (Collider other in all)
@@ -287,7 +284,7 @@ namespace UnityEngine
 						continue;
 					}
 					// a pair of two bodies is kept once, in the order of their ids
-					if (null != other.GetComponentInParent<Rigidbody>() && other.GetInstanceID() < body.GetInstanceID())
+					if (bodies.Contains(other) && other.GetInstanceID() < body.GetInstanceID())
 					{
 						continue;
 					}
