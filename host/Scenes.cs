@@ -176,11 +176,17 @@ namespace CylaNo.Host
 				GameObject go = new GameObject(type.Name);
 				go.transform.SetParent(root.transform);
 				scene[type] = AddWithCompanion(go, type);
-				// the camera's shake clip and its place, looking at the grid from +x tilted down, as the scene holds them.
+				// the camera's shake clip and its place, looking at the grid from +x tilted down, orthographic, as the scene
+				// holds them; the top and bottom UI areas' edges are fixed UI objects (the UI camera's screen spans y -1 to 1).
 				if (scene[type] is GameCamera camera) {
 					camera.m_shake_clip = new[] { Resources.Load<AnimationClip>("Camera/shake") };
 					camera.transform.position = new Vector3(10f, 0f, 0f);
 					camera.transform.rotation = Quaternion.Euler(10f, -90f, 0f);
+					camera.GetComponent<Camera>().orthographic = true;
+					camera.m_area_top = Child(root.transform, "AreaTop").transform;
+					camera.m_area_top.localPosition = new Vector3(0f, 0.8f, 0f);
+					camera.m_area_bottom = Child(root.transform, "AreaBottom").transform;
+					camera.m_area_bottom.localPosition = new Vector3(0f, -0.8f, 0f);
 				}
 			}
 		}

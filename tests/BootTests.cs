@@ -37,6 +37,9 @@ namespace CylaNo.Tests
 			Assert.Equal(spawn, player.Transform.position);
 			Assert.Equal(look_at, player.LookAt);
 			Assert.True(Host.Scenes.Get<PanelGamePlay>().isActiveAndEnabled);
+			// after the enter animation the game camera stands at its target: the stage is wide enough for its view.
+			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsPlaying, 600));
+			Assert.Equal(GameCamera.Get().TargetCameraPos, GameCamera.Get().transform.position);
 		}
 
 		[Fact]

@@ -49,6 +49,13 @@ namespace CylaNo.Tests
 			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsPlaying && "normal" == Behaviour, 60 * 10));
 		}
 
+		/// The game camera stands at its target, and the target is still where the first start put it.
+		static void AssertCameraAt(Vector3 target)
+		{
+			Assert.Equal(target, GameCamera.Get().TargetCameraPos);
+			Assert.Equal(target, GameCamera.Get().transform.position);
+		}
+
 		static void WaitUnlocked(MonoBehaviour panel)
 		{
 			Assert.True(EngineLoop.RunUntil(() => panel.isActiveAndEnabled && !PanelUILock.IsActived(), 60 * 30), panel.name + " did not come up");
@@ -87,6 +94,8 @@ namespace CylaNo.Tests
 			Assert.Equal(Type.EBlock.Block_Normal_1, floor.m_block_type);
 			Assert.True(floor.Transform.position.z < Find(Type.EBlock.Block_Jump_1).Transform.position.z);
 			Assert.Equal(floor.Transform.position.y + 1f, Player.Transform.position.y, 1);
+			// the finger was lifted as it landed: from the next frame on it stands.
+			EngineLoop.Run(1);
 			float z = Player.Transform.position.z;
 			EngineLoop.Run(10);
 			Assert.Equal(z, Player.Transform.position.z);
@@ -140,6 +149,7 @@ namespace CylaNo.Tests
 		{
 			Play();
 			int game = GameProperty.Get().GameID;
+			Vector3 target = GameCamera.Get().TargetCameraPos;
 			GameSystem.OnGameEvent("TriggerStar", Find(Type.EBlock.Block_Star));
 			Touch(1, true);
 			EngineLoop.Run(6);
@@ -149,6 +159,7 @@ namespace CylaNo.Tests
 			float restarted = Time.unscaledTime;
 
 			Assert.Equal(Spawn(), Player.Transform.position);
+			AssertCameraAt(target);
 			Assert.Equal("ready", Behaviour);
 			Assert.Equal(0, GameProperty.Get().m_rating.Get());
 			Assert.True(Find(Type.EBlock.Block_Star).gameObject.activeSelf);
@@ -162,6 +173,7 @@ namespace CylaNo.Tests
 		{
 			Play();
 			int game = GameProperty.Get().GameID;
+			Vector3 target = GameCamera.Get().TargetCameraPos;
 			// the stage's block events play the trap's clip.
 			Animation clip = Find(Type.EBlock.Block_Trap_1).GetComponentInChildren<Animation>();
 			Assert.True(EngineLoop.RunUntil(() => clip.IsPlaying("event"), 90));
@@ -182,6 +194,7 @@ namespace CylaNo.Tests
 			Assert.True(EngineLoop.RunUntil(() => game != GameProperty.Get().GameID, 60 * 3));
 			Assert.False(GameProperty.Get().IsDead);
 			Assert.Equal(Spawn(), Player.Transform.position);
+			AssertCameraAt(target);
 			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsPlaying, 600));
 			Assert.False(Result.gameObject.activeSelf);
 			Assert.Equal(0, GameData.Get().NumOfStageRating(0));
@@ -217,6 +230,7 @@ namespace CylaNo.Tests
 		public void HoldingTheRightSideFinishesTheStageWithItsStarAndTheNextStageStartsInTheFireBlock()
 		{
 			Play();
+			Vector3 target = GameCamera.Get().TargetCameraPos;
 			// the jump block bounces the player over the trap through the star; it falls into the goal.
 			Touch(1, true);
 			WaitUnlocked(Result);
@@ -240,6 +254,7 @@ namespace CylaNo.Tests
 			Result.OnClick_NextStage();
 			WaitPlaying();
 			Assert.Equal(1, GameProperty.Get().m_stage.Get());
+			AssertCameraAt(target);
 			Touch(1, true);
 			Assert.True(EngineLoop.RunUntil(() => "fire_ready" == Behaviour, 60));
 			Assert.Same(Find(Type.EBlock.Block_Fire).FireTrigger, TriggerBlockFire.FireTrigger());
