@@ -138,6 +138,10 @@ namespace CylaNo.Host
 				gameplay.GetComponent<UITrigger>().m_enable_events.Add(evt);
 			}
 
+			// each flying coin's arrival plays the coin counter's landing sound.
+			PanelCoin coin = (PanelCoin)scene[typeof(PanelCoin)];
+			foreach (UIMove move in coin.m_coin_moves) move.m_done_event.AddListener(coin.OnAnimEnd);
+
 			// the touch areas' EventTriggers: a finger down and up on either half of the screen is the panel's key.
 			foreach (var (trigger, dir) in new[] { (gameplay.m_trigger_left, -1), (gameplay.m_trigger_right, 1) }) {
 				EventTrigger events = trigger.gameObject.AddComponent<EventTrigger>();

@@ -21,6 +21,8 @@ namespace CylaNo.Tests
 			Assert.True(UnityEngine.EngineLoop.RunUntil(() => !PanelUILock.IsActived(), 60 * 30), "the UI stayed locked " + string.Join("\n", UnityEngine.EngineLoop.Errors));
 		}
 
+		private static UnityEngine.AudioSource Sound(string name) { return GameSystem.Get().Sound.UI.transform.Find(name).GetComponent<UnityEngine.AudioSource>(); }
+
 		[Fact]
 		public void RewardedVideosDoubleTheResultCoinsAndOpenTheFreeGiftOncePerClear()
 		{
@@ -28,7 +30,12 @@ namespace CylaNo.Tests
 			GameProperty.Get().m_stage.Set(0);
 			GameProperty.Get().m_rating.Set(3);
 			PanelResult result = Host.Scenes.Get<PanelResult>();
+			UnityEngine.AudioSource[] coin_get = { Sound("ui_coin_get_0"), Sound("ui_coin_get_1") };
 			result.gameObject.SetActive(true);
+			// the result's coins fly to the coin counter; each that lands plays the next of its two sounds.
+			Assert.True(UnityEngine.EngineLoop.RunUntil(() => coin_get[0].isPlaying, 60 * 5));
+			Assert.False(coin_get[1].isPlaying);
+			Assert.True(UnityEngine.EngineLoop.RunUntil(() => coin_get[1].isPlaying, 60));
 			WaitUnlocked();
 			int coin = GameData.Get().m_coin.Get();
 
