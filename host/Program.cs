@@ -1,6 +1,7 @@
 // The start: plays the Unity player's part. It boots the game from the booting scene through the loading
 // scene to the game scene, starts the selected stage the way the title's start button does, plays a few
-// seconds and quits through GameSystem.Quit. The log is printed as the game writes it.
+// seconds, then the back key goes home to the title and, there, quits through GameSystem.Quit. The log is
+// printed as the game writes it.
 // `editor [data-folder]`: starts as Play in the "editor" scene, places a few blocks, plays a test run and stops it.
 using System;
 using System.IO;
@@ -40,7 +41,10 @@ namespace CylaNo.Host
 			EngineLoop.RunSeconds(0.5f);
 			Console.WriteLine("Host: after the count-down and a moment holding the right side the player is at " + player.Transform.position + " (" + player.BehaviourController.ActivedBehaviour.Name + ")");
 
-			GameSystem.Get().Quit();
+			// the back key in play goes home to the title; on the title it quits.
+			PressKey(KeyCode.Escape);
+			if (!EngineLoop.RunUntil(() => Scenes.Get<PanelTitle>().isActiveAndEnabled && !PanelUILock.IsActived(), MaxFrames)) return Fail("the game did not go home");
+			PressKey(KeyCode.Escape);
 			if (!EngineLoop.RunUntil(() => EngineLoop.QuitRequested, MaxFrames)) return Fail("the game did not quit");
 			EngineLoop.Quit();
 			Console.WriteLine("Host: quit, saved to " + data + (EngineLoop.Errors.Count > 0 ? ", errors logged: " + EngineLoop.Errors.Count : ""));
@@ -64,7 +68,7 @@ namespace CylaNo.Host
 			stage.ApplyModifiedProperties();
 			Console.WriteLine("Host: editor grid " + stage.m_row_cnt + "x" + stage.m_column_cnt + ", placed a floor of normal blocks, the spawn and the goal on it");
 
-			for (int press = 0; press < 2; ++press) PressReturn();
+			for (int press = 0; press < 2; ++press) PressKey(KeyCode.Return);
 			Player player = GameSystem.Get().Actor.Player;
 			if (!stage.m_playing || null == player) return Fail("the test run did not start");
 			Console.WriteLine("Host: test run, player at " + player.Transform.position);
@@ -73,16 +77,16 @@ namespace CylaNo.Host
 			Input.SetKey(KeyCode.RightArrow, false);
 			Console.WriteLine("Host: after 3 s running right the player is at " + player.Transform.position);
 
-			PressReturn();
+			PressKey(KeyCode.Return);
 			Console.WriteLine("Host: test run stopped" + (stage.m_playing ? " (still playing!)" : "") + (EngineLoop.Errors.Count > 0 ? ", errors logged: " + EngineLoop.Errors.Count : ""));
 			return stage.m_playing ? 1 : 0;
 		}
 
-		private static void PressReturn()
+		private static void PressKey(KeyCode key)
 		{
-			Input.SetKey(KeyCode.Return, true);
+			Input.SetKey(key, true);
 			EngineLoop.Frame();
-			Input.SetKey(KeyCode.Return, false);
+			Input.SetKey(key, false);
 			EngineLoop.Frame();
 		}
 

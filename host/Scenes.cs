@@ -103,6 +103,8 @@ namespace CylaNo.Host
 
 			GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
 			canvas.transform.SetParent(root.transform);
+			// the back and enter keys go to the panel in front.
+			canvas.AddComponent<UIKeyInput>();
 			foreach (var panel in ms_ingame) {
 				GameObject go = new GameObject(panel.Item1.Name, typeof(RectTransform));
 				go.transform.SetParent(canvas.transform);

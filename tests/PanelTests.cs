@@ -6,8 +6,8 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Jobs 7, 9 and 12: characters and the card draw, the daily reward and the free gift, the message box and
-	/// the loading panel, each from the handlers their buttons call.
+	/// Jobs 7, 9, 12 and 19: characters and the card draw, the daily reward and the free gift, the message box and
+	/// the loading panel, each from the handlers their buttons call; the back and enter keys.
 	public class PanelTests : IDisposable
 	{
 		public PanelTests() { TestWorld.Reset(); }
@@ -251,6 +251,38 @@ namespace CylaNo.Tests
 			Assert.True(box.m_panel_actor.activeSelf && box.m_text_header.gameObject.activeSelf && box.m_close_image.gameObject.activeSelf);
 			Assert.Equal("Player 2", box.m_text_header.text);
 			Assert.True(click(box.OnClick_Ok));
+		}
+
+		[Fact]
+		public void TheBackAndEnterKeysReachOnlyThePanelInFront()
+		{
+			TestWorld.Boot();
+			PanelDailyReward daily = Panel<PanelDailyReward>();
+			PanelTitle title = Panel<PanelTitle>();
+			WaitShown(daily);
+			// the daily reward over the title has no back key: nothing happens, the title behind does not quit.
+			TestWorld.PressKey(KeyCode.Escape);
+			EngineLoop.RunSeconds(1);
+			Assert.True(daily.isActiveAndEnabled);
+			Assert.False(EngineLoop.QuitRequested);
+			// enter takes the reward, the card draw's back key goes back to the title.
+			TestWorld.PressKey(KeyCode.Return);
+			PanelCardGashapon gasha = Panel<PanelCardGashapon>();
+			Assert.True(EngineLoop.RunUntil(() => gasha.m_image_close.gameObject.activeSelf && !PanelUILock.IsActived(), 60 * 30));
+			TestWorld.PressKey(KeyCode.Escape);
+			WaitShown(title);
+
+			// a yes/no box over the title: the back key answers no and closes only the box; again, the title quits.
+			List<bool> answers = new List<bool>();
+			PanelMessageBox.Get().Show(Type.EMessageBox.YesNo, "sure?", r => answers.Add(r));
+			WaitShown(PanelMessageBox.Get());
+			TestWorld.PressKey(KeyCode.Escape);
+			Assert.True(EngineLoop.RunUntil(() => !PanelMessageBox.Get().gameObject.activeSelf && !PanelUILock.IsActived(), 60 * 30));
+			Assert.False(Assert.Single(answers));
+			Assert.True(title.isActiveAndEnabled);
+			Assert.False(EngineLoop.QuitRequested);
+			TestWorld.PressKey(KeyCode.Escape);
+			Assert.True(EngineLoop.RunUntil(() => EngineLoop.QuitRequested, 600));
 		}
 
 		[Fact]
