@@ -42,9 +42,9 @@ namespace CylaNo.Host
 			Console.WriteLine("Host: after the count-down and a moment holding the right side the player is at " + player.Transform.position + " (" + player.BehaviourController.ActivedBehaviour.Name + ")");
 
 			// the back key in play goes home to the title; on the title it quits.
-			PressKey(KeyCode.Escape);
+			Scenes.PressKey(KeyCode.Escape);
 			if (!EngineLoop.RunUntil(() => Scenes.Get<PanelTitle>().isActiveAndEnabled && !PanelUILock.IsActived(), MaxFrames)) return Fail("the game did not go home");
-			PressKey(KeyCode.Escape);
+			Scenes.PressKey(KeyCode.Escape);
 			if (!EngineLoop.RunUntil(() => EngineLoop.QuitRequested, MaxFrames)) return Fail("the game did not quit");
 			EngineLoop.Quit();
 			Console.WriteLine("Host: quit, saved to " + data + (EngineLoop.Errors.Count > 0 ? ", errors logged: " + EngineLoop.Errors.Count : ""));
@@ -68,7 +68,7 @@ namespace CylaNo.Host
 			stage.ApplyModifiedProperties();
 			Console.WriteLine("Host: editor grid " + stage.m_row_cnt + "x" + stage.m_column_cnt + ", placed a floor of normal blocks, the spawn and the goal on it");
 
-			for (int press = 0; press < 2; ++press) PressKey(KeyCode.Return);
+			for (int press = 0; press < 2; ++press) Scenes.PressKey(KeyCode.Return);
 			Player player = GameSystem.Get().Actor.Player;
 			if (!stage.m_playing || null == player) return Fail("the test run did not start");
 			Console.WriteLine("Host: test run, player at " + player.Transform.position);
@@ -77,17 +77,9 @@ namespace CylaNo.Host
 			Input.SetKey(KeyCode.RightArrow, false);
 			Console.WriteLine("Host: after 3 s running right the player is at " + player.Transform.position);
 
-			PressKey(KeyCode.Return);
+			Scenes.PressKey(KeyCode.Return);
 			Console.WriteLine("Host: test run stopped" + (stage.m_playing ? " (still playing!)" : "") + (EngineLoop.Errors.Count > 0 ? ", errors logged: " + EngineLoop.Errors.Count : ""));
 			return stage.m_playing ? 1 : 0;
-		}
-
-		private static void PressKey(KeyCode key)
-		{
-			Input.SetKey(key, true);
-			EngineLoop.Frame();
-			Input.SetKey(key, false);
-			EngineLoop.Frame();
 		}
 
 		private static int Fail(string why)

@@ -317,6 +317,15 @@ namespace CylaNo.Host
 			return WaitUnlocked(Get<PanelGamePlay>(), max_frames) && null != GameSystem.Get().Actor.Player;
 		}
 
+		/// A key pressed for one frame and released the next.
+		public static void PressKey(KeyCode key)
+		{
+			Input.SetKey(key, true);
+			EngineLoop.Frame();
+			Input.SetKey(key, false);
+			EngineLoop.Frame();
+		}
+
 		private static bool WaitUnlocked(MonoBehaviour panel, int max_frames)
 		{
 			return EngineLoop.RunUntil(() => panel.isActiveAndEnabled && !PanelUILock.IsActived(), max_frames);

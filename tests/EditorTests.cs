@@ -43,7 +43,7 @@ namespace CylaNo.Tests
 			Assert.Equal("editor", GameSystem.Get().SelectedScene);
 
 			// no spawn block yet: Return plays nothing.
-			TestWorld.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
 			Assert.False(m_stage.m_playing);
 
 			for (int row = 3; row < 11; ++row) Press(Type.EBlock.Block_Normal_1, row, 1);
@@ -54,7 +54,7 @@ namespace CylaNo.Tests
 				i => Assert.Equal(m_stage.m_grid_editors[i].m_block_type, m_stage.m_grids[i].GetComponentInChildren<Block>(true).m_block_type));
 
 			// Return: the player stands frozen on the spawn; Return again: the run starts.
-			TestWorld.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
 			Player player = GameSystem.Get().Actor.Player;
 			Assert.True(m_stage.m_playing && m_stage.m_ready);
 			Assert.Equal(Center(3, 2) + new Vector3(Setting.m_player_depth, -0.995f, 0f), player.Transform.position);
@@ -64,7 +64,7 @@ namespace CylaNo.Tests
 			EngineLoop.Run(30);
 			Assert.Equal(Center(3, 2).z, player.Transform.position.z, 3);
 
-			TestWorld.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
 			Assert.False(m_stage.m_ready);
 			EngineLoop.RunSeconds(0.5f);
 			Input.SetKey(KeyCode.RightArrow, false);
@@ -73,7 +73,7 @@ namespace CylaNo.Tests
 			Assert.True(m_stage.m_play_time > 0.4f);
 
 			// Return stops: the player goes back to its pool, the grid is the editor's again.
-			TestWorld.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
 			Assert.False(m_stage.m_playing);
 			Assert.Null(GameSystem.Get().Actor.Player);
 			Assert.False(player.gameObject.activeSelf);
@@ -90,8 +90,8 @@ namespace CylaNo.Tests
 			Press(Type.EBlock.Block_Spawn, 3, 2);
 			Press(Type.EBlock.Block_Star, 4, 2);
 			Press(Type.EBlock.Block_Goal, 6, 2);
-			TestWorld.PressKey(KeyCode.Return);
-			TestWorld.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
 			Player player = GameSystem.Get().Actor.Player;
 
 			// run right through the star into the goal.
@@ -104,10 +104,10 @@ namespace CylaNo.Tests
 			Assert.Equal(time, m_stage.m_play_time);
 
 			// stop and play again: the star is back and the run goes on from the start.
-			TestWorld.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
 			Assert.True(At(4, 2).gameObject.activeSelf);
-			TestWorld.PressKey(KeyCode.Return);
-			TestWorld.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
 			Assert.False(m_stage.m_pause);
 			EngineLoop.Run(30);
 			Assert.True(m_stage.m_play_time > 0.4f);
@@ -131,17 +131,17 @@ namespace CylaNo.Tests
 			Block moving = At(4, 4), bridge = At(8, 4);
 			Assert.True(bridge.GhostSprite.enabled && bridge.GetShow());
 
-			TestWorld.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
 			EngineLoop.Run(30);
 			Assert.Equal(Center(4, 4), moving.Transform.position);
 			Assert.False(bridge.GetShow());
 			Assert.Equal(Block.m_switch_sprite_colors[1], bridge.GhostSprite.color);
 
-			TestWorld.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
 			EngineLoop.Run(30);
 			Assert.True(moving.Transform.position.y > Center(4, 4).y + 0.5f);
 
-			TestWorld.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
 			Assert.Equal(Center(4, 4), moving.Transform.position);
 			Assert.True(bridge.GetShow() && bridge.GhostSprite.enabled);
 			Assert.Same(moving, At(4, 4));

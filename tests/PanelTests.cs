@@ -261,27 +261,27 @@ namespace CylaNo.Tests
 			PanelTitle title = Panel<PanelTitle>();
 			WaitShown(daily);
 			// the daily reward over the title has no back key: nothing happens, the title behind does not quit.
-			TestWorld.PressKey(KeyCode.Escape);
+			Host.Scenes.PressKey(KeyCode.Escape);
 			EngineLoop.RunSeconds(1);
 			Assert.True(daily.isActiveAndEnabled);
 			Assert.False(EngineLoop.QuitRequested);
 			// enter takes the reward, the card draw's back key goes back to the title.
-			TestWorld.PressKey(KeyCode.Return);
+			Host.Scenes.PressKey(KeyCode.Return);
 			PanelCardGashapon gasha = Panel<PanelCardGashapon>();
 			Assert.True(EngineLoop.RunUntil(() => gasha.m_image_close.gameObject.activeSelf && !PanelUILock.IsActived(), 60 * 30));
-			TestWorld.PressKey(KeyCode.Escape);
+			Host.Scenes.PressKey(KeyCode.Escape);
 			WaitShown(title);
 
 			// a yes/no box over the title: the back key answers no and closes only the box; again, the title quits.
 			List<bool> answers = new List<bool>();
 			PanelMessageBox.Get().Show(Type.EMessageBox.YesNo, "sure?", r => answers.Add(r));
 			WaitShown(PanelMessageBox.Get());
-			TestWorld.PressKey(KeyCode.Escape);
+			Host.Scenes.PressKey(KeyCode.Escape);
 			Assert.True(EngineLoop.RunUntil(() => !PanelMessageBox.Get().gameObject.activeSelf && !PanelUILock.IsActived(), 60 * 30));
 			Assert.False(Assert.Single(answers));
 			Assert.True(title.isActiveAndEnabled);
 			Assert.False(EngineLoop.QuitRequested);
-			TestWorld.PressKey(KeyCode.Escape);
+			Host.Scenes.PressKey(KeyCode.Escape);
 			Assert.True(EngineLoop.RunUntil(() => EngineLoop.QuitRequested, 600));
 		}
 

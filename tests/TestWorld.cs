@@ -29,15 +29,6 @@ namespace CylaNo.Tests
 			return data;
 		}
 
-		/// A key pressed for one frame and released the next.
-		public static void PressKey(KeyCode key)
-		{
-			Input.SetKey(key, true);
-			EngineLoop.Frame();
-			Input.SetKey(key, false);
-			EngineLoop.Frame();
-		}
-
 		/// Boots the game as the host does (booting, loading and game scenes) and returns once "IngameSceneLoaded"
 		/// has been raised and the UI lock is off; the persistentDataPath folder may be given to restart on saved data.
 		public static void Boot(string data = null)
