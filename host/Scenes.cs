@@ -132,17 +132,29 @@ namespace CylaNo.Host
 				title.gameObject.SetActive(true);
 				title.m_ui_anim.OnEnter(() => PanelUILock.SetActive(false));
 			});
-			// the gameplay panel's count-down (its UITrigger's enable events): ready, go, then the play starts.
+			// the gameplay panel's count-down (its UITrigger's enable events): the message panel comes in with ready, go,
+			// then the play starts and the message panel leaves.
 			PanelGamePlay gameplay = (PanelGamePlay)scene[typeof(PanelGamePlay)];
-			foreach (var (delay, action) in new (float, UnityEngine.Events.UnityAction)[] { (0.5f, gameplay.OnReady), (1.5f, gameplay.OnPreStart), (2f, gameplay.OnStart) }) {
+			foreach (var (delay, actions) in new (float, UnityEngine.Events.UnityAction[])[] {
+				(0.5f, new UnityEngine.Events.UnityAction[] { () => gameplay.ShowMessagePanel(true), gameplay.OnReady }),
+				(1.5f, new UnityEngine.Events.UnityAction[] { gameplay.OnPreStart }),
+				(2f, new UnityEngine.Events.UnityAction[] { gameplay.OnStart, () => gameplay.ShowMessagePanel(false) }) }) {
 				DelayEvent evt = new DelayEvent { m_delay = delay, m_event = new UnityEngine.Events.UnityEvent() };
-				evt.m_event.AddListener(action);
+				foreach (UnityEngine.Events.UnityAction action in actions) evt.m_event.AddListener(action);
 				gameplay.GetComponent<UITrigger>().m_enable_events.Add(evt);
 			}
+			// a star that lands in its place in the bar shows its effect.
+			for (int i = 0; i < gameplay.m_stars_move.Length; ++i) {
+				GameObject vfx = gameplay.m_star_vfxs[i];
+				gameplay.m_stars_move[i].m_done_event.AddListener(() => vfx.SetActive(true));
+			}
 
-			// each flying coin's arrival plays the coin counter's landing sound.
+			// each flying coin's arrival plays the coin counter's landing sound and counts the counter on to the new total.
 			PanelCoin coin = (PanelCoin)scene[typeof(PanelCoin)];
-			foreach (UIMove move in coin.m_coin_moves) move.m_done_event.AddListener(coin.OnAnimEnd);
+			foreach (UIMove move in coin.m_coin_moves) {
+				move.m_done_event.AddListener(coin.OnAnimEnd);
+				move.m_done_event.AddListener(() => coin.Refresh(false));
+			}
 
 			// the touch areas' EventTriggers: a finger down and up on either half of the screen is the panel's key.
 			foreach (var (trigger, dir) in new[] { (gameplay.m_trigger_left, -1), (gameplay.m_trigger_right, 1) }) {

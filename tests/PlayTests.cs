@@ -164,8 +164,17 @@ namespace CylaNo.Tests
 			Assert.Equal(0, GameProperty.Get().m_rating.Get());
 			Assert.True(Find(Type.EBlock.Block_Star).gameObject.activeSelf);
 			Assert.False(GamePlay.m_trigger_right.IsPressing);
+			// the message panel is up while "Ready" and "Start!" show; a second into the play it and its text are gone.
+			foreach (int key in new[] { LocalTextKey.Ready, LocalTextKey.GameStart }) {
+				string text = GameSystem.Get().L10n.GetText(Setting.m_language, key);
+				Assert.True(EngineLoop.RunUntil(() => text == GamePlay.m_text_message.text && GamePlay.m_text_message.gameObject.activeSelf, 120));
+				Assert.True(GamePlay.m_ui_anim_panel_message.gameObject.activeSelf);
+			}
 			Assert.True(EngineLoop.RunUntil(() => GameProperty.Get().IsPlaying, 600));
 			Assert.InRange(Time.unscaledTime - restarted, 1.3f, 1.7f);
+			EngineLoop.Run(60);
+			Assert.False(GamePlay.m_text_message.gameObject.activeSelf);
+			Assert.False(GamePlay.m_ui_anim_panel_message.gameObject.activeSelf);
 		}
 
 		[Fact]
@@ -231,8 +240,12 @@ namespace CylaNo.Tests
 		{
 			Play();
 			Vector3 target = GameCamera.Get().TargetCameraPos;
-			// the jump block bounces the player over the trap through the star; it falls into the goal.
+			// the jump block bounces the player over the trap through the star, which flies to the bar and shows its
+			// effect as it lands; the player falls into the goal.
 			Touch(1, true);
+			Assert.True(EngineLoop.RunUntil(() => GamePlay.m_stars_move[0].gameObject.activeSelf && GamePlay.m_stars_move[0].IsDone, 60 * 10));
+			Assert.True(GamePlay.m_star_vfxs[0].activeSelf);
+			Assert.False(GamePlay.m_star_vfxs[1].activeSelf);
 			WaitUnlocked(Result);
 			Touch(1, false);
 

@@ -36,6 +36,10 @@ namespace CylaNo.Tests
 			Assert.True(UnityEngine.EngineLoop.RunUntil(() => coin_get[0].isPlaying, 60 * 5));
 			Assert.False(coin_get[1].isPlaying);
 			Assert.True(UnityEngine.EngineLoop.RunUntil(() => coin_get[1].isPlaying, 60));
+			// as they land, the counter counts on to the new total.
+			PanelCoin counter = PanelCoin.Get();
+			Assert.True(UnityEngine.EngineLoop.RunUntil(() => counter.m_coin_moves.All(m => m.IsDone), 60));
+			Assert.True(UnityEngine.EngineLoop.RunUntil(() => GameData.Get().m_coin.Get().ToString() == counter.m_text_coin.text, 30));
 			WaitUnlocked();
 			int coin = GameData.Get().m_coin.Get();
 
