@@ -43,7 +43,7 @@ namespace CylaNo.Host
 
 			// the back key in play goes home to the title; on the title it quits.
 			Scenes.PressKey(KeyCode.Escape);
-			if (!EngineLoop.RunUntil(() => Scenes.Get<PanelTitle>().isActiveAndEnabled && !PanelUILock.IsActived(), MaxFrames)) return Fail("the game did not go home");
+			if (!Scenes.WaitUnlocked(Scenes.Get<PanelTitle>(), MaxFrames)) return Fail("the game did not go home");
 			Scenes.PressKey(KeyCode.Escape);
 			if (!EngineLoop.RunUntil(() => EngineLoop.QuitRequested, MaxFrames)) return Fail("the game did not quit");
 			EngineLoop.Quit();

@@ -338,7 +338,8 @@ namespace CylaNo.Host
 			EngineLoop.Frame();
 		}
 
-		private static bool WaitUnlocked(MonoBehaviour panel, int max_frames)
+		/// Runs frames until the panel is shown and the UI is unlocked.
+		public static bool WaitUnlocked(MonoBehaviour panel, int max_frames)
 		{
 			return EngineLoop.RunUntil(() => panel.isActiveAndEnabled && !PanelUILock.IsActived(), max_frames);
 		}
