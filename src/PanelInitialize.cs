@@ -96,20 +96,26 @@ void Awake()
 		}
 	}
 
+#if !UNITY_EDITOR
 	for(int i = 0; i < m_editor_only.Length; ++i)
 	{
 		m_editor_only[i].SetActive(false);
 	}
+#endif
 
+#if !DEVELOPMENT_BUILD
 	for(int i = 0; i < m_devbuild_only.Length; ++i)
 	{
 		m_devbuild_only[i].SetActive(false);
 	}
+#endif
 
+#if !UNITY_IOS
 	for(int i = 0; i < m_ios_only.Length; ++i)
 	{
 		m_ios_only[i].SetActive(false);
 	}
+#endif
 }
 
 

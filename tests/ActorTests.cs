@@ -166,15 +166,20 @@ namespace CylaNo.Tests
 			TestWorld.Boot();
 			ActorSystem actors = GameSystem.Get().Actor;
 			Actor summon = actors.GetActor(Type.EActor.Player_2);
-			int fired = 0;
+			int fired = 0, asked = 0;
 			summon.BehaviourController.DefaultBehaviour.OperatorController.Add(OperatorTimeEvent.New(summon, true, 0.3f, (op, time) => ++fired));
+			// the sound, effect and vibration time events fire at their times too: each asks its condition then.
+			TimeEventCreator.IF ask = a => { ++asked; return false; };
+			foreach (OperatorTimeEvent op in new[] { TimeEventCreator.Sfx(summon, 0.3f, false, "Sfx/jump", ask),
+				TimeEventCreator.Vfx(summon, 0.3f, "Vfx/jump_start", Vector3.zero, ask), TimeEventCreator.Vibrate(summon, 0.3f, 0.1f, ask) })
+				summon.BehaviourController.DefaultBehaviour.OperatorController.Add(op);
 			Give(summon.BehaviourController.DefaultBehaviour, Op<x2bBehaviour_op>("actor_release", 0.5f));
 
 			summon.gameObject.SetActive(true);
 			EngineLoop.RunSeconds(0.25f);
-			Assert.Equal(0, fired);
+			Assert.Equal((0, 0), (fired, asked));
 			EngineLoop.RunSeconds(0.2f);
-			Assert.Equal(1, fired);
+			Assert.Equal((1, 3), (fired, asked));
 			Assert.True(summon.gameObject.activeSelf);
 
 			EngineLoop.RunSeconds(0.1f);
@@ -184,6 +189,27 @@ namespace CylaNo.Tests
 			summon.gameObject.SetActive(true);
 			EngineLoop.RunSeconds(0.45f);
 			Assert.Equal(2, fired);
+
+			// released, then unloaded before the next update: the update has nothing of it left to put back.
+			actors.ReleaseActor(summon, true);
+			actors.Unload();
+			EngineLoop.Frame();
+			Assert.Empty(EngineLoop.Errors);
+		}
+
+		[Fact]
+		public void ATimeScaleSlowsTimeFromItsFireTimeForItsDuration()
+		{
+			Player player = Play();
+			x2bBehaviour_time_scale slow = Op<x2bBehaviour_time_scale>("time_scale", 1f);
+			slow.m_scale = 0.5f;
+			slow.m_duration = 0.2f;
+			Give(player.BehaviourController.ActivedBehaviour, slow);
+
+			EngineLoop.RunSeconds(0.5f);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.True(EngineLoop.RunUntil(() => 0.5f == Time.timeScale, 60));
+			Assert.True(EngineLoop.RunUntil(() => 1f == Time.timeScale, 60));
 		}
 
 		[Fact]

@@ -36,6 +36,14 @@ namespace CylaNo.Tests
 			Assert.Equal(0.5f, Source(third).volume);
 			// a one shot ends with its clip and its player goes back to the pool.
 			Assert.True(EngineLoop.RunUntil(() => !second.gameObject.activeSelf, 120));
+
+			// a player destroyed with the object it is attached to leaves the pool: the pool hands out live players only.
+			GameObject doomed = new GameObject("doomed");
+			sound.Play(path, -1, false, true, doomed.transform);
+			UnityEngine.Object.Destroy(doomed);
+			EngineLoop.RunSeconds(2f);
+			Assert.True(null != sound.Play(path, -1, false, false, at));
+			Assert.True(null != sound.Play(path, -1, false, false, at));
 		}
 
 		[Fact]

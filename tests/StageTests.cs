@@ -114,18 +114,31 @@ namespace CylaNo.Tests
 			Assert.Equal(new List<Block> { At(7, 2) }, At(5, 2).BehaviourTrigger.m_targets);
 			Assert.False(At(7, 2).m_auto_start);
 			Assert.Equal(Setting.m_block_fire_speeds[(int)Type.ESpeed.Fast], At(3, 3).FireTrigger.m_fire_speed);
+
+			// unloaded, the stage's blocks go, the placed ones and those waiting in the pool.
+			Transform blocks = GameSystem.Get().transform.Find("StageSystem");
+			GameSystem.Get().Stage.Unload();
+			for (int i = 0; i < blocks.childCount; ++i)
+				Assert.Equal(0, blocks.GetChild(i).childCount);
 		}
 
 		[Fact]
 		public void Player_LandsOnBlockAndStands()
 		{
-			Play(new[] { "WWWWWWWWW", "W.......W", "W.......W", "WS......W", "WNNNNNNNW", "WWWWWWWWW" });
+			Play(new[] { "WWWWWWWWW", "W.......W", "W...N...W", "WS......W", "WNNNNNNNW", "WWWWWWWWW" });
 
 			EngineLoop.Run(60);
 
 			Assert.Equal("normal", Behaviour);
 			Assert.Same(At(1, 1).Transform, m_player.Transform.parent);
 			Assert.InRange(m_player.Transform.position.y, -2f, -1.99f);
+
+			// falling onto a block's edge, the player slides off it, but lands on it for that step.
+			m_player.Transform.position = new Vector3(m_player.Transform.position.x, 2.5f, 1.3f);
+			EngineLoop.Frame();
+			Assert.Equal(Type.EUserEvent.Air_Fall, m_player.Movement.LastAir);
+			Assert.True(EngineLoop.RunUntil(() => Type.EUserEvent.Ground == m_player.Movement.LastAir, 30));
+			Assert.True(m_player.Transform.position.y > 1.5f);
 		}
 
 		[Fact]

@@ -80,6 +80,12 @@ namespace CylaNo.Tests
 			Assert.True(UnityEngine.EngineLoop.RunUntil(() => gift.m_image_spin_again.gameObject.activeSelf && !PanelUILock.IsActived(), 60 * 30));
 
 			Assert.True(GameData.Get().m_coin.Get() > coin);
+
+			// a video that fails to load gives back the back and spin again buttons.
+			ApptuttiSDK.VideoAdFails = true;
+			gift.OnClick_SpinAgain();
+			Assert.True(UnityEngine.EngineLoop.RunUntil(() => gift.m_image_spin_again.gameObject.activeSelf && gift.m_image_back.All(b => b.gameObject.activeSelf) && !PanelUILock.IsActived(), 60 * 30));
+			Assert.False(gift.m_image_spin.gameObject.activeSelf);
 		}
 
 		[Fact]

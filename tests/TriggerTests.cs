@@ -277,6 +277,14 @@ namespace CylaNo.Tests
 			EngineLoop.Frame();
 			Assert.False(held.gameObject.activeSelf);
 			Assert.Equal("EffectSystem", held.Transform.parent.name);
+
+			// an effect destroyed with the target it is attached to leaves the pool: the next play gets a live one.
+			GameObject doomed = At(0f, 0f);
+			effect.Play("Vfx/goal", -1, true, doomed.transform, Vector3.zero);
+			UnityEngine.Object.Destroy(doomed);
+			EngineLoop.Run(2);
+			VfxPlayer next = effect.Play("Vfx/goal", -1, false, target.transform, Vector3.zero);
+			Assert.True(null != next && next.gameObject.activeInHierarchy);
 		}
 
 		[Fact]
@@ -333,6 +341,13 @@ namespace CylaNo.Tests
 			Assert.Same(first, pool.GetGameObject(hash));
 
 			Assert.Null(pool.GetGameObject("Vfx/none".ToLower().GetHashCode()));
+
+			// loading asynchronously, two loads at once of a path not loaded yet both finish.
+			Setting.m_use_async_load = true;
+			int done = 0;
+			GameSystem.Get().StartCoroutine(pool.Load2("Prefab/UISoundPlayer", 0, () => ++done));
+			GameSystem.Get().StartCoroutine(pool.Load2("Prefab/UISoundPlayer", 0, () => ++done));
+			Assert.True(EngineLoop.RunUntil(() => 2 == done, 60));
 		}
 	}
 }

@@ -93,6 +93,16 @@ namespace CylaNo.Tests
 			player.gameObject.SetActive(false);
 			EngineLoop.RunSeconds(1f);
 			Assert.Equal(1, done);
+
+			// a leave begun while the enter plays takes its place: only the leave reports done, once it has run.
+			Shown(player);
+			player.OnEnter(() => done += 10);
+			EngineLoop.RunSeconds(0.2f);
+			player.OnLeave(() => ++done);
+			Assert.True(EngineLoop.RunUntil(() => 1 < done, 30));
+			Assert.False(player.IsPlaying);
+			EngineLoop.RunSeconds(0.5f);
+			Assert.Equal(2, done);
 		}
 
 		[Fact]

@@ -409,7 +409,7 @@ namespace CylaNo {
                         // 충돌한 곳이 내 아래인가?
                         if (m_actor.Collider.bounds.center.y - 0.2f > submerged_hit.point.y)
                         {
-                            m_last_below_tm = hit_info.transform;
+                            m_last_below_tm = submerged_hit.transform;
                         }
                     }
                     // 상승 중인가?
@@ -418,7 +418,7 @@ namespace CylaNo {
                         // 충돌한 곳이 내 위인가?
                         if (m_actor.Collider.bounds.center.y + 0.2f < submerged_hit.point.y)
                         {
-                            m_last_above_tm = hit_info.transform;
+                            m_last_above_tm = submerged_hit.transform;
                         }
                     }
                 }

@@ -15,7 +15,7 @@ namespace CylaNo
 
         public static OperatorTimeEvent Sfx(Actor actor, float fire_time, bool attach, string name, IF condition = null)
         {
-            return OperatorTimeEvent.New(actor, true, 0f, delegate (IOperator op, float anim_time) {
+            return OperatorTimeEvent.New(actor, true, fire_time, delegate (IOperator op, float anim_time) {
 				if (condition == null || condition(actor))
 				{
                     if (Setting.m_use_sfx)
@@ -28,7 +28,7 @@ namespace CylaNo
 
         public static OperatorTimeEvent Vfx(Actor actor, float fire_time, string name, Vector3 offset, IF condition = null)
         {
-            return OperatorTimeEvent.New(actor, true, 0f, delegate (IOperator op, float anim_time) {
+            return OperatorTimeEvent.New(actor, true, fire_time, delegate (IOperator op, float anim_time) {
 				if (condition == null || condition(actor))
 				{
                     var rot = Quaternion.identity;
@@ -43,7 +43,7 @@ namespace CylaNo
 
 		public static OperatorTimeEvent Vibrate(Actor actor, float fire_time, float duration, IF condition = null)
 		{
-            return OperatorTimeEvent.New(actor, true, 0, delegate(IOperator op, float anim_time){
+            return OperatorTimeEvent.New(actor, true, fire_time, delegate(IOperator op, float anim_time){
 				if (condition == null || condition(actor))
 				{
 					GameSystem.Get().Vibrate(duration);

@@ -132,6 +132,8 @@ namespace CylaNo
 				normalized_time -= (int)normalized_time;
 				if (normalized_time < m_normalized_time)
 				{
+					for (int i = 0; i < m_vfx_normalized_times.Length; ++i)
+						flag |= m_normalized_time <= m_vfx_normalized_times[i];
 					m_normalized_time = 0f;
 				}
                 for (int i=0; i< m_vfx_normalized_times.Length; ++i)

@@ -1,7 +1,8 @@
 // Stand-in for the Apptutti SDK's Unity plugin (com.apptutti.sdk: ads, sign-in and payment),
 // written from the calls of ApptuttiSystem, ApptuttiSDKDemo and IAPIntergration (PanelResult and PanelFreeGift
 // only make IAdsListeners for ApptuttiSystem).
-// Init answers a UserInfo; ads are enabled and a rewarded video reports loaded and completed;
+// Init answers a UserInfo; ads are enabled and a rewarded video reports loaded and completed (unless a
+// test set VideoAdFails: then its failure callback);
 // Pay always answers unpaid (its failure callback); QueryInventory answers what was paid:
 // nothing, unless a test's own call to MarkPaid marked a product paid.
 using System;
@@ -37,7 +38,8 @@ namespace com.apptutti.sdk
 	{
 		internal readonly Action m_loaded;
 		internal readonly Action m_completed;
-		public IAdsListener( Action loaded, Action completed ) { m_loaded = loaded; m_completed = completed; }
+		internal readonly Action m_failed;
+		public IAdsListener( Action loaded, Action completed, Action failed = null ) { m_loaded = loaded; m_completed = completed; m_failed = failed; }
 	}
 
 	public class IQueryListener
@@ -72,6 +74,9 @@ namespace com.apptutti.sdk
 		{
 			return ms_instance;
 		}
+
+		// Stand-in only, for tests: rewarded videos fail to load (the listener's failure callback).
+		public static bool VideoAdFails { get; set; }
 
 		// Stand-in only, for tests: the store reports this product paid until it is consumed.
 		public static void MarkPaid( string product_id )
@@ -108,6 +113,14 @@ namespace com.apptutti.sdk
 		public void RewardedVideoAd( IAdsListener listener )
 		{
 			Debug.Log( "[ApptuttiSDK] RewardedVideoAd" );
+			if ( VideoAdFails )
+			{
+				if ( null != listener.m_failed )
+				{
+					listener.m_failed();
+				}
+				return;
+			}
 			listener.m_loaded();
 			listener.m_completed();
 		}

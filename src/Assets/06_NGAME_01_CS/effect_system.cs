@@ -16,6 +16,14 @@ namespace CylaNo
             for (int n = 0; n < m_pool_list.Count; ++n)
             {
                 VfxPlayer vfx = m_pool_list[n];
+                if (null == vfx)
+                {
+                    // 붙어 있던 대상과 함께 파괴됨 : 풀에서 뺀다
+                    m_pool_list.RemoveAt( n-- );
+                    foreach (List<VfxPlayer> pool in m_pool.Values)
+                        pool.Remove( vfx );
+                    continue;
+                }
                 if (!vfx.gameObject.activeSelf)
                     continue;
                 if (!vfx.gameObject.activeInHierarchy)

@@ -357,7 +357,7 @@ namespace CylaNo {
 		protected	float		m_scale =	1.0f;
 		protected	float		m_duration;
 
-		private		float		m_fire_anim_time;
+		private		float		m_fire_anim_time = -1.0f;
 		private		bool		m_done2 = false;
 
 		public override void OnLeave ()

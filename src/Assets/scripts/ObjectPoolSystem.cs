@@ -97,7 +97,8 @@ namespace CylaNo {
                 while( !request.isDone ) {
                     yield return null;
                 }
-                if ( null == request.asset ) {
+                // 同じパスを並行してロードした場合は先に登録された方を使う
+                if ( null == request.asset || m_pool_res.ContainsKey( hash ) ) {
                     yield break;
                 }
                 m_pool_res.Add( hash, request.asset );
@@ -201,7 +202,9 @@ namespace CylaNo {
             // 未ロードの場合は即時ロード
             List<GameObject> pool = m_pool_wait[hash];
             if ( pool.Count == 0 ) {
-                CreatePool( "", hash );
+                if ( null == CreatePool( "", hash ) ) {
+                    return null;
+                }
             }
             GameObject obj = pool[0];
             pool.Remove( obj );

@@ -20,6 +20,14 @@ namespace CylaNo {
             if ( 3 == ( Time.frameCount % 4 ) ) {
                 for ( int n = 0; n < m_pool_list.Count; n++ ) {
                     SfxPlayer player = m_pool_list[ n ];
+                    if ( null == player ) {
+                        // アタッチ先と一緒に破棄された : プールから外す
+                        m_pool_list.RemoveAt( n-- );
+                        foreach ( List<SfxPlayer> pool in m_pool.Values ) {
+                            pool.Remove( player );
+                        }
+                        continue;
+                    }
                     if ( player.gameObject.activeSelf ) {
                         if ( !player.IsPlaying() ) {
                             player.Stop();

@@ -282,6 +282,10 @@ namespace CylaNo
 				()=>
 				{
 					OnClick_SpinAgain_Callback(true);
+				},
+				()=>
+				{
+					OnClick_SpinAgain_Callback(false);
 				})
 				);
 			});

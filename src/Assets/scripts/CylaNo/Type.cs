@@ -470,6 +470,7 @@ namespace CylaNo
 			case Type.EUserEvent.Damage:    return (int)Type.EPriority.HIghest;
 			case Type.EUserEvent.Fire_Ready:return (int)Type.EPriority.High;
 			case Type.EUserEvent.Fire:      return (int)Type.EPriority.High;
+			case Type.EUserEvent.Bounce:    return (int)Type.EPriority.Low;
 			case Type.EUserEvent.Goal:      return (int)Type.EPriority.Critical;
 			case Type.EUserEvent.Freeze:    return (int)Type.EPriority.Critical;
 			case Type.EUserEvent.Swing:     return (int)Type.EPriority.High + 1;

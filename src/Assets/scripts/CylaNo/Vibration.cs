@@ -30,7 +30,7 @@ namespace CylaNo
 		{
 			if ( isAndroid() )
 			{
-				vibrator.Call( "vibrate" );
+				vibrator.Call( "vibrate", (long)500 );
 			}
 			
 			idle_time = ( Time.unscaledTime + 0.5f );

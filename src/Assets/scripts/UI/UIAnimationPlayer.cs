@@ -82,6 +82,11 @@ namespace CylaNo
         anim_inst.m_ui_anim.SetAnim( anim_inst.m_enter_anim );
       }
 
+      if( null != m_coroutine )
+      {
+        StopCoroutine( m_coroutine );
+      }
+
       m_coroutine = StartCoroutine( _Play( true, done_action ) );
 
       if( null != m_sub_anim_player )
@@ -110,6 +115,11 @@ namespace CylaNo
 
         anim_inst.m_ui_anim.Stop( false );
         anim_inst.m_ui_anim.SetAnim( anim_inst.m_leave_anim );
+      }
+
+      if( null != m_coroutine )
+      {
+        StopCoroutine( m_coroutine );
       }
 
       m_coroutine = StartCoroutine( _Play( false, done_action ) );

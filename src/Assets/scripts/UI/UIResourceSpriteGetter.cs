@@ -12,7 +12,7 @@ namespace CylaNo
     public Sprite[] m_sprite_actor      = null;
     public Sprite[] m_sprite_world      = null;
 
-    public UIResources()
+    void Awake()
     {
       ms_instance = this;
     }

@@ -24,6 +24,7 @@ namespace CylaNo
       {
         m_tex_offset_origin.x = m_target.material.GetFloat( "_TexOffsetX" );
         m_tex_offset_origin.y = m_target.material.GetFloat( "_TexOffsetY" );
+        m_tex_offset = m_tex_offset_origin;
       }
     }
 

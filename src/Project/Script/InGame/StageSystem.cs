@@ -664,7 +664,7 @@ namespace CylaNo
             // release - actived & block
             for( int i=0;i<m_block_actived.Count;i++ )
             {
-                GameObject.DestroyImmediate( m_block_actived[i] );
+                GameObject.DestroyImmediate( m_block_actived[i].gameObject );
             }
             m_block_actived.Clear();
             // release - block
@@ -673,7 +673,7 @@ namespace CylaNo
                 List<Block> block_wait = m_block_wait_all[block_type];
                 for( int i=0;i<block_wait.Count;i++ )
                 {
-                    GameObject.DestroyImmediate( block_wait[i] );
+                    GameObject.DestroyImmediate( block_wait[i].gameObject );
                 }
                 block_wait.Clear();
             }

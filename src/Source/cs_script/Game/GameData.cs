@@ -428,8 +428,14 @@ namespace CylaNo
       }
 
       FileStream stream = File.Open( Setting.m_user_data_path, FileMode.Open );
-      Load( stream );
-      stream.Close();
+      try
+      {
+        Load( stream );
+      }
+      finally
+      {
+        stream.Close();
+      }
       stream = null;
     }
 

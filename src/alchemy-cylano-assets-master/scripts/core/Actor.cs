@@ -509,7 +509,8 @@ namespace CylaNo {
 
         public virtual void ForceDead()
         {
-            this.OnUserEvent(Type.EUserEvent.Damage);
+            m_behaviour_ctrl.OnUserEvent(Type.EUserEvent.Damage, false);
+            m_movement.OnUserEvent(Type.EUserEvent.Damage);
         }
 
         private void OnDrawGizmos()

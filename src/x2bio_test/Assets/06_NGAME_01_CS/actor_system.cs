@@ -151,6 +151,7 @@ namespace CylaNo
             for (int n = 0; n < m_pool_active.Count; ++n)
                 GameObject.DestroyImmediate( m_pool_active[n].gameObject );
             m_pool_active.Clear();
+            m_pool_release_wait.Clear();
         }
 
         private Actor CreatePool( string path, int hash )

@@ -1108,7 +1108,7 @@ namespace CylaNo
                     }
 
                     Vector3 pos = Vector3.zero;
-                    pos.x = gameObject.transform.position.z;
+                    pos.x = gameObject.transform.position.x;
                     pos.y = (-column_size) + Setting.m_grid_size * (i / m_row_cnt) + Setting.m_grid_size * 0.5f;
                     pos.z = (-row_size) + Setting.m_grid_size * (i % m_row_cnt) + Setting.m_grid_size * 0.5f;
                     pos = editor_camera.WorldToScreenPoint(pos);
