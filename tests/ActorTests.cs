@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Job 14: what an actor's operators (its behaviour table's and its time events) do when they fire, and the
+	/// What an actor's operators (its behaviour table's and its time events) do when they fire, and the
 	/// actor components (blink, hit flash, invincible, invincible item, pause, speed).
 	public class ActorTests : IDisposable
 	{

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Jobs 1, 2, 4 and 18: boot and load, save and restore, start a stage, quit.
+	/// Boot and load, save and restore, start a stage, quit.
 	public class BootTests : IDisposable
 	{
 		public BootTests() { TestWorld.Reset(); }

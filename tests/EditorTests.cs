@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Job 15: the stage editor. Play in the "editor" scene (its own GameSystem, the StageEditor and its camera),
+	/// The stage editor. Play in the "editor" scene (its own GameSystem, the StageEditor and its camera),
 	/// blocks placed and set through StageEditor's handlers, a test run played and stopped with the Return key.
 	public class EditorTests : IDisposable
 	{

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Job 3: the locks the mode, chapter and level menus keep (stars and unlocked stages); job 11: the L10N components
+	/// The locks the mode, chapter and level menus keep (stars and unlocked stages); the L10N components
 	/// following the language PanelOption picks.
 	public class MenuTests : IDisposable
 	{

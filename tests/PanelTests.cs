@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Jobs 7, 9, 12 and 19: characters and the card draw, the daily reward and the free gift, the message box and
+	/// Characters and the card draw, the daily reward and the free gift, the message box and
 	/// the loading panel, each from the handlers their buttons call; the back and enter keys.
 	public class PanelTests : IDisposable
 	{

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Jobs 5 and 6: play a stage from PanelGamePlay's triggers and buttons (the shipped first stage: spawn, a jump block,
+	/// Play a stage from PanelGamePlay's triggers and buttons (the shipped first stage: spawn, a jump block,
 	/// a trap two grids on with the star above it, the goal), and finish it through the goal, death and time-over events into PanelResult.
 	public class PlayTests : IDisposable
 	{

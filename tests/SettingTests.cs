@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Settings and the UI lock (job 10 options).
+	/// Settings (the options) and the UI lock.
 	public class SettingTests : IDisposable
 	{
 		public SettingTests() { TestWorld.Reset(); }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Job 13 (sound): SoundSystem's pooled SfxPlayers, the MusicPlayer, the UISoundPlayer prefab and TriggerPlayerSfx
+	/// Sound: SoundSystem's pooled SfxPlayers, the MusicPlayer, the UISoundPlayer prefab and TriggerPlayerSfx
 	/// (a looping sound's fade back into the pool goes through TriggerTests' TriggerSfxArea).
 	public class SoundTests : IDisposable
 	{

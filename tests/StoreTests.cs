@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Jobs 8, 9, 17 and 2's cloud save: the Apptutti SDK (ads, payment), IAPIntergration, notifications
+	/// The Apptutti SDK (ads, payment), IAPIntergration, notifications, the cloud save
 	/// and social sign-in, each through the game's own classes.
 	public class StoreTests : IDisposable
 	{

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Job 13: the event triggers a stage's objects carry (the physics engine sends them OnTriggerEnter/Exit, the
+	/// The event triggers a stage's objects carry (the physics engine sends them OnTriggerEnter/Exit, the
 	/// player's movement their user event), EffectSystem and its VfxPlayers, ObjectPoolSystem and UIMusicSelector.
 	public class TriggerTests : IDisposable
 	{

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Job 3, 5 and 8's UI pieces: UITrigger, UITriggerDrag, PanelTitle, PanelShop, PanelStar, the camera's ease.
+	/// The menus', play's and shop's UI pieces: UITrigger, UITriggerDrag, PanelTitle, PanelShop, PanelStar, the camera's ease.
 	public class UITests : IDisposable
 	{
 		public UITests() { TestWorld.Reset(); }

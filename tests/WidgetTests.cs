@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CylaNo.Tests
 {
-	/// Job 16: the UI widgets over frames, each built as a scene holds it (UITrigger's own press and the count-down
+	/// The UI widgets over frames, each built as a scene holds it (UITrigger's own press and the count-down
 	/// of the gameplay panel are in UITests).
 	public class WidgetTests : IDisposable
 	{
