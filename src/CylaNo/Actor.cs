@@ -130,7 +130,7 @@ namespace CylaNo {
 
         void OnDestroy()
         {
-            this.OnDestoried();
+            this.OnDestroyed();
         }
 
         void OnEnable()
@@ -231,7 +231,7 @@ namespace CylaNo {
             }
         }
 
-        protected virtual void OnDestoried()
+        protected virtual void OnDestroyed()
         {
             m_transform = null;
             m_collider = null;
