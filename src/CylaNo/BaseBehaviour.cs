@@ -11,7 +11,7 @@ namespace CylaNo
         public float m_input_max_time = float.MaxValue;
 
         private BehaviourSwitchDoIt m_behaviour_switch = null;
-        private ActorBehaviour m_behaviuor = null;
+        private ActorBehaviour m_behaviour = null;
         public ActorBehaviour Behaviour
         {
             get
@@ -22,14 +22,14 @@ namespace CylaNo
                 }
                 else
                 {
-                    return m_behaviuor;
+                    return m_behaviour;
                 }
             }
         }
 
         public BehaviourTrans(ActorBehaviour behaviour, float input_min = 0, float input_max = float.MaxValue)
         {
-            m_behaviuor = behaviour;
+            m_behaviour = behaviour;
             m_input_min_time = input_min;
             m_input_max_time = input_max;
         }
