@@ -76,7 +76,7 @@ namespace CylaNo
         protected float m_elapsed_time = 0f;
 
         public Type.EUserEvent ReservedEvent { get { return m_reserved_event; } }
-        public float ElspsedTime { get { return m_elapsed_time; } }
+        public float ElapsedTime { get { return m_elapsed_time; } }
 
         public ActorBehaviour(string name)
         {
