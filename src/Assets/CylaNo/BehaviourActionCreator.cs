@@ -78,7 +78,7 @@ namespace CylaNo
             return BehaviourAction.New(trigger, true, doit);
         }
 
-        public static BehaviourAction OnSwingJump(Type.EUserEvent trigger, Actor actor, float foward_force, float backward_force)
+        public static BehaviourAction OnSwingJump(Type.EUserEvent trigger, Actor actor, float forward_force, float backward_force)
         {
             BehaviourActionDoIt doit = (action, anim_time) =>
             {
@@ -92,17 +92,17 @@ namespace CylaNo
 
                 if (0 == swing.SwingDir.z)
                 {
-                    float sign_y = (actor.LookAt == Type.EDirection.Left) ? -(foward_force) : (foward_force);
+                    float sign_y = (actor.LookAt == Type.EDirection.Left) ? -(forward_force) : (forward_force);
                     actor.Movement.Bounce = actor.m_run_speed * sign_y;
                 }
                 else if (-0.001f > swing.SwingDir.z)
                 {
-                    float sign_z = (actor.LookAt == Type.EDirection.Left) ? (foward_force) : (backward_force);
+                    float sign_z = (actor.LookAt == Type.EDirection.Left) ? (forward_force) : (backward_force);
                     actor.Movement.Bounce = -actor.m_run_speed * sign_z;
                 }
                 else
                 {
-                    float sign_z = (actor.LookAt == Type.EDirection.Right) ? (foward_force) : (backward_force);
+                    float sign_z = (actor.LookAt == Type.EDirection.Right) ? (forward_force) : (backward_force);
                     actor.Movement.Bounce = actor.m_run_speed * sign_z;
                 }
 
@@ -117,7 +117,7 @@ namespace CylaNo
             return BehaviourAction.New(trigger, true, doit);
         }
 
-        public static BehaviourAction OnHangJump(Type.EUserEvent trigger, Actor actor, float foward_force, float backward_force)
+        public static BehaviourAction OnHangJump(Type.EUserEvent trigger, Actor actor, float forward_force, float backward_force)
         {
             BehaviourActionDoIt doit = (action, anim_time) =>
             {
@@ -131,17 +131,17 @@ namespace CylaNo
 
                 if (0 == hang.SwingDir.z)
                 {
-                    float sign_y = (actor.LookAt == Type.EDirection.Left) ? -(foward_force) : (foward_force);
+                    float sign_y = (actor.LookAt == Type.EDirection.Left) ? -(forward_force) : (forward_force);
                     actor.Movement.Bounce = actor.m_run_speed * sign_y;
                 }
                 else if (-0.001f > hang.SwingDir.z)
                 {
-                    float sign_z = (actor.LookAt == Type.EDirection.Left) ? (foward_force) : (backward_force);
+                    float sign_z = (actor.LookAt == Type.EDirection.Left) ? (forward_force) : (backward_force);
                     actor.Movement.Bounce = -actor.m_run_speed * sign_z;
                 }
                 else
                 {
-                    float sign_z = (actor.LookAt == Type.EDirection.Right) ? (foward_force) : (backward_force);
+                    float sign_z = (actor.LookAt == Type.EDirection.Right) ? (forward_force) : (backward_force);
                     actor.Movement.Bounce = actor.m_run_speed * sign_z;
                 }
 
