@@ -379,7 +379,7 @@ namespace CylaNo {
                 RaycastHit hit_info;
                 if (Physics.CapsuleCast(p0, p1, m_actor.Collider.radius, delta.normalized, out hit_info, delta.magnitude, m_collision_layer, QueryTriggerInteraction.Ignore))
                 {
-                    RaycastHit submerged_hit = hit_info;
+                    RaycastHit last_hit = hit_info;
                     //충돌 발생
                     MovePosition(delta.normalized * (hit_info.distance - m_collider_offset));
 
@@ -391,7 +391,7 @@ namespace CylaNo {
                         if (Physics.CapsuleCast(p0, p1, m_actor.Collider.radius, slide_delta.normalized, out hit_info, slide_delta.magnitude, m_collision_layer, QueryTriggerInteraction.Ignore))
                         {
                             //충돌 발생
-                            submerged_hit = hit_info;
+                            last_hit = hit_info;
                             MovePosition(slide_delta.normalized * (hit_info.distance - m_collider_offset));
 
                             OnHit(ref hit_info, slide_delta, true);
@@ -407,18 +407,18 @@ namespace CylaNo {
                     if (-0.001f > m_velocity.y)
                     {
                         // 충돌한 곳이 내 아래인가?
-                        if (m_actor.Collider.bounds.center.y - 0.2f > submerged_hit.point.y)
+                        if (m_actor.Collider.bounds.center.y - 0.2f > last_hit.point.y)
                         {
-                            m_last_below_tm = submerged_hit.transform;
+                            m_last_below_tm = last_hit.transform;
                         }
                     }
                     // 상승 중인가?
                     else if (0.001f < m_velocity.y)
                     {
                         // 충돌한 곳이 내 위인가?
-                        if (m_actor.Collider.bounds.center.y + 0.2f < submerged_hit.point.y)
+                        if (m_actor.Collider.bounds.center.y + 0.2f < last_hit.point.y)
                         {
-                            m_last_above_tm = submerged_hit.transform;
+                            m_last_above_tm = last_hit.transform;
                         }
                     }
                 }
