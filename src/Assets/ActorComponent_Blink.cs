@@ -38,19 +38,19 @@ namespace CylaNo
             if (m_wait < m_elapsed_time)
             {
                 float remain = m_duration - m_elapsed_time;
-                if (1.0f > remain)
+                if (m_interval_fast_start_time > remain)
                 {
                     bool show = true;
-                    if (0 == (int)((1.0f - remain) / m_interval_fast_speed) % 2)
+                    if (0 == (int)((m_interval_fast_start_time - remain) / m_interval_fast_speed) % 2)
                     {
                         show = false;
                     }
                     m_actor.Show(show);
                 }
-                else if (3.0f > remain)
+                else if (m_interval_normal_start_time > remain)
                 {
                     bool show = true;
-                    if (0 == (int)((3.0f - remain) / m_interval_normal_speed) % 2)
+                    if (0 == (int)((m_interval_normal_start_time - remain) / m_interval_normal_speed) % 2)
                     {
                         show = false;
                     }
