@@ -49,7 +49,7 @@ namespace CylaNo
 		private void Awake ()
 		{
 			m_unable_spin_again.SetActive(true);
-			if (7 != m_text_rewards.Length)
+			if (m_num_of_item != m_text_rewards.Length)
 			{
 				Debug.LogError("PanelFreeGift.Awake ( m_num_of_item != m_text_rewards.Length ) : " + m_text_rewards.Length);
 			}
@@ -102,17 +102,17 @@ namespace CylaNo
 			{
 				if (0.001f < left_time && m_spin_in_tp.IsValid())
 				{
-					var current_rate = 720 * (m_spin_in_tp.GetProgressRate() * m_spin_in_tp.GetProgressRate());
+					var current_rate = m_spin_speed_max * (m_spin_in_tp.GetProgressRate() * m_spin_in_tp.GetProgressRate());
 					m_spin_in_tp.Update(left_time);
 
 					var after_rate = 0.0f;
 					if (m_spin_in_tp.IsValid())
 					{
-						after_rate = 720 * (m_spin_in_tp.GetProgressRate() * m_spin_in_tp.GetProgressRate());
+						after_rate = m_spin_speed_max * (m_spin_in_tp.GetProgressRate() * m_spin_in_tp.GetProgressRate());
 					}
 					else
 					{
-						after_rate = 720;
+						after_rate = m_spin_speed_max;
 					}
 					left_time = m_spin_in_tp.GetOverTime();
 					angle += after_rate - current_rate;
@@ -122,26 +122,26 @@ namespace CylaNo
 					m_spin_keep_tp.Update(left_time);
 					if (m_spin_keep_tp.IsValid())
 					{
-						angle += left_time * 720;
+						angle += left_time * m_spin_speed_max;
 					}
 					else
 					{
-						angle += (left_time - m_spin_keep_tp.GetOverTime()) * 720;
+						angle += (left_time - m_spin_keep_tp.GetOverTime()) * m_spin_speed_max;
 					}
 					left_time = m_spin_keep_tp.GetOverTime();
 				}
 				if (0.001f < left_time && m_spin_out_tp.IsValid())
 				{
-					var current_rate = 720 * (m_spin_out_tp.GetLeftRate() * m_spin_out_tp.GetLeftRate());
+					var current_rate = m_spin_speed_max * (m_spin_out_tp.GetLeftRate() * m_spin_out_tp.GetLeftRate());
 					{
 						m_spin_out_tp.Update(left_time);
-						var after_rate = 720 * (m_spin_out_tp.GetLeftRate() * m_spin_out_tp.GetLeftRate());
+						var after_rate = m_spin_speed_max * (m_spin_out_tp.GetLeftRate() * m_spin_out_tp.GetLeftRate());
 						angle += current_rate - after_rate;
 					}
 				}
 
 				var euler = m_roulette_tm.localEulerAngles;
-				float item_area = 360.0f / 7;
+				float item_area = 360.0f / m_num_of_item;
 				int old_item_id = (int)((euler.z + item_area * 0.5f) / item_area);
 				euler.z -= angle;
 				int new_item_id = (int)((euler.z + item_area * 0.5f) / item_area);
@@ -155,8 +155,8 @@ namespace CylaNo
 
 			if (false == m_spin_out_tp.IsValid())
 			{
-				const float item_area = 360.0f / 7;
-				int item_index = (int)((m_roulette_tm.localEulerAngles.z + item_area * 0.5f) / item_area) % 7;
+				const float item_area = 360.0f / m_num_of_item;
+				int item_index = (int)((m_roulette_tm.localEulerAngles.z + item_area * 0.5f) / item_area) % m_num_of_item;
 				GameData.Get().m_coin.Set(GameData.Get().m_coin.Get() + Setting.m_free_gift_reward_coin[item_index].Get());
 				GameData.Get().SaveToFile();
 				GameSystem.OnGameEvent("OnCoinChanged", null);
@@ -183,9 +183,9 @@ namespace CylaNo
 
 		private void ResetRoulette ()
 		{
-			m_start_item_id = m_goal_item_id = Random.Range(0, 7);
+			m_start_item_id = m_goal_item_id = Random.Range(0, m_num_of_item);
 			var euler = m_roulette_tm.localEulerAngles;
-			euler.z = (360.0f / 7) * (m_start_item_id);
+			euler.z = (360.0f / m_num_of_item) * (m_start_item_id);
 			m_roulette_tm.localEulerAngles = euler;
 
 		}
@@ -245,11 +245,11 @@ namespace CylaNo
 						{
 							keep_item_num++;
 						}
-						while (((m_goal_item_id + keep_item_num) % 7) != m_start_item_id);
+						while (((m_goal_item_id + keep_item_num) % m_num_of_item) != m_start_item_id);
 					}
 				}
 				need_time += 0.5f * (keep_item_num/7.0f);
-				need_time += 0.5f * (Random.Range(-0.4f, 0.4f) / 7);
+				need_time += 0.5f * (Random.Range(-0.4f, 0.4f) / m_num_of_item);
 
 				m_spin_keep_tp.Init(need_time);
 			});
