@@ -27,7 +27,7 @@ namespace CylaNo {
 			public Type.EActor m_type = Type.EActor.Unknown;
 			public int m_chance = 0;
 		}
-		private CardChanceProp[] m_card_chance_prop = new CardChanceProp[16];
+		private CardChanceProp[] m_card_chance_prop = new CardChanceProp[Type.EActorCount];
 		public PanelCardGashapon() {
 			for (int ii = 0; ii < m_card_chance_prop.Length; ++ii) {
 				m_card_chance_prop[ii] = new CardChanceProp();
@@ -223,7 +223,7 @@ namespace CylaNo {
 		}
 		public int GetReadyGashaponActors(bool fill_chance_prop=false) {
 			int num_of_actor = 0;
-			for (int ii=0; ii<16; ++ii) {
+			for (int ii=0; ii<Type.EActorCount; ++ii) {
 				if (GameData.Get().IsReadyGashapon((Type.EActor)ii)) {
 					if (fill_chance_prop) {
 						m_card_chance_prop[num_of_actor].m_type = (Type.EActor)ii;
