@@ -23,7 +23,7 @@ namespace CylaNo
 
         public UIMove[] m_coin_moves;
         bool m_anim_coin_actived = false;
-        float m_anim_coin_per_fidex_delta = 0;
+        float m_anim_coin_per_fixed_delta = 0;
         float m_anim_coin_added = 0;
 
         string[] m_sfx_coin_name = new string[] { "ui_coin_get_0", "ui_coin_get_1" }; // 効果音変更
@@ -72,7 +72,7 @@ namespace CylaNo
                 return;
             }
 
-            this.m_anim_coin_added += this.m_anim_coin_per_fidex_delta;
+            this.m_anim_coin_added += this.m_anim_coin_per_fixed_delta;
             this.SetCoin(Mathf.Min(GameData.Get().m_coin.Get(), this.m_old_coin.Get() + (int)this.m_anim_coin_added), false);
             this.m_anim_coin_added -= (int)this.m_anim_coin_added;
         }
@@ -153,7 +153,7 @@ namespace CylaNo
                 tmp_start_time += m_add_time;
             }
 
-            this.m_anim_coin_per_fidex_delta = (float)add_coin / (tmp_split * m_add_time) * Time.fixedDeltaTime;
+            this.m_anim_coin_per_fixed_delta = (float)add_coin / (tmp_split * m_add_time) * Time.fixedDeltaTime;
         }
 
         // コインショップクリック
