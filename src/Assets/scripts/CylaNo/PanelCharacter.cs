@@ -14,7 +14,7 @@ namespace CylaNo
         static string[] m_card_get_sounds = new string[] { "ui_card_get_0", "ui_card_get_1"}; // カードの効果音
 
         UITrigger m_trigger; // Trigger
-        public UITrigger Triggger { get { return this.m_trigger; } }
+        public UITrigger Trigger { get { return this.m_trigger; } }
 
         public Image m_able_click; // 購入選択時ボタン
         public Image m_unable_click; // 購入非選択時ボタン
