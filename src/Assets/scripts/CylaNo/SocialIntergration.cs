@@ -97,32 +97,32 @@ namespace CylaNo
 		}
 
 		// 점수 제출하기.
-		public void ReportScore( string board, int score, Action< bool > done_acton = null )
+		public void ReportScore( string board, int score, Action< bool > done_action = null )
 		{
 			if ( !IsLoggedIn )
 			{
-				if ( null != done_acton )
+				if ( null != done_action )
 				{
-					done_acton( false );
+					done_action( false );
 				}
 
 				return;
 			}
 
-			Social.ReportScore( (long)score, board, done_acton );
+			Social.ReportScore( (long)score, board, done_action );
 		}
 
 		// 진행상황 보고.
 		// 업적에 대한 포맷,값,대상등을 제공하지 않으므로
 		// 등록된 업적 ID문자열을 해시값으로 캐싱하여 업데이트 한다.
 		// 나중에 구분키로 사용...
-		public void ReportProgress( string id, Action< bool > done_acton = null )
+		public void ReportProgress( string id, Action< bool > done_action = null )
 		{
 			if ( !IsLoggedIn )
 			{
-				if ( null != done_acton )
+				if ( null != done_action )
 				{
-					done_acton( false );
+					done_action( false );
 				}
 
 				return;
@@ -131,7 +131,7 @@ namespace CylaNo
 			IAchievement ac = Social.CreateAchievement();
 			ac.id = id;
 			ac.percentCompleted = 100.0;
-			ac.ReportProgress( done_acton );
+			ac.ReportProgress( done_action );
 			
 			// 업뎃해준다.
 			int hash = id.GetHashCode();
@@ -147,15 +147,15 @@ namespace CylaNo
 
 
 		// 클라우드 저장 ( 게임 서비스의 저장 슬롯 ).
-		public void SaveToCloud( byte[] data, Action< bool > done_acton )
+		public void SaveToCloud( byte[] data, Action< bool > done_action )
 		{
-			SavedGameSlot.Save( data, done_acton );
+			SavedGameSlot.Save( data, done_action );
 		}
 
 		// 클라우드 불러오기 ( 없으면 null ).
-		public void LoadFromCloud( Action< byte[] > done_acton )
+		public void LoadFromCloud( Action< byte[] > done_action )
 		{
-			SavedGameSlot.Load( done_acton );
+			SavedGameSlot.Load( done_action );
 		}
 
 
