@@ -74,10 +74,10 @@ public class APPTUTTi : MonoBehaviour
         m_onChargeSuccess(orderid);
     }
 
-    public void initSDK(string DataEyeAPPID, string TalkingDataAPPPID, string UMengAPPID)
+    public void initSDK(string DataEyeAPPID, string TalkingDataAPPID, string UMengAPPID)
     {
         initWithAppIdAndChannelId(DataEyeAPPID);
-        initTalkingDataSDK(TalkingDataAPPPID);
+        initTalkingDataSDK(TalkingDataAPPID);
         initUMengSDK(UMengAPPID);
     }
 
