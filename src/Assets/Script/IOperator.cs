@@ -11,7 +11,7 @@ namespace CylaNo {
 		protected	bool					m_done =			false;
 
 		protected	float					m_fire_time_backup =0.0f;
-		protected	float					m_elspaed_time =	0.0f;
+		protected	float					m_elapsed_time =	0.0f;
 
 		public		Actor					Actor {get {return m_actor;} set {m_actor = value;}}
 		public		float					FireTime {get {return m_fire_time;}	set {m_fire_time = value;}}
@@ -21,7 +21,7 @@ namespace CylaNo {
 			m_done = false;
 			m_fire_time_backup = m_fire_time;
 
-			m_elspaed_time = 0.0f;
+			m_elapsed_time = 0.0f;
 			if (0.0f == m_fire_time) {
 				Fire (0.0f);
 			}
