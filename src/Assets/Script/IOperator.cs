@@ -213,29 +213,29 @@ namespace CylaNo {
 		protected	float		m_duration;
 
 		private		float		m_fire_anim_time =	-1.0f;
-		private		bool		m_done2 =			false;
+		private		bool		m_duration_done =	false;
 
 		public override void OnLeave ()
 		{
 			base.OnLeave ();
 
-			m_done2 = false;
+			m_duration_done = false;
 			m_fire_anim_time = -1.0f;
 			m_actor.Show (true);
 		}
 
 		public override bool OnUpdate(float anim_time) {
 			base.OnUpdate (anim_time);
-			if (m_done2) {
+			if (m_duration_done) {
 				return false;
 			}
 				
 			if (0.0f <= m_fire_anim_time && 0.0f <= m_duration) {
 				if (anim_time >= m_fire_anim_time + m_duration) {
-					m_done2 = true;
+					m_duration_done = true;
 					m_actor.Show (true);
 
-					if (m_done2) {return false;}
+					if (m_duration_done) {return false;}
 				}
 			}
 				
@@ -245,7 +245,7 @@ namespace CylaNo {
 		protected override void		Fire(float anim_time) {
 			base.Fire (anim_time);
 
-			m_done2 = false;
+			m_duration_done = false;
 			m_fire_anim_time = anim_time;
 			m_actor.Show (false);
 		}
@@ -358,32 +358,32 @@ namespace CylaNo {
 		protected	float		m_duration;
 
 		private		float		m_fire_anim_time = -1.0f;
-		private		bool		m_done2 = false;
+		private		bool		m_duration_done = false;
 
 		public override void OnLeave ()
 		{
 			base.OnLeave ();
 
-			if (m_done && false == m_done2) {
+			if (m_done && false == m_duration_done) {
 				TimeScale.Get ().AddScale (m_scale);
 			}
 
-			m_done2 = false;
+			m_duration_done = false;
 			m_fire_anim_time = -1.0f;
 		}
 
 		public override bool OnUpdate(float anim_time) {
 			base.OnUpdate (anim_time);
-			if (m_done2) {
+			if (m_duration_done) {
 				return false;
 			}
 
 			if (0.0f <= m_fire_anim_time && 0.0f <= m_duration) {
 				if (anim_time >= m_fire_anim_time + m_duration) {
-					m_done2 = true;
+					m_duration_done = true;
 					TimeScale.Get().AddScale(m_scale);
 
-					if (m_done2) {return false;}
+					if (m_duration_done) {return false;}
 				}
 			}
 
@@ -394,7 +394,7 @@ namespace CylaNo {
 			base.Fire (anim_time);
 
 			TimeScale.Get().SubScale(m_scale);
-			m_done2 = false;
+			m_duration_done = false;
 			m_fire_anim_time = anim_time;
 		}
 
