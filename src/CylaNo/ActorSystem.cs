@@ -95,7 +95,7 @@ namespace CylaNo
 
                     num_loading++;
 
-                    GameSystem.Get().StartCoroutine( Load2( x2b.m_actor[n].m_path, x2b.m_actor[n].m_size, () => 
+                    GameSystem.Get().StartCoroutine( LoadActor( x2b.m_actor[n].m_path, x2b.m_actor[n].m_size, () => 
                     {
                         num_loading--;
                         if (null != progress_loading)
@@ -106,7 +106,7 @@ namespace CylaNo
             else
             {
                 num_loading++;
-                GameSystem.Get().StartCoroutine( Load2( GameData.Get().m_selected_actor.ToString(), 1, () =>
+                GameSystem.Get().StartCoroutine( LoadActor( GameData.Get().m_selected_actor.ToString(), 1, () =>
                 {
                     num_loading--;
                     if (null != progress_loading)
@@ -121,7 +121,7 @@ namespace CylaNo
                 done();
         }
 
-        public IEnumerator Load2(string file, int size, System.Action done)
+        public IEnumerator LoadActor(string file, int size, System.Action done)
         {
             string path = Setting.m_base_path_actor + file;
             int hash = path.ToLower().GetHashCode();
