@@ -81,7 +81,7 @@ namespace CylaNo
                 }
 
                 num_loading++;
-                GameSystem.Get().StartCoroutine( Load2( x2b.m_effect[n].m_path, x2b.m_effect[n].m_size, () =>
+                GameSystem.Get().StartCoroutine( LoadEffect( x2b.m_effect[n].m_path, x2b.m_effect[n].m_size, () =>
                 {
                     num_loading--;
                     if (null != progress_loading)
@@ -96,7 +96,7 @@ namespace CylaNo
                 done();
         }
 
-        public IEnumerator Load2( string file, int size, System.Action done )
+        public IEnumerator LoadEffect( string file, int size, System.Action done )
         {
             string path = Setting.m_base_path_vfx + file;
             int hash = path.ToLower().GetHashCode();
