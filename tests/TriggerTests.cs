@@ -326,7 +326,7 @@ namespace CylaNo.Tests
 			TestWorld.Boot();
 			ObjectPoolSystem pool = GameSystem.Get().ObjectPool;
 			bool loaded = false;
-			GameSystem.Get().StartCoroutine(pool.Load2("Vfx/arrow", 1, () => loaded = true));
+			GameSystem.Get().StartCoroutine(pool.LoadPool("Vfx/arrow", 1, () => loaded = true));
 			Assert.True(EngineLoop.RunUntil(() => loaded, 60));
 			int hash = "Vfx/arrow".ToLower().GetHashCode();
 
@@ -345,8 +345,8 @@ namespace CylaNo.Tests
 			// loading asynchronously, two loads at once of a path not loaded yet both finish.
 			Setting.m_use_async_load = true;
 			int done = 0;
-			GameSystem.Get().StartCoroutine(pool.Load2("Prefab/UISoundPlayer", 0, () => ++done));
-			GameSystem.Get().StartCoroutine(pool.Load2("Prefab/UISoundPlayer", 0, () => ++done));
+			GameSystem.Get().StartCoroutine(pool.LoadPool("Prefab/UISoundPlayer", 0, () => ++done));
+			GameSystem.Get().StartCoroutine(pool.LoadPool("Prefab/UISoundPlayer", 0, () => ++done));
 			Assert.True(EngineLoop.RunUntil(() => 2 == done, 60));
 		}
 	}

@@ -25,7 +25,7 @@ namespace CylaNo {
                     yield return null;
                 } else {
                     num_loading++;
-                    GameSystem.Get().StartCoroutine( Load2( x2b.m_pool[ nn ].m_path, x2b.m_pool[ nn ].m_size, ()=>{
+                    GameSystem.Get().StartCoroutine( LoadPool( x2b.m_pool[ nn ].m_path, x2b.m_pool[ nn ].m_size, ()=>{
                         num_loading--;
                         if ( null != progress_loading ) {
                             progress_loading();
@@ -43,7 +43,7 @@ namespace CylaNo {
             }
         }
 
-        public IEnumerator Load2( string file, int size, System.Action done ) {
+        public IEnumerator LoadPool( string file, int size, System.Action done ) {
 
             // ロード
             int hash = file.ToLower().GetHashCode();
