@@ -20,7 +20,7 @@ namespace CylaNo.Tests
 			TestWorld.Boot();
 			SoundSystem sound = GameSystem.Get().Sound;
 			bool loaded = false;
-			GameSystem.Get().StartCoroutine(sound.Load2("ui_tick", 2, 0.5f, () => loaded = true));
+			GameSystem.Get().StartCoroutine(sound.LoadSound("ui_tick", 2, 0.5f, () => loaded = true));
 			Assert.True(EngineLoop.RunUntil(() => loaded, 60));
 			Transform at = new GameObject("at").transform;
 			string path = Setting.m_base_path_sfx + "ui_tick";

@@ -95,7 +95,7 @@ namespace CylaNo {
                     yield return null;
                 } else {
                     num_loading++;
-                    GameSystem.Get().StartCoroutine( Load2(
+                    GameSystem.Get().StartCoroutine( LoadSound(
                             x2b.m_sound[nn].m_path, x2b.m_sound[nn].m_size, x2b.m_sound[ nn ].m_volume, ()=> {
                                 num_loading--;
                                 if ( null != progress_loading ) {
@@ -126,7 +126,7 @@ namespace CylaNo {
             }
         }
 
-        public IEnumerator Load2( string file, int size, float volume, System.Action done ) {
+        public IEnumerator LoadSound( string file, int size, float volume, System.Action done ) {
 
             // ロード
             string path = Setting.m_base_path_sfx + file;
