@@ -160,7 +160,7 @@ namespace CylaNo
             if (null == resource)
                 return null;
 
-            GameObject new_obj = (GameObject)GameObject.Instantiate( resource );
+            GameObject new_obj = GameObject.Instantiate( resource );
             GameObject.DontDestroyOnLoad( new_obj );
             if (!new_obj.activeSelf)
                 new_obj.SetActive( true );

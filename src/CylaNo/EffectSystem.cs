@@ -134,7 +134,7 @@ namespace CylaNo
             if (!m_pool.ContainsKey( hash ))
                 m_pool.Add( hash, new List<VfxPlayer>() );
 
-            GameObject new_obj = (GameObject)GameObject.Instantiate( resource );
+            GameObject new_obj = GameObject.Instantiate( resource );
             GameObject.DontDestroyOnLoad( new_obj );
             if (!new_obj.activeSelf)
                 new_obj.SetActive( true );
