@@ -156,7 +156,7 @@ namespace CylaNo {
                 return null;
             }
             GameObject obj = m_pool_res[hash] as GameObject;
-            if ( null == (Object)obj ) {
+            if ( null == obj ) {
                 return null;
             }
 
@@ -218,7 +218,7 @@ namespace CylaNo {
         }
 
         public void ReleaseGameobject( GameObject inst ) {
-            if ( null == (Object)inst || null == (Object)m_parent ) {
+            if ( null == inst || null == m_parent ) {
                 Debug.LogError( "ObjectPoolSystem.ReleaseGameobject ( null == inst || null == m_parent )" );
                 return;
             }
