@@ -131,8 +131,7 @@ namespace CylaNo {
             // ロード
             string path = Setting.m_base_path_sfx + file;
             int hash = path.ToLower().GetHashCode();
-            AudioClip tmp = Resources.Load( path ) as AudioClip;
-            GameSystem.Get().ObjectPool.AddResource( tmp, path, hash );
+            GameSystem.Get().ObjectPool.AddResource( Resources.Load( path ) as AudioClip, path, hash );
             yield return null;
 
             // プーリング
