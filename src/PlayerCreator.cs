@@ -43,8 +43,8 @@ namespace CylaNo
             behaviours.Add(airFallBehaviour.Name, airFallBehaviour);
 
             // fire
-            var fireReadBehaviour = new ActorBehaviour("fire_ready");
-            behaviours.Add(fireReadBehaviour.Name, fireReadBehaviour);
+            var fireReadyBehaviour = new ActorBehaviour("fire_ready");
+            behaviours.Add(fireReadyBehaviour.Name, fireReadyBehaviour);
 
             var fireBehaviour = new ActorBehaviour("fire");
             behaviours.Add(fireBehaviour.Name, fireBehaviour);
@@ -97,7 +97,7 @@ namespace CylaNo
             airJump_4Behaviour.Initialize(actor, BuildTransaction(behaviours, airJump_4Behaviour));
             airJump_5Behaviour.Initialize(actor, BuildTransaction(behaviours, airJump_5Behaviour));
             airFallBehaviour.Initialize(actor, BuildTransaction(behaviours, airFallBehaviour));
-            fireReadBehaviour.Initialize(actor, BuildTransaction(behaviours, fireReadBehaviour));
+            fireReadyBehaviour.Initialize(actor, BuildTransaction(behaviours, fireReadyBehaviour));
             fireBehaviour.Initialize(actor, BuildTransaction(behaviours, fireBehaviour));
             swingBehaviour.Initialize(actor, BuildTransaction(behaviours, swingBehaviour));
             swingJumpBehaviour.Initialize(actor, BuildTransaction(behaviours, swingJumpBehaviour));
@@ -157,12 +157,12 @@ namespace CylaNo
 
             // fire ready behaviour
 
-            fireReadBehaviour.Show = false;
-            fireReadBehaviour.MovementScale = 0;
-            fireReadBehaviour.GravityScale = 0;
-            fireReadBehaviour.OperatorController.Add(TimeEventCreator.Animation(actor, 0, true, "fire", 0));
-            fireReadBehaviour.OperatorController.Add(TimeEventCreator.FireReady(actor));
-            fireReadBehaviour.AddAction(BehaviourActionCreator.OnFire(Type.EUserEvent.Fire, actor));
+            fireReadyBehaviour.Show = false;
+            fireReadyBehaviour.MovementScale = 0;
+            fireReadyBehaviour.GravityScale = 0;
+            fireReadyBehaviour.OperatorController.Add(TimeEventCreator.Animation(actor, 0, true, "fire", 0));
+            fireReadyBehaviour.OperatorController.Add(TimeEventCreator.FireReady(actor));
+            fireReadyBehaviour.AddAction(BehaviourActionCreator.OnFire(Type.EUserEvent.Fire, actor));
 
             // fire behaviour
 
