@@ -25,7 +25,7 @@ namespace CylaNo {
                     yield return null;
                 } else {
                     num_loading++;
-                    GameSystem.Get().StartCoroutine( Load2( x2b.m_pool[ nn ].m_path, x2b.m_pool[ nn ].m_size, ()=>{
+                    GameSystem.Get().StartCoroutine( LoadPool( x2b.m_pool[ nn ].m_path, x2b.m_pool[ nn ].m_size, ()=>{
                         num_loading--;
                         if ( null != progress_loading ) {
                             progress_loading();
@@ -43,7 +43,7 @@ namespace CylaNo {
             }
         }
 
-        public IEnumerator Load2( string file, int size, System.Action done ) {
+        public IEnumerator LoadPool( string file, int size, System.Action done ) {
 
             // ロード
             int hash = file.ToLower().GetHashCode();
@@ -156,7 +156,7 @@ namespace CylaNo {
                 return null;
             }
             GameObject obj = m_pool_res[hash] as GameObject;
-            if ( null == (Object)obj ) {
+            if ( null == obj ) {
                 return null;
             }
 
@@ -218,7 +218,7 @@ namespace CylaNo {
         }
 
         public void ReleaseGameobject( GameObject inst ) {
-            if ( null == (Object)inst || null == (Object)m_parent ) {
+            if ( null == inst || null == m_parent ) {
                 Debug.LogError( "ObjectPoolSystem.ReleaseGameobject ( null == inst || null == m_parent )" );
                 return;
             }
