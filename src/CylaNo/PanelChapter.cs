@@ -6,7 +6,7 @@ namespace CylaNo {
 		private int m_chapter_id = -1;
 		public int ChapterID { get { return m_chapter_id; } }
 		private UITrigger m_trigger = null;
-		public UITrigger Triggger { get { return m_trigger; } }
+		public UITrigger Trigger { get { return m_trigger; } }
 		public Text m_text_stage = null;
 		public Text m_text_star = null;
 		public Text m_text_unlock_star = null;

@@ -210,7 +210,7 @@ namespace CylaNo {
 			UIAdjustTM_ScreenAspect.ToGUIPosition(ref pos);
 			PanelChapter panel_chapter = GetPickChapter(pos);
 			if (null != panel_chapter && !panel_chapter.IsLock) {
-				panel_chapter.Triggger.OnPointerDown(null);
+				panel_chapter.Trigger.OnPointerDown(null);
 			}
 		}
 		private void OnPointerUp(Vector2 pos) {
@@ -220,8 +220,8 @@ namespace CylaNo {
 			int num_of_chapter = m_panel_chapters.Length;
 			for (int ii=0; ii<num_of_chapter; ++ii) {
 				PanelChapter panel_chapter = m_panel_chapters[ii];
-				if (panel_chapter.Triggger.IsPressing) {
-					panel_chapter.Triggger.OnPointerUp(null);
+				if (panel_chapter.Trigger.IsPressing) {
+					panel_chapter.Trigger.OnPointerUp(null);
 				}
 			}
 		}
