@@ -363,7 +363,7 @@ namespace CylaNo
 
 			if (Type.EActor.Unknown != unlock_actor)
 			{
-				ShowActorUnlockMessae(unlock_actor, unlock_timeattack_popup, iap_special_pack_popup, rate_us_popup);
+				ShowActorUnlockMessage(unlock_actor, unlock_timeattack_popup, iap_special_pack_popup, rate_us_popup);
 			}
 			else if (unlock_timeattack_popup)
 			{
@@ -394,7 +394,7 @@ namespace CylaNo
 			}
 		}
 
-		private void ShowActorUnlockMessae(Type.EActor unlock_actor, bool unlock_timeattack_popup, bool iap_special_pack_popup, bool rate_us_popup)
+		private void ShowActorUnlockMessage(Type.EActor unlock_actor, bool unlock_timeattack_popup, bool iap_special_pack_popup, bool rate_us_popup)
 		{
 			System.Action next_action = () =>
 			{
