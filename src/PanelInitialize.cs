@@ -55,10 +55,10 @@ void Awake()
 
 	if(safe_area.y > 1f)
 	{
-		const float target_safe_area_height_radio = 0.5294118f;
+		const float target_safe_area_height_ratio = 0.5294118f;
 		float cur_aspect = (float)Screen.width / Screen.height;
 
-		if(target_safe_area_height_radio > cur_aspect)
+		if(target_safe_area_height_ratio > cur_aspect)
 		{
 			safe_area_off = 1920 * (safe_area.y / Screen.height);
 			safe_area_off *= UIAdjustTM_ScreenAspect.m_target_aspect / cur_aspect;
