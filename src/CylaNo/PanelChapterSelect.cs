@@ -33,9 +33,9 @@ namespace CylaNo {
 		private int m_drag_event_id = -1;
 		public void Initialize() {
 			Vector2 scroll_area = GetScrollArea();
-			int all_chapters_num = GameSystem.Get().Stage.NumOfStage;
-			int num_of_chapter = all_chapters_num / Setting.m_chapter_stage_num;
-			if (0 != all_chapters_num % Setting.m_chapter_stage_num) {
+			int num_of_stage = GameSystem.Get().Stage.NumOfStage;
+			int num_of_chapter = num_of_stage / Setting.m_chapter_stage_num;
+			if (0 != num_of_stage % Setting.m_chapter_stage_num) {
 				++num_of_chapter;
 			}
 			m_panel_chapters = new PanelChapter[num_of_chapter];
