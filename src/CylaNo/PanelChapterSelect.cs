@@ -232,9 +232,9 @@ namespace CylaNo {
 			UIAdjustTM_ScreenAspect.ToGUIPosition(ref pos);
 			PanelChapter panel_chapter = GetPickChapter(pos);
 			if (null != panel_chapter) {
-				bool lock_version = panel_chapter.IsLock;
+				bool locked = panel_chapter.IsLock;
 				m_drag_event_id = m_trigger_drag.EventID;
-				if (!lock_version) {
+				if (!locked) {
 					GameSystem.Get().Sound.UI.OnEvent("ui_click");
 					GameSystem.Get().ChangeUI(m_ui_anim, m_panel_level_select.m_ui_anim, delegate() {
 						m_panel_level_select.Refresh(panel_chapter.ChapterID);
