@@ -515,8 +515,8 @@ void OnPlayerDeadAnimBegin(UnityEngine.Object param)
 
 	string event_id = string.Format("{0}_{1:D3}-{2:D3}_{3}",
 		GameData.Get().m_selected_game_mode.ToString(),
-		Setting.m_chapter_stage_num * ((int)GameProperty.Get().m_stage.Get() / Setting.m_chapter_stage_num) + 1,
-		Setting.m_chapter_stage_num * ((int)GameProperty.Get().m_stage.Get() / Setting.m_chapter_stage_num + 1),
+		Setting.m_chapter_stage_num * (GameProperty.Get().m_stage.Get() / Setting.m_chapter_stage_num) + 1,
+		Setting.m_chapter_stage_num * (GameProperty.Get().m_stage.Get() / Setting.m_chapter_stage_num + 1),
 		m_left_time < 0f ? "TimeOver" : "Damage");
 
 	GameSystem.Get().AnalyticsEvent(event_id, new Dictionary<string, object>()
