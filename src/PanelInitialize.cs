@@ -60,7 +60,7 @@ void Awake()
 
 		if(target_safe_area_height_ratio > cur_aspect)
 		{
-			safe_area_off = 1920 * (safe_area.y / Screen.height);
+			safe_area_off = Setting.m_native_screen_height * (safe_area.y / Screen.height);
 			safe_area_off *= UIAdjustTM_ScreenAspect.m_target_aspect / cur_aspect;
 		}
 	}
