@@ -33,9 +33,9 @@ namespace CylaNo {
 		private int m_drag_event_id = -1;
 		public void Initialize() {
 			Vector2 scroll_area = GetScrollArea();
-			int all_chapters_num = GameSystem.Get().Stage.NumOfStage;
-			int num_of_chapter = all_chapters_num / Setting.m_chapter_stage_num;
-			if (0 != all_chapters_num % Setting.m_chapter_stage_num) {
+			int num_of_stage = GameSystem.Get().Stage.NumOfStage;
+			int num_of_chapter = num_of_stage / Setting.m_chapter_stage_num;
+			if (0 != num_of_stage % Setting.m_chapter_stage_num) {
 				++num_of_chapter;
 			}
 			m_panel_chapters = new PanelChapter[num_of_chapter];
@@ -210,7 +210,7 @@ namespace CylaNo {
 			UIAdjustTM_ScreenAspect.ToGUIPosition(ref pos);
 			PanelChapter panel_chapter = GetPickChapter(pos);
 			if (null != panel_chapter && !panel_chapter.IsLock) {
-				panel_chapter.Triggger.OnPointerDown(null);
+				panel_chapter.Trigger.OnPointerDown(null);
 			}
 		}
 		private void OnPointerUp(Vector2 pos) {
@@ -220,8 +220,8 @@ namespace CylaNo {
 			int num_of_chapter = m_panel_chapters.Length;
 			for (int ii=0; ii<num_of_chapter; ++ii) {
 				PanelChapter panel_chapter = m_panel_chapters[ii];
-				if (panel_chapter.Triggger.IsPressing) {
-					panel_chapter.Triggger.OnPointerUp(null);
+				if (panel_chapter.Trigger.IsPressing) {
+					panel_chapter.Trigger.OnPointerUp(null);
 				}
 			}
 		}
@@ -232,9 +232,9 @@ namespace CylaNo {
 			UIAdjustTM_ScreenAspect.ToGUIPosition(ref pos);
 			PanelChapter panel_chapter = GetPickChapter(pos);
 			if (null != panel_chapter) {
-				bool lock_version = panel_chapter.IsLock;
+				bool locked = panel_chapter.IsLock;
 				m_drag_event_id = m_trigger_drag.EventID;
-				if (!lock_version) {
+				if (!locked) {
 					GameSystem.Get().Sound.UI.OnEvent("ui_click");
 					GameSystem.Get().ChangeUI(m_ui_anim, m_panel_level_select.m_ui_anim, delegate() {
 						m_panel_level_select.Refresh(panel_chapter.ChapterID);
