@@ -671,7 +671,7 @@ namespace CylaNo
 		private void OnIngameSceneLoaded_Dev(UnityEngine.Object param)
 		{
 			// 스테이지 카운트 검출.
-			if (500 < m_stage_system.NumOfStage) {
+			if (GameData.m_stage_rating_array_size < m_stage_system.NumOfStage) {
 				Debug.LogError("GameSystem.OnIngameSceneLoaded_Dev ( GameData.m_stage_rating_array_size < m_stage_system.NumOfStage ) : " + m_stage_system.NumOfStage);
 			}
 		}
