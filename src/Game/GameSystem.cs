@@ -255,7 +255,7 @@ namespace CylaNo
 					}
 
 					if (!m_selected_scene.Equals("editor")) {
-						total_loading(x2b.m_stage_file_num + 44);
+						total_loading(x2b.m_stage_file_num + Type.EBlockCount);
 					}
 				}
 
