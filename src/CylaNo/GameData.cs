@@ -718,7 +718,7 @@ namespace CylaNo
       for (int i=1; i <= 3; ++i) {
         TimeSpan elapsedTime = (DateTime.Now + TimeSpan.FromDays(i)) - DateTime.Now;
         double elapsedTimeM = elapsedTime.TotalMinutes;
-        Notification.Schedule((int)i, elapsedTimeM, title, message);
+        Notification.Schedule(i, elapsedTimeM, title, message);
       }
     }
   }
