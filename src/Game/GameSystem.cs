@@ -255,7 +255,7 @@ namespace CylaNo
 					}
 
 					if (!m_selected_scene.Equals("editor")) {
-						total_loading(x2b.m_stage_file_num + 44);
+						total_loading(x2b.m_stage_file_num + Type.EBlockCount);
 					}
 				}
 
@@ -671,7 +671,7 @@ namespace CylaNo
 		private void OnIngameSceneLoaded_Dev(UnityEngine.Object param)
 		{
 			// 스테이지 카운트 검출.
-			if (500 < m_stage_system.NumOfStage) {
+			if (GameData.m_stage_rating_array_size < m_stage_system.NumOfStage) {
 				Debug.LogError("GameSystem.OnIngameSceneLoaded_Dev ( GameData.m_stage_rating_array_size < m_stage_system.NumOfStage ) : " + m_stage_system.NumOfStage);
 			}
 		}
