@@ -558,7 +558,7 @@ namespace CylaNo
                         continue;
                     }
                     ++num_loading;
-                    GameSystem.Get().StartCoroutine( Load2( x2b.m_block[loop].m_path, x2b.m_block[loop].m_size, () => {
+                    GameSystem.Get().StartCoroutine( LoadBlock( x2b.m_block[loop].m_path, x2b.m_block[loop].m_size, () => {
                         // decrease of number of loading resource
                         --num_loading;
                         if( null != progress_loading )
@@ -613,7 +613,7 @@ namespace CylaNo
                 Setting.m_num_of_release_stage = m_stages.Count;
             }
         }
-        public IEnumerator Load2( string file, int size, Action done )
+        public IEnumerator LoadBlock( string file, int size, Action done )
         {
             // get resource
             string full_path = Setting.m_base_path_block + file;
