@@ -158,7 +158,7 @@ namespace CylaNo
 		public static OperatorTimeEvent Swing(Actor actor)
 		{
 			return OperatorTimeEvent.New(actor, true, 0f, delegate(IOperator op, float anim_time){
-				var handle = TriggerBlockSwing.SwingTriger();
+				var handle = TriggerBlockSwing.SwingTrigger();
 				if (null != handle)
 				{
                     handle.SetActorPos(actor, true);
@@ -174,7 +174,7 @@ namespace CylaNo
 		{
 			return OperatorTimeEvent.New(actor, true, 0f, delegate(IOperator op, float anim_time){
 				op.IsDone = false;
-				var handle = TriggerBlockSwing.SwingTriger();
+				var handle = TriggerBlockSwing.SwingTrigger();
 				if (null != handle)
 				{
 					if (handle.m_block.GetShow())

@@ -84,7 +84,7 @@ namespace CylaNo
             {
                 actor.Transform.SetParent(null);
 
-                TriggerBlockSwing swing = TriggerBlockSwing.SwingTriger();
+                TriggerBlockSwing swing = TriggerBlockSwing.SwingTrigger();
                 if (null == swing)
                 {
                     return Type.EUserEvent.Damage;

@@ -12,7 +12,7 @@ namespace CylaNo
         // 줄 끝이 움직이는 방향. ( 멈춰 있으면 zero )
         public Vector3 SwingDir { get { return m_swing_dir; } }
         // 액터가 매달린 그네 블럭.
-        public static TriggerBlockSwing SwingTriger()
+        public static TriggerBlockSwing SwingTrigger()
         {
             return ms_actived;
         }
