@@ -45,15 +45,15 @@ namespace CylaNo
             {
                 GridEditor grid = m_actived_stage.m_grids[i];
                 // grid추가 위치 계산.
-                int column = grid.m_index % m_actived_stage.m_row_cnt;
-                int row = grid.m_index / m_actived_stage.m_row_cnt;
+                int row = grid.m_index % m_actived_stage.m_row_cnt;
+                int column = grid.m_index / m_actived_stage.m_row_cnt;
                 Vector3 spawn_pos = Vector3.zero;
-                spawn_pos.y = -startup_y + ( Setting.m_grid_size * row ) + ( Setting.m_grid_size * 0.5f );
-                spawn_pos.z = -startup_x + ( Setting.m_grid_size * column ) + ( Setting.m_grid_size * 0.5f );
+                spawn_pos.y = -startup_y + ( Setting.m_grid_size * column ) + ( Setting.m_grid_size * 0.5f );
+                spawn_pos.z = -startup_x + ( Setting.m_grid_size * row ) + ( Setting.m_grid_size * 0.5f );
                 // grid 생성.
                 Block block = ActiveBlock( m_actived_stage.m_grids[i].m_block_type, spawn_pos );
-                block.m_row_index = column;
-                block.m_column_index = row;   
+                block.m_row_index = row;
+                block.m_column_index = column;   
                 block.Refresh( grid.m_material_id, grid.m_back_prop );
             }
             // initialize stage block
