@@ -356,10 +356,10 @@ namespace CylaNo
             {
                 if( m_block_actived[i].m_block_type == EBlock.Block_Result )
                 {
-                    float temp = Vector3.Distance( actor_pos, m_block_actived[i].transform.position );
-                    if( 0.0f > result_distance || result_distance > temp )
+                    float distance = Vector3.Distance( actor_pos, m_block_actived[i].transform.position );
+                    if( 0.0f > result_distance || result_distance > distance )
                     {
-                        result_distance = temp;
+                        result_distance = distance;
                         result_pos = m_block_actived[i].transform.position;
                     }
                 }
