@@ -433,7 +433,7 @@ namespace CylaNo
                 GameObject res = (GameObject)GameSystem.Get().ObjectPool.GetResource( full_path, type_hash );
                 if( null != res )
                 {
-                    GameObject instance = GameObject.Instantiate( res ) as GameObject;
+                    GameObject instance = GameObject.Instantiate( res );
                     GameObject.DontDestroyOnLoad( instance );
                     // check
                     if( !instance.activeSelf )
@@ -625,7 +625,7 @@ namespace CylaNo
                 {
                     for( int i=0;i<size;i++ )
                     {
-                        GameObject instance = GameObject.Instantiate( res ) as GameObject;
+                        GameObject instance = GameObject.Instantiate( res );
                         GameObject.DontDestroyOnLoad( instance );
                         // check
                         if( !instance.activeSelf )
