@@ -45,15 +45,15 @@ namespace CylaNo
             {
                 GridEditor grid = m_actived_stage.m_grids[i];
                 // grid추가 위치 계산.
-                int column = grid.m_index % m_actived_stage.m_row_cnt;
-                int row = grid.m_index / m_actived_stage.m_row_cnt;
+                int row = grid.m_index % m_actived_stage.m_row_cnt;
+                int column = grid.m_index / m_actived_stage.m_row_cnt;
                 Vector3 spawn_pos = Vector3.zero;
-                spawn_pos.y = -startup_y + ( Setting.m_grid_size * row ) + ( Setting.m_grid_size * 0.5f );
-                spawn_pos.z = -startup_x + ( Setting.m_grid_size * column ) + ( Setting.m_grid_size * 0.5f );
+                spawn_pos.y = -startup_y + ( Setting.m_grid_size * column ) + ( Setting.m_grid_size * 0.5f );
+                spawn_pos.z = -startup_x + ( Setting.m_grid_size * row ) + ( Setting.m_grid_size * 0.5f );
                 // grid 생성.
                 Block block = ActiveBlock( m_actived_stage.m_grids[i].m_block_type, spawn_pos );
-                block.m_row_index = column;
-                block.m_column_index = row;   
+                block.m_row_index = row;
+                block.m_column_index = column;   
                 block.Refresh( grid.m_material_id, grid.m_back_prop );
             }
             // initialize stage block
@@ -356,10 +356,10 @@ namespace CylaNo
             {
                 if( m_block_actived[i].m_block_type == EBlock.Block_Result )
                 {
-                    float temp = Vector3.Distance( actor_pos, m_block_actived[i].transform.position );
-                    if( 0.0f > result_distance || result_distance > temp )
+                    float distance = Vector3.Distance( actor_pos, m_block_actived[i].transform.position );
+                    if( 0.0f > result_distance || result_distance > distance )
                     {
-                        result_distance = temp;
+                        result_distance = distance;
                         result_pos = m_block_actived[i].transform.position;
                     }
                 }
@@ -433,7 +433,7 @@ namespace CylaNo
                 GameObject res = (GameObject)GameSystem.Get().ObjectPool.GetResource( full_path, type_hash );
                 if( null != res )
                 {
-                    GameObject instance = GameObject.Instantiate( res ) as GameObject;
+                    GameObject instance = GameObject.Instantiate( res );
                     GameObject.DontDestroyOnLoad( instance );
                     // check
                     if( !instance.activeSelf )
@@ -558,7 +558,7 @@ namespace CylaNo
                         continue;
                     }
                     ++num_loading;
-                    GameSystem.Get().StartCoroutine( Load2( x2b.m_block[loop].m_path, x2b.m_block[loop].m_size, () => {
+                    GameSystem.Get().StartCoroutine( LoadBlock( x2b.m_block[loop].m_path, x2b.m_block[loop].m_size, () => {
                         // decrease of number of loading resource
                         --num_loading;
                         if( null != progress_loading )
@@ -613,7 +613,7 @@ namespace CylaNo
                 Setting.m_num_of_release_stage = m_stages.Count;
             }
         }
-        public IEnumerator Load2( string file, int size, Action done )
+        public IEnumerator LoadBlock( string file, int size, Action done )
         {
             // get resource
             string full_path = Setting.m_base_path_block + file;
@@ -625,7 +625,7 @@ namespace CylaNo
                 {
                     for( int i=0;i<size;i++ )
                     {
-                        GameObject instance = GameObject.Instantiate( res ) as GameObject;
+                        GameObject instance = GameObject.Instantiate( res );
                         GameObject.DontDestroyOnLoad( instance );
                         // check
                         if( !instance.activeSelf )
