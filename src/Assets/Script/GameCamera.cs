@@ -184,13 +184,13 @@ namespace CylaNo {
 			BackgroundManager.Get ().ResizeSprite ();
 		}
 
-		private void				RefreshTM(float camer_size, Vector3 camera_pos, Vector3 camera_angle) {
-			m_camera.orthographicSize = camer_size;
+		private void				RefreshTM(float camera_size, Vector3 camera_pos, Vector3 camera_angle) {
+			m_camera.orthographicSize = camera_size;
 			m_transform.eulerAngles = camera_angle;
 
 			if (null != m_sub_cameras) {
 				for (int i = 0; i < m_sub_cameras.Length; i ++) {
-					m_sub_cameras[i].orthographicSize = camer_size;
+					m_sub_cameras[i].orthographicSize = camera_size;
 				}
 			}
 
@@ -211,24 +211,24 @@ namespace CylaNo {
                 camera_move_rect_min.y -= shift_y;
                 camera_move_rect_max.y -= shift_y;
 
-                float camer_radius_size = camer_size * m_camera.aspect;
+                float camera_radius_size = camera_size * m_camera.aspect;
                 if (UIAdjustTM_ScreenAspect.m_target_aspect < m_camera.aspect - 0.001f) {
-                    camer_radius_size *= UIAdjustTM_ScreenAspect.m_target_aspect / m_camera.aspect;
+                    camera_radius_size *= UIAdjustTM_ScreenAspect.m_target_aspect / m_camera.aspect;
                 }
 
-                if (camera_pos.z - camer_radius_size < camera_move_rect_min.x) {
-					camera_pos.z = camera_move_rect_min.x + camer_radius_size;
-				} else if (camera_pos.z + camer_radius_size > camera_move_rect_max.x) {
-					camera_pos.z = camera_move_rect_max.x - camer_radius_size;
+                if (camera_pos.z - camera_radius_size < camera_move_rect_min.x) {
+					camera_pos.z = camera_move_rect_min.x + camera_radius_size;
+				} else if (camera_pos.z + camera_radius_size > camera_move_rect_max.x) {
+					camera_pos.z = camera_move_rect_max.x - camera_radius_size;
 				}
 				
                 
-				float camier_pos_rate = (stage.m_column_cnt - 2f) / (stage.m_row_cnt - 2f);
-                float camer_radius_size_y = camer_radius_size * camier_pos_rate;
-                if (camera_pos.y - camer_radius_size_y < camera_move_rect_min.y) {
-					camera_pos.y = camera_move_rect_min.y + camer_radius_size_y;
-				} else if (camera_pos.y + camer_radius_size_y > camera_move_rect_max.y) {
-					camera_pos.y = camera_move_rect_max.y - camer_radius_size_y;
+				float camera_pos_rate = (stage.m_column_cnt - 2f) / (stage.m_row_cnt - 2f);
+                float camera_radius_size_y = camera_radius_size * camera_pos_rate;
+                if (camera_pos.y - camera_radius_size_y < camera_move_rect_min.y) {
+					camera_pos.y = camera_move_rect_min.y + camera_radius_size_y;
+				} else if (camera_pos.y + camera_radius_size_y > camera_move_rect_max.y) {
+					camera_pos.y = camera_move_rect_max.y - camera_radius_size_y;
 				}
 
 			}
