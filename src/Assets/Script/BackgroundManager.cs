@@ -43,7 +43,7 @@ namespace CylaNo {
 		public void					ResizeSprite() {
 			GameCamera camera = GameCamera.Get ();
 
-			float height_rate = camera.TargetOrthographicSize / camera.DeaultOrthographicSize;
+			float height_rate = camera.TargetOrthographicSize / camera.DefaultOrthographicSize;
 			float width_rate = height_rate * camera.Camera.aspect / UIAdjustTM_ScreenAspect.m_target_aspect;
 
 			m_transform.localScale = m_default_scale * Mathf.Max (height_rate, width_rate);

@@ -29,7 +29,7 @@ namespace CylaNo {
 
 		public Camera		Camera			{get{return m_camera;}}
 		public Vector3		DefaultEularAngles		{get{return m_default_eular_angles;}}
-		public float		DeaultOrthographicSize	{get{return m_default_orthographic_size;}}
+		public float		DefaultOrthographicSize	{get{return m_default_orthographic_size;}}
 		public float		TargetOrthographicSize	{get{return m_target_orthographic_size;}}
 		public Vector3		TargetCameraPos	{get{return m_target_camera_pos;}}
 
