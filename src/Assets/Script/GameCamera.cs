@@ -22,13 +22,13 @@ namespace CylaNo {
 		private	int			m_culling_mask;
 		private Camera[]	m_sub_cameras;
 
-		private	Vector3		m_default_eular_angles =		Vector3.zero;
+		private	Vector3		m_default_euler_angles =		Vector3.zero;
 		private	float		m_default_orthographic_size;
 		private	float		m_target_orthographic_size;
 		private	Vector3		m_target_camera_pos =			Vector3.zero;
 
 		public Camera		Camera			{get{return m_camera;}}
-		public Vector3		DefaultEularAngles		{get{return m_default_eular_angles;}}
+		public Vector3		DefaultEulerAngles		{get{return m_default_euler_angles;}}
 		public float		DefaultOrthographicSize	{get{return m_default_orthographic_size;}}
 		public float		TargetOrthographicSize	{get{return m_target_orthographic_size;}}
 		public Vector3		TargetCameraPos	{get{return m_target_camera_pos;}}
@@ -52,7 +52,7 @@ namespace CylaNo {
 			m_camera = GetComponent<Camera>();
 			m_culling_mask = m_camera.cullingMask;
 
-			m_default_eular_angles =		m_transform.eulerAngles;
+			m_default_euler_angles =		m_transform.eulerAngles;
 			m_default_orthographic_size = 	m_camera.orthographicSize;
 			m_target_orthographic_size = 	m_camera.orthographicSize;
 
@@ -77,11 +77,11 @@ namespace CylaNo {
 			begin_camera_pos.x = m_target_camera_pos.x;
 			begin_camera_pos.y += m_offset_height * 0.3f;
 
-			Vector3 begin_camera_angle = m_default_eular_angles;
+			Vector3 begin_camera_angle = m_default_euler_angles;
 			begin_camera_angle.x = 5f;
 
 			StopAllCoroutines ();
-			StartCoroutine (_CameraAnim (true, 1f, begin_camera_size, m_target_orthographic_size, begin_camera_pos, m_target_camera_pos, begin_camera_angle, m_default_eular_angles));
+			StartCoroutine (_CameraAnim (true, 1f, begin_camera_size, m_target_orthographic_size, begin_camera_pos, m_target_camera_pos, begin_camera_angle, m_default_euler_angles));
 		}
 
 		public void OnTriggerGoal() {
@@ -99,7 +99,7 @@ namespace CylaNo {
 			end_camera_pos.x = m_target_camera_pos.x;
 			end_camera_pos.y += m_offset_height * 0.3f;
 
-			Vector3 end_camera_angle = m_default_eular_angles;
+			Vector3 end_camera_angle = m_default_euler_angles;
 			end_camera_angle.x = 5f;
 
 			StopAllCoroutines ();
@@ -179,7 +179,7 @@ namespace CylaNo {
 			
 			m_target_orthographic_size = Setting.m_grid_size * ((camera_size + m_camera_size_margin) / m_camera.aspect) * 0.5f;
 			
-			RefreshTM (m_target_orthographic_size, m_target_camera_pos, m_default_eular_angles);
+			RefreshTM (m_target_orthographic_size, m_target_camera_pos, m_default_euler_angles);
 
 			BackgroundManager.Get ().ResizeSprite ();
 		}
@@ -207,7 +207,7 @@ namespace CylaNo {
                 camera_move_rect_max.y = Setting.m_grid_size * 0.5f * (stage.m_column_cnt - 2) + m_target_camera_pos.y;
                 camera_move_rect_max.y += Setting.m_grid_size * 0.2f;
 
-                float shift_y = m_target_camera_pos.y * (1f - camera_angle.x / m_default_eular_angles.x);
+                float shift_y = m_target_camera_pos.y * (1f - camera_angle.x / m_default_euler_angles.x);
                 camera_move_rect_min.y -= shift_y;
                 camera_move_rect_max.y -= shift_y;
 
