@@ -53,9 +53,9 @@ namespace CylaNo
             if (Input.GetMouseButton( 0 ))
             {
                 if (GetMousePickPoint( out Vector3 pos ) 
-                    && m_stage.GetBlockCoord( pos, out int col, out int row ))
+                    && m_stage.GetBlockCoord( pos, out int row, out int column ))
                 {
-                    m_stage.OnMousePressing( col, row );
+                    m_stage.OnMousePressing( row, column );
                     m_mouse_0_pressing = true;
                 }
             }
