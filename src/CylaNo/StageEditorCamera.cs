@@ -79,9 +79,9 @@ namespace CylaNo
             }
             else if (Input.GetMouseButton( 1 ) && m_mouse_1_pressing)
             {
-                if (GetMousePickPoint( out Vector3 mp ))
+                if (GetMousePickPoint( out Vector3 mouse_pos ))
                 {
-                    Vector3 move = mp - m_start_mouse_pos - ( transform.position - m_start_cam_pos );
+                    Vector3 move = mouse_pos - m_start_mouse_pos - ( transform.position - m_start_cam_pos );
                     transform.position = m_start_cam_pos - move;
                 }
             }
@@ -89,8 +89,8 @@ namespace CylaNo
 
         bool GetMousePickPoint( out Vector3 pos )
         {
-            Ray d = GetComponent<Camera>().ScreenPointToRay( Input.mousePosition );
-            if (Physics.Raycast( d, out RaycastHit hit, 1000, 1 ))
+            Ray ray = GetComponent<Camera>().ScreenPointToRay( Input.mousePosition );
+            if (Physics.Raycast( ray, out RaycastHit hit, 1000, 1 ))
             {
                 pos = hit.point;
                 return true;
