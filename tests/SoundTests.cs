@@ -57,7 +57,7 @@ namespace CylaNo.Tests
 			sound.PlayMusic("gameplay", true, false, 0.2f);
 			EngineLoop.RunSeconds(2f);
 			Assert.True(sound.Music.IsPlaying("gameplay"));
-			Assert.Equal(0.2f * Setting.m_volume_music_defualt, source.volume, 3);
+			Assert.Equal(0.2f * Setting.m_volume_music_default, source.volume, 3);
 
 			sound.StopMusic();
 			Assert.False(sound.Music.IsPlaying("gameplay"));

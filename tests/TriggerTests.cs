@@ -251,7 +251,7 @@ namespace CylaNo.Tests
 			EngineLoop.Frame();
 
 			Assert.True(GameSystem.Get().Sound.Music.IsPlaying("gameplay"));
-			Assert.Equal(0.5f * Setting.m_volume_music_defualt, GameSystem.Get().Sound.Music.GetComponent<AudioSource>().volume, 3);
+			Assert.Equal(0.5f * Setting.m_volume_music_default, GameSystem.Get().Sound.Music.GetComponent<AudioSource>().volume, 3);
 		}
 
 		[Fact]

@@ -37,7 +37,7 @@ namespace CylaNo
 		public static float m_scene_fade_time = 0.3f;
 		public static float m_click_sound_wait_time = 0.2f;
 		public static Color m_eyecatch_color = Color.black;
-		public static float m_volume_music_defualt = 1.0f;
+		public static float m_volume_music_default = 1.0f;
 		public static float m_volume_music = 1.0f;
 
 		// -------------------------------------------------------------------------
@@ -146,7 +146,7 @@ namespace CylaNo
 		};
 		// 스페셜팩 팝업을 띄우는 스테이지 클리어 수.
 		public static int[] m_iap_special_pack_popup_stages = new int[] { 10, 30, 60, 100 };
-		public static int m_interstital_ad_wait_stage = 3;
+		public static int m_interstitial_ad_wait_stage = 3;
 
 		// -------------------------------------------------------------------------
 		// public static method

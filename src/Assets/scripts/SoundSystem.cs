@@ -235,7 +235,7 @@ namespace CylaNo {
 
         public void PlayMusic(string name, bool loop = true, bool restart = false, float volume = 1f )
         {
-            Setting.m_volume_music = Setting.m_volume_music_defualt * volume;
+            Setting.m_volume_music = Setting.m_volume_music_default * volume;
             if ( !GameSystem.Get().Sound.Music.IsPlaying( name ) || restart ) {
                 GameSystem.Get().Sound.Music.Stop();
                 GameSystem.Get().Sound.Music.Play( name, loop, restart );

@@ -42,7 +42,7 @@ namespace CylaNo
 		public GameObject[]			m_star_backs			= null;
 		public GameObject[]			m_star_vfxs				= null;
 
-		private int					m_interstital_ad_wait_stage		= 0;
+		private int					m_interstitial_ad_wait_stage		= 0;
 		private int					m_world_time_line_wait_stage	= 0;
 
 		private int					m_stamp_game_id		= -1;
@@ -65,7 +65,7 @@ namespace CylaNo
 				m_star_vfxs[ii].SetActive(false);
 			}
 
-			m_interstital_ad_wait_stage = Setting.m_interstital_ad_wait_stage;
+			m_interstitial_ad_wait_stage = Setting.m_interstitial_ad_wait_stage;
 			m_world_time_line_wait_stage = Setting.m_world_time_line_change_wait_stage;
 		}
 
@@ -96,7 +96,7 @@ namespace CylaNo
 
 			if (GameProperty.Get().GameID != m_stamp_game_id)
 			{
-				m_interstital_ad_wait_stage--;
+				m_interstitial_ad_wait_stage--;
 				m_world_time_line_wait_stage--;
 				if (0 >= m_world_time_line_wait_stage)
 				{
@@ -552,8 +552,8 @@ namespace CylaNo
 
 		private bool IsRequestInterstitialAd()
 		{
-			Debug.Log("m_interstital_ad_wait_stage: " + m_interstital_ad_wait_stage);
-			if (0 < m_interstital_ad_wait_stage)
+			Debug.Log("m_interstitial_ad_wait_stage: " + m_interstitial_ad_wait_stage);
+			if (0 < m_interstitial_ad_wait_stage)
 				return false;
 
 			Debug.Log("IsRequestInterstitialAd: " + GameData.Get().IsAllowAds().ToString());
@@ -593,7 +593,7 @@ namespace CylaNo
 				GameSystem.Get().StartCoroutine(_ShowInterstitialAd((bool b) =>
 				{
 					PanelUILock.SetActive(false);
-					if (b) m_interstital_ad_wait_stage = Setting.m_interstital_ad_wait_stage;
+					if (b) m_interstitial_ad_wait_stage = Setting.m_interstitial_ad_wait_stage;
 
 					GameSystem.Get().EyeCatchFade(true, Setting.m_scene_fade_time, Color.clear, () =>
 					{
@@ -622,7 +622,7 @@ namespace CylaNo
 				GameSystem.Get().StartCoroutine(_ShowInterstitialAd((bool b) =>
 				{
 					PanelUILock.SetActive(false);
-					if (b) m_interstital_ad_wait_stage = Setting.m_interstital_ad_wait_stage;
+					if (b) m_interstitial_ad_wait_stage = Setting.m_interstitial_ad_wait_stage;
 
 					GameSystem.Get().EyeCatchFade(true, Setting.m_scene_fade_time, Color.clear, () =>
 					{
@@ -683,7 +683,7 @@ namespace CylaNo
 				GameSystem.Get().StartCoroutine(_ShowInterstitialAd((bool b) =>
 				{
 					PanelUILock.SetActive(false);
-					if (b) m_interstital_ad_wait_stage = Setting.m_interstital_ad_wait_stage;
+					if (b) m_interstitial_ad_wait_stage = Setting.m_interstitial_ad_wait_stage;
 
 					GameSystem.Get().EyeCatchFade(true, Setting.m_scene_fade_time, Color.clear, () =>
 					{
@@ -720,7 +720,7 @@ namespace CylaNo
 				GameSystem.Get().StartCoroutine(_ShowInterstitialAd((bool b) =>
 				{
 					PanelUILock.SetActive(false);
-					if (b) m_interstital_ad_wait_stage = Setting.m_interstital_ad_wait_stage;
+					if (b) m_interstitial_ad_wait_stage = Setting.m_interstitial_ad_wait_stage;
 
 					GameSystem.Get().EyeCatchFade(true, Setting.m_scene_fade_time, Color.clear, () =>
 					{
